@@ -1,0 +1,75 @@
+namespace NORVEVIA.ObservationApi.Client.Core.Validators
+{
+    using System;
+
+    using NORVEVIA.ObservationApi.Client.Core.Models;
+
+    /// <summary>
+    /// Checks a "latitude longitude" pair against valid coordinate ranges.
+    /// </summary>
+    public class GpsValidatorStrategy : IValidatorStrategy
+    {
+        public bool IsValid(String input, PropertyConstraints constraints, out String message)
+        {
+            message = "";
+
+            if (input == "")
+            {
+                return true;
+            }
+
+            var latitude = Convert.ToDouble(input.Split(' ')[0]);
+            var longitude = Convert.ToDouble(input.Split(' ')[1]);
+
+            if (latitude != double.NaN && longitude != double.NaN)
+            {
+                return IsValid(new ValueContainer { Latitude = latitude, Longitude = longitude }, constraints, out message);
+            }
+
+            message = "Invalid value";
+            return false;
+        }
+
+        /// <summary>
+        /// Both coordinates null passes; exactly one null fails with an empty message.
+        /// </summary>
+        public bool IsValid(IValueContainer input, PropertyConstraints constraints, out String message)
+        {
+            message = "";
+
+            if (input == null)
+            {
+                return true;
+            }
+
+            if (input.Latitude == null && input.Longitude == null)
+            {
+                return true;
+            }
+
+            // null only allowed if the two are linked with AND
+            if (input.Latitude == null || input.Longitude == null)
+            {
+                return false;
+            }
+
+            var latitude = input.Latitude.Value;
+            var longitude = input.Longitude.Value;
+
+            // Bounds are inclusive, so exactly 90 or -180 pass.
+            if (latitude < -90 || latitude > 90)
+            {
+                message = "Latitude must be between -90 and 90 degrees inclusive.";
+                return false;
+            }
+
+            if (longitude < -180 || longitude > 180)
+            {
+                message = "Longitude must be between -180 and 180 degrees inclusive.";
+                return false;
+            }
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Android.Bluetooth;
+using Android.OS;
+using Android.Runtime;
+
+namespace Norvevia.BluetoothComponent
+{
+	// Metadata.xml XPath class reference: path="/api/package[@name='com.norvevia.bluetoothcomponent']/class[@name='BluetoothDeviceConnector.BluetoothConnectionHandler']"
+}

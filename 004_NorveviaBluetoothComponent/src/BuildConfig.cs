@@ -1,0 +1,6 @@
+using Android.Runtime;
+
+namespace Norvevia.BluetoothComponent
+{
+	// Metadata.xml XPath class reference: path="/api/package[@name='com.norvevia.bluetoothcomponent']/class[@name='BuildConfig']"
+}
