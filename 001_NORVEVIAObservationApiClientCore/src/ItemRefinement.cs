@@ -17,6 +17,15 @@ namespace NORVEVIA.ObservationApi.Client.Core
         /// This is set to show the Overview, 
         /// used on the overview screen. (activity for both items and subitems)
         /// </summary>
-        Both
+        Both,
+        /// <summary>
+        /// All entities; adding subitems is disabled in this mode
+        /// </summary>
+        All,
+        /// <summary>
+        /// Item-only mode in which subitems cannot be edited. Kept apart from Items because
+        /// ToString() gives the translation key.
+        /// </summary>
+        Default
     }
 }

@@ -245,7 +245,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
             if (view == null)
                 throw new ArgumentNullException(nameof(view));
 
-            view.OnRefineItemsFinished(SheetItemLoader.RefinedListViewSheetItems, 0, false);
+            view.OnRefineItemsFinished(SheetItemLoader.RefinedListViewSheetItems, 0, false, null);
         }
 
         private void ObservationOverviewViewAfterItemsLoaded(IObservationOverviewView view, List<ListViewSheetItem> listViewSheetItems, string selectedItemId)

@@ -11,15 +11,12 @@ namespace NORVEVIA.ObservationApi.Client.Core
     using System.Threading.Tasks;
 
     using NORVEVIA.ObservationApi.Client.Core.Database;
-    using NORVEVIA.ObservationApi.Client.Core.Extensions;
-    using NORVEVIA.ObservationApi.Client.Core.FileSystem;
     using NORVEVIA.ObservationApi.Client.Core.Interfaces;
     using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
     using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
     using NORVEVIA.ObservationApi.Client.Core.Logging;
     using NORVEVIA.ObservationApi.Client.Core.Models;
     using NORVEVIA.ObservationApi.Client.Core.Models.View;
-    using NORVEVIA.ObservationApi.Client.Core.Models.View.Overview;
     using NORVEVIA.ObservationApi.Client.Core.Presenters;
     using NORVEVIA.ObservationApi.Client.Core.Refinement;
     using NORVEVIA.ObservationApi.Client.Core.Translations;
@@ -722,7 +719,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
             // it would be hidden by the filter it was created under.
             if (IsFilterActive)
             {
-                var newSelectedLocationTrialItem = new SelectableListViewSheetItem(newListViewSheetItem) { Selected = true };
+                var newSelectedLocationTrialItem = new SelectableListViewSheetItem(newListViewSheetItem, false) { Selected = true };
                 var selectedItems = new List<SelectableListViewSheetItem>() { newSelectedLocationTrialItem };
                 UpdateFilteredItems(selectedItems);
             }

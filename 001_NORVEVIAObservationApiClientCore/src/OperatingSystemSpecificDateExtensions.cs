@@ -1,12 +1,5 @@
 using System;
 using Android.App;
-using Android.OS;
-using Android.Runtime;
-using Android.Text;
-using Android.Text.Format;
-using Android.Views;
-using Android.Widget;
-using Java.Lang;
 
 namespace NORVEVIA.ObservationApi.Client.Core
 {

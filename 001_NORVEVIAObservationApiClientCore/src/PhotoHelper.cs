@@ -1,6 +1,5 @@
 using NORVEVIA.ObservationApi.Client.Core.Communication;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces;
-using FFImageLoading;
 
 using System;
 using System.IO;

@@ -7,6 +7,10 @@ namespace NORVEVIA.ObservationApi.Client.Core
     {
         HasValue,
         NoValue,
-        None = -1
+        None = -1,
+        /// <summary>
+        /// A newly chosen filter property starts by showing items that contain a value.
+        /// </summary>
+        Contains = HasValue
     }
 }

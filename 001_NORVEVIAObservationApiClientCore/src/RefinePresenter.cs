@@ -105,7 +105,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
             view.SetCurrentItemRefinement(SheetItemLoader.ItemRefinement, IsSubitemRefinementAllowed);
             // Only the Items filter view gets item properties. Any other type gets subitem
             // properties.
-            view.SetFilterableProperties(view.ViewType == ObservationFilterViewType.Items
+            view.SetFilterableProperties(view.ViewType == ObservationSortViewType.Items
                 ? SheetItemLoader.RefinableItemProperties
                 : SheetItemLoader.RefinableSubitemProperties);
             view.SetCurrentFilterOptions(SheetItemLoader.RefinementFilterOptions);

@@ -10,6 +10,14 @@ namespace NORVEVIA.ObservationApi.Client.Core
         Descending,
         Default = -1,
         HasPhoto = 2,
-        NoPhoto = 3
+        NoPhoto = 3,
+        /// <summary>
+        /// Same sort as Ascending, set when a new sort property is chosen.
+        /// </summary>
+        Asc = Ascending,
+        /// <summary>
+        /// No sort property: the default order, so it must not fall through to the photo sort.
+        /// </summary>
+        None = Default
     }
 }

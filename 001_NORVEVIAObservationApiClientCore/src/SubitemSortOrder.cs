@@ -8,6 +8,10 @@ namespace NORVEVIA.ObservationApi.Client.Core
     {
         Default = -1,
         NoSubitems = 1,
-        HasSubitems = 0
+        HasSubitems = 0,
+        /// <summary>
+        /// Items with subitems first, the same order as HasSubitems.
+        /// </summary>
+        SortSubitems = HasSubitems
     }
 }

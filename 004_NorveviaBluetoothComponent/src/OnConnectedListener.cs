@@ -104,4 +104,36 @@ namespace Norvevia.BluetoothComponent
 		}
 
 	}
+
+	/// <summary>
+	/// C# side of the Java listener class; each call from Java raises Handler.
+	/// </summary>
+	[global::Android.Runtime.Register ("mono/com/norvevia/bluetoothcomponent/OnConnectedListenerImplementor")]
+	internal sealed class IOnConnectedListenerImplementor : Java.Lang.Object, IOnConnectedListener {
+		public EventHandler Handler;
+
+		public IOnConnectedListenerImplementor ()
+			: base (
+				global::Android.Runtime.JNIEnv.StartCreateInstance ("mono/com/norvevia/bluetoothcomponent/OnConnectedListenerImplementor", "()V"),
+				JniHandleOwnership.TransferLocalRef)
+		{
+			global::Android.Runtime.JNIEnv.FinishCreateInstance (((global::Java.Lang.Object) this).Handle, "()V");
+		}
+
+		public void OnConnected (BluetoothDeviceInfo p0)
+		{
+			// The device info reaches handlers as the sender; the event has no arguments of its own.
+			EventHandler __h = Handler;
+			if (__h != null)
+				__h (p0, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// True when no handler is attached.
+		/// </summary>
+		internal static bool __IsEmpty (IOnConnectedListenerImplementor value)
+		{
+			return value.Handler == null;
+		}
+	}
 }

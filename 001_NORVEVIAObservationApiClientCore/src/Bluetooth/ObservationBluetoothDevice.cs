@@ -1,5 +1,3 @@
-using Android.Bluetooth;
-
 namespace NORVEVIA.ObservationApi.Client.Core.Bluetooth
 {
     /// <summary>

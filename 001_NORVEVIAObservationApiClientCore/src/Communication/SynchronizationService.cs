@@ -4,16 +4,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Norvevia.LogManager.DataTransferObjects;
 
 using NORVEVIA.ObservationApi.Client.Core.Analytics;
 using NORVEVIA.ObservationApi.Client.Core.Database;
-using NORVEVIA.ObservationApi.Client.Core.Exceptions;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Models.Mapping;
-using NORVEVIA.ObservationApi.Client.Core.Services;
 using NORVEVIA.ObservationApi.Client.Core.Translations;
 
 using AutoMapper;

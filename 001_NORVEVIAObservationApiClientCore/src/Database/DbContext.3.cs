@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reactive.Disposables;
-using NORVEVIA.ObservationApi.Client.Core.Extensions;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using JetBrains.Annotations;
 using SQLite;
 using static SQLite.SQLite3;
 using SQLitePCL;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Database
 {

@@ -9,6 +9,12 @@ using NORVEVIA.ObservationApi.Client.Core.Models.Mapping;
 using NORVEVIA.ObservationApiV3.DataTransferObjects;
 using Newtonsoft.Json;
 using SQLite;
+using AppSetting = NORVEVIA.ObservationApi.Client.Core.Models.AppSetting;
+using Location = NORVEVIA.ObservationApi.Client.Core.Models.Location;
+using LocationOwner = NORVEVIA.ObservationApi.Client.Core.Models.LocationOwner;
+using Photo = NORVEVIA.ObservationApi.Client.Core.Models.Photo;
+using PropertyValueGroup = NORVEVIA.ObservationApi.Client.Core.Models.PropertyValueGroup;
+using ServiceInformation = NORVEVIA.ObservationApiV3.DataTransferObjects.ServiceInformation;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Database
 {
@@ -54,17 +60,16 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         }
 
         /// <summary>
-        /// Table names are the constraint type names with "s" appended. A new array is built on
-        /// every access.
+        /// Table names are the constraint type names. A new array is built on every access.
         /// </summary>
         public static string[] PropertyConstraintTableNames => new[]
             {
-                nameof(IntegerConstraint) + "s",
-                nameof(StringConstraint) + "s",
-                nameof(DecimalConstraint) + "s",
-                nameof(DatetimeConstraint) + "s",
-                nameof(CodeTableValueConstraint) + "s",
-                nameof(GpsConstraint) + "s"
+                nameof(Models.IntegerConstraints),
+                nameof(Models.StringConstraints),
+                nameof(Models.DecimalConstraints),
+                nameof(Models.DatetimeConstraints),
+                nameof(Models.CodeTableValueConstraints),
+                nameof(Models.GpsConstraints)
             };
 
         public class InsertItemPropertyValueCheckItemPropertyPropertyValueGroupConstraintResult
@@ -419,12 +424,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         /// </summary>
         public static bool TryGetVersionString(string databasePath, out string versionString)
         {
-            return TryGetApplicationInfoValue(databasePath, nameof(ApplicationInfo.VersionString), out versionString);
+            return TryGetApplicationInfoValue(databasePath, nameof(ApplicationInfoConstants.VersionString), out versionString);
         }
 
         public static bool TryGetDBVersionString(string databasePath, out string dbVersionString)
         {
-            return TryGetApplicationInfoValue(databasePath, nameof(ApplicationInfo.DBVersionString), out dbVersionString);
+            return TryGetApplicationInfoValue(databasePath, nameof(ApplicationInfoConstants.DBVersionString), out dbVersionString);
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Communication;
 using Android.Content;
 using Android.Media;
-using Java.IO;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Droid

@@ -1,5 +1,4 @@
 using System;
-using Android.Runtime;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Droid

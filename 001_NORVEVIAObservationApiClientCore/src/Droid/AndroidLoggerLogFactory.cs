@@ -1,4 +1,3 @@
-using Android.Util;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Droid

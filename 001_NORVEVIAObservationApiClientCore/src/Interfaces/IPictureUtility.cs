@@ -1,6 +1,4 @@
 using System.Reactive.Subjects;
-using Android.Content;
-using Android.Content.Res;
 using NORVEVIA.ObservationApi.Client.Core.Droid;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 

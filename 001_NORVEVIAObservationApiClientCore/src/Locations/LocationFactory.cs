@@ -3,7 +3,6 @@ using NORVEVIA.ObservationApi.Client.Core.Database;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Presenters;
-using Norvevia.LogManager.DataTransferObjects;
 using NORVEVIA.ObservationApi.Client.Core.Translations;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Locations

@@ -1,5 +1,4 @@
 using NORVEVIA.ObservationApi.Client.Core.Database;
-using NORVEVIA.ObservationApi.Client.Core.Extensions;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Models.View;

@@ -17,7 +17,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Logging
         /// <summary>
         /// Always returns a disposable that does nothing, so no timing is logged.
         /// </summary>
-        public static IDisposable TimedDebugLog(ILogger logger, Func<long, string> func)
+        public static IDisposable TimedDebugLog(this ILogger logger, Func<long, string> func)
         {
             return NullDisposable.Instance;
         }

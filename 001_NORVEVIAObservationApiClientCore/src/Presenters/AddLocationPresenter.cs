@@ -2,7 +2,6 @@ using NORVEVIA.ObservationApi.Client.Core.Analytics;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Locations;
-using NORVEVIA.ObservationApi.Client.Core.Locations.Extensions;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Translations;
 

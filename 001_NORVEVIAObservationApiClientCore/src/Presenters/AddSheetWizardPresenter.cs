@@ -98,7 +98,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
         private void CreateMutableSheet(string initialLocationId)
         {
-            _mutableSheet = _sheetFactory.CreateMutableSheet();
+            _mutableSheet = _sheetFactory.CreateMutableSheet(null);
             _mutableSheet.TrialId = _trial.TrialId;
 
             // The owner page is skipped only when the user cannot add owners and either no owners

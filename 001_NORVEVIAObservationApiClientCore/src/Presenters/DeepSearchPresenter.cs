@@ -1,17 +1,14 @@
 using System;
-using Android.Runtime;
 using NORVEVIA.ObservationApi.Client.Core.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Models.View;
-using NORVEVIA.ObservationApi.Client.Core.Bluetooth;
 using static NORVEVIA.ObservationApi.Client.Core.BluetoothPresenterBase;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Database;
 using NORVEVIA.ObservationApi.Client.Core.Presenters.ViewModels;
 using System.Collections.Generic;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
-using Application = Android.App.Application;
 using System.Linq;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Presenters

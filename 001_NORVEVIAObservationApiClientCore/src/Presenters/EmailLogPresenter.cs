@@ -46,16 +46,16 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             // the default password.
             var result = context.CreateEventLogFileZip(password);
 
-            if (result.isOK)
+            if (result.success)
             {
                 // A successful result with no file means the log was empty. The user is told, and
                 // no mail is composed.
-                if (result.backupFile == null)
+                if (result.outZipPath == null)
                 {
                     _view.ShowToast("The event log is empty, nothing to mail");
                     return;
                 }
-                _view.ComposeMail(result.backupFile);
+                _view.ComposeMail(result.outZipPath);
             }
             else
             {

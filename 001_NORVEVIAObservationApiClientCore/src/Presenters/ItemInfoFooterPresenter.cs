@@ -4,6 +4,7 @@ using NORVEVIA.ObservationApi.Client.Core.Analytics;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
+using NORVEVIA.ObservationApi.Client.Core.Models;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 {

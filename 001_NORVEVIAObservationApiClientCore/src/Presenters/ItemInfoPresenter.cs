@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using NORVEVIA.ObservationApi.Client.Core.Analytics;
-using NORVEVIA.ObservationApi.Client.Core.Extensions;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;

@@ -141,7 +141,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             }
             catch (Exception ex)
             {
-                Log.Error(exception: ex, messageFormatter: m =>
+                Log.Error(e: ex, formatMessageCallback: m =>
                 {
                     m("LoginButtonClick - Unable to login");
                 });
@@ -173,7 +173,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
                 // Options come from the default context settings, not from this presenter's
                 // context.
                 var options = await OidcClientOptionsFactory.CreateOidcClientOptions(
-                    observationApiSettings: ObservationApiContextManager.Instance.GetDefaultContext().Settings
+                    settings: ObservationApiContextManager.Instance.GetDefaultContext().Settings
                 );
 
                 _oidcClient = new OidcClient(options);
@@ -183,7 +183,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             }
             catch (Exception exception)
             {
-                Log.Error(exception: exception, messageFormatter: (m) =>
+                Log.Error(e: exception, formatMessageCallback: (m) =>
                 {
                     m("SignInUsingOidc - Unable to prepare login");
                 });
@@ -245,7 +245,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             }
             catch (Exception exception)
             {
-                Log.Error(exception: exception, messageFormatter: m =>
+                Log.Error(e: exception, formatMessageCallback: m =>
                 {
                     m("ProcessLoginResult - An exception occured while processing result");
                 });
@@ -271,7 +271,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         /// </summary>
         private void HandleSuccessfulOidcLogin(ILoginView view, User user)
         {
-            Log.Info(messageFormatter: m => { m("Signin successful using oidc."); });
+            Log.Info(formatMessageCallback: m => { m("Signin successful using oidc."); });
 
             SetCurrentLogUser(user);
 
@@ -328,7 +328,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
         protected virtual void HandleSuccessfulLogin(ILoginView view, User user)
         {
-            Log.Info(messageFormatter: m => { m("Signin successful."); });
+            Log.Info(formatMessageCallback: m => { m("Signin successful."); });
 
             SetCurrentLogUser(user);
 
@@ -377,7 +377,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             
             view.SetConnectionSettingsLoaded(
                 connectionSettingsLoaded,
-                unableToLoadSettingsMessage:
+                errorMessage:
                     $"No connection settings loaded.\nPlease open your settings URL or scan the configuration qr code (using the scan button below) to load the connection settings.");
         }
 

@@ -5,7 +5,6 @@ using System.Reactive.Subjects;
 using NORVEVIA.ObservationApi.Client.Core.Analytics;
 using NORVEVIA.ObservationApi.Client.Core.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Database;
-using NORVEVIA.ObservationApi.Client.Core.Extensions;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
@@ -180,7 +179,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             SheetItemLoader.IsOverview = false;
             if (view == null)
                 throw new ArgumentNullException(nameof(view));
-            view.OnRefineItemsFinished(SheetItemLoader.RefinedListViewSheetItems);
+            view.OnRefineItemsFinished(SheetItemLoader.RefinedListViewSheetItems, FindSelectedItemIndex(), false, null);
         }
 
         public void OnListViewSheetItemClick(IObservationItemsView view, ListViewSheetItem item)

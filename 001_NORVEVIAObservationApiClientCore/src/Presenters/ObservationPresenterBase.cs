@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
-using NORVEVIA.ObservationApi.Client.Core.Dependency;
 using NORVEVIA.ObservationApi.Client.Core.Models.View;
 using NORVEVIA.ObservationApi.Client.Core.Presenters.ViewModels;
 using NORVEVIA.ObservationApi.Client.Core.Translations;

@@ -1,5 +1,4 @@
 using NORVEVIA.ObservationApi.Client.Core.Translations;
-using NORVEVIA.ObservationApi.Client.Core.Venue;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 {

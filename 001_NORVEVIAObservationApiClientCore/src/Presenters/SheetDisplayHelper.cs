@@ -197,7 +197,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
                     if (!string.IsNullOrEmpty(exp))
                     {
-                        expirationStr = "Expires on " + expirationDateTime.ToLocaleFormattedDateString(withTime: false) + " [" + exp + "]";
+                        expirationStr = "Expires on " + expirationDateTime.ToLocaleFormattedDateString() + " [" + exp + "]";
                     }
                     else
                     {

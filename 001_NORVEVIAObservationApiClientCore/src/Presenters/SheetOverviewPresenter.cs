@@ -714,7 +714,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             ActiveSheetOverviewView.CreateConfirmationDialog($"Delete " + Translator.Translate(TranslatorConstants.Sheet), $"Are you sure you want to delete " + Translator.Translate(TranslatorConstants.Sheet) + $" '{GetSheetDisplayName(selectedSheet)}' without syncing?", () =>
                 {
                     this.DeleteSheetImpl(selectedSheet.SheetId);
-                });
+                }, null);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using NORVEVIA.ObservationApi.Client.Core.Communication;
-using NORVEVIA.ObservationApi.Client.Core.Database.Synchronization.DataTransferObjects;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;

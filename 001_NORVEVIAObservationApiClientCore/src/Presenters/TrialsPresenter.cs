@@ -180,7 +180,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
                     if (!string.IsNullOrEmpty(exp))
                     {
-                        expirationStr = "Expires on " + expirationDateTime.ToLocaleFormattedDateString(withTime: false) + " [" + exp + "]";
+                        expirationStr = "Expires on " + expirationDateTime.ToLocaleFormattedDateString() + " [" + exp + "]";
                     }
                     else
                     {
@@ -191,7 +191,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
                 {
                     // Unlike the sheet helper, trials show the plain expiry date even when it is
                     // far off.
-                    expirationStr = "Expires on " + expirationDateTime.ToLocaleFormattedDateString(withTime: false);
+                    expirationStr = "Expires on " + expirationDateTime.ToLocaleFormattedDateString();
                 }
             }
 

@@ -83,7 +83,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Sheets
         {
             if (sheet == null)
             {
-                Log.Info("CreateMutableSheet - Created MutableSheet for new sheet");
+                Log.Info(m => m("CreateMutableSheet - Created MutableSheet for new sheet"));
                 // Today's date is tagged as UTC without shifting the clock value, so start and end
                 // hold the local calendar day.
                 var today = DateTime.SpecifyKind(DateTime.Today, DateTimeKind.Utc);

@@ -4,7 +4,6 @@ using NORVEVIA.ObservationApi.Client.Core.Database;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Presenters;
-using NORVEVIA.ObservationApi.Client.Core.ValueContainers;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Views
 {

@@ -3,7 +3,6 @@ using Android.Bluetooth;
 using Android.Runtime;
 using Android.Views;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Bluetooth;
 using AndroidX.RecyclerView.Widget;
 using Java.Lang;
 

@@ -44,8 +44,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             _txtPropertyname.Text = selectableProperty.Name;
             _switchPropertyShowHide.Checked = selectableProperty.IsVisibleFor[_mode];
 
-            // The last-item line is drawn only in EditReportListView mode.
-            var showLastItemPropertyLine = ((_mode == PropertiesViewMode.EditReportListView) && selectableProperty.IsLastItemProperty);
+            // The last-item line is drawn only in Overview mode, which lists item and subitem
+            // properties together.
+            var showLastItemPropertyLine = ((_mode == PropertiesViewMode.Overview) && selectableProperty.IsLastItemProperty);
 
             _lastItemPropertyLine.Visibility = showLastItemPropertyLine ? ViewStates.Visible : ViewStates.Gone;
 

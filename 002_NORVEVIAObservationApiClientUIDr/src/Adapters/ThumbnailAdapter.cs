@@ -5,8 +5,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using NORVEVIA.ObservationApi.Client.Core;
-using NORVEVIA.ObservationApi.Client.Core.Data;
-using NORVEVIA.ObservationApi.Client.Core.Helpers;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Adapters;
@@ -190,9 +188,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             }
             var titleIndex = _titlePositions.IndexOf(titlePosition);
             var photosFromDate = _photosGroupedPerDay[titleIndex];
-             // The heading shows the creation date and time of the group's first photo, so a group
+             // The heading shows the creation date of the group's first photo, so a group
              // must never be empty.
-             var dateString = photosFromDate[0].DateTimeCreated.ToLocaleFormattedDateString(withTime:true);
+             var dateString = photosFromDate[0].DateTimeCreated.ToLocaleFormattedDateString();
             
             _titles.Add(titlePosition, dateString);
             return dateString;

@@ -4,7 +4,7 @@ using NORVEVIA.ObservationApiV3.DataTransferObjects;
 using NORVEVIA.ObservationApiV3.DataTransferObjects.Converters;
 using Xunit;
 
-namespace ObservationApi.Tests.Dto
+namespace ObservationApi.Tests.DataTransferObjects
 {
     /// <summary>
     /// The sync writes and reads item values through the binder: short $type names, and only the

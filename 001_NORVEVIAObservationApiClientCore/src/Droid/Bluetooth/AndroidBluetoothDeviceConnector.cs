@@ -6,7 +6,7 @@ using NORVEVIA.ObservationApi.Client.Core.Interfaces.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using Android.Bluetooth;
 
-namespace Norvevia.ObservationApi.Client.Core.Droid.Bluetooth
+namespace NORVEVIA.ObservationApi.Client.Core.Droid.Bluetooth
 {
     /// <summary>
     /// Wraps one BluetoothDeviceConnector at a time and maps its native events and devices to

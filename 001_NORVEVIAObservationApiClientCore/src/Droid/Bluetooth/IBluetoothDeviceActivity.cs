@@ -1,18 +1,9 @@
-using Android.App;
-using Android.Content;
-using Android.Content.PM;
-using Android.OS;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using NORVEVIA.ObservationApi.Client.Core.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Communication;
 using NORVEVIA.ObservationApi.Client.Core.Enums;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Presenters;
-using Java.Util.Jar;
-using Microsoft.AppCenter.Crashes;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Droid.Bluetooth
 {

@@ -1,12 +1,6 @@
 using NORVEVIA.ObservationApi.Client.Core.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
-using Android.Content;
-using Android.Content.PM;
-using Android.OS;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters

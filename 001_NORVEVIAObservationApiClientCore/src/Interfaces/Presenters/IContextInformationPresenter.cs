@@ -16,7 +16,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters
         string[] PropertyIds { get; }
 
         SheetPropertyView[] Headers { get; }
-        (string previousItemButtonText, string nextItemButtonText) ItemNavigationDisplayTexts { get; }
+        (string Title, string Description) ItemNavigationDisplayTexts { get; }
         void GetPropertiesAndValuesForObservationOverviewValuesView(IObservationOverviewValuesView view);
         void OnCreateContextInformationView(IContextInformationView view);
         void OnResumeContextInformationView(IContextInformationView view);

@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using Android.Content;
-using Android.Runtime;
-using Android.Util;
-using Android.Widget;
 using NORVEVIA.ObservationApi.Client.Core.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Bluetooth;

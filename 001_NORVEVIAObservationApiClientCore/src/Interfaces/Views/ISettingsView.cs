@@ -1,4 +1,3 @@
-using NORVEVIA.ObservationApi.Client.Core.Interfaces.Repositories;
 using System;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Interfaces.Views

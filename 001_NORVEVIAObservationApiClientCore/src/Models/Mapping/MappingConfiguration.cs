@@ -2,7 +2,6 @@ using NORVEVIA.ObservationApiV3.DataTransferObjects;
 using AutoMapper;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using AppMode = NORVEVIA.ObservationApi.Client.Core.Models.AppMode;
 using CodeTable = NORVEVIA.ObservationApi.Client.Core.Models.CodeTable;
 using CodeTableValue = NORVEVIA.ObservationApi.Client.Core.Models.CodeTableValue;
 using ContextInformation = NORVEVIA.ObservationApi.Client.Core.Models.ContextInformation;
@@ -48,49 +47,55 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
         /// </summary>
         public static void ConfigureMappings()
         {
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertyValueGroup, PropertyValueGroup>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.LocationOwner, LocationOwner>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Location, Location>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Trial, Trial>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Sheet, Sheet>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.TrialItem, TrialItem>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.TrialLocation, TrialLocation>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.TrialLocationOwner, TrialLocationOwner>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Item, Item>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.ItemPropertyPhoto, ItemPropertyPhoto>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Photo, Photo>();
+            // Static CreateMap could be called again on a new start in the same process; Initialize
+            // refuses a second call unless the static Mapper is reset first.
+            Mapper.Reset();
+            Mapper.Initialize(cfg =>
+            {
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertyValueGroup, PropertyValueGroup>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.LocationOwner, LocationOwner>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Location, Location>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Trial, Trial>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Sheet, Sheet>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.TrialItem, TrialItem>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.TrialLocation, TrialLocation>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.TrialLocationOwner, TrialLocationOwner>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Item, Item>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.ItemPropertyPhoto, ItemPropertyPhoto>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Photo, Photo>();
 
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertySet, PropertySet>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertySetProperty, PropertySetProperty>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Property, Property>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertySet, PropertySet>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertySetProperty, PropertySetProperty>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.Property, Property>();
 
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertyType, PropertyType>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.CodeTable, CodeTable>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.CodeTableValue, CodeTableValue>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.User, User>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertyType, PropertyType>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.CodeTable, CodeTable>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.CodeTableValue, CodeTableValue>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.User, User>();
 
-            // The context information types come from the V4 DTO namespace, not from the base DTO
-            // namespace.
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.ContextInformation, ContextInformation>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.Header, Header>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.ContextInformationHeader, ContextInformationHeader>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.ContextInformationItem, ContextInformationItem>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.ContextInformationValue, ContextInformationValue>();
+                // The context information types come from the V4 DTO namespace, not from the base
+                // DTO namespace.
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.ContextInformation, ContextInformation>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.Header, Header>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.ContextInformationHeader, ContextInformationHeader>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.ContextInformationItem, ContextInformationItem>();
+                cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.V4.ContextInformationValue, ContextInformationValue>();
 
-            // Constraint maps need their own setup for polymorphism, so they are registered
-            // separately.
-            RegisterConstraintMappings();
+                // Constraint maps need their own setup for polymorphism, so they are registered
+                // separately.
+                RegisterConstraintMappings(cfg);
+            });
         }
 
         /// <summary>
         /// Maps the abstract constraints DTO to the concrete model subtype that matches the runtime
         /// source type.
         /// </summary>
-        private static void RegisterConstraintMappings()
+        private static void RegisterConstraintMappings(IMapperConfigurationExpression cfg)
         {
             // Include sends each DTO subtype to its model subtype. A source with no Include falls
             // back to the base map and yields a plain PropertyConstraints.
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertyConstraints, PropertyConstraints>()
+            cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.PropertyConstraints, PropertyConstraints>()
                   .AfterMap((src, dest) =>
                   {
                       // An exact base-type destination means no subtype matched, so mapping fails
@@ -109,12 +114,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
                   .Include<NORVEVIA.ObservationApiV3.DataTransferObjects.CodeTableValueConstraints, CodeTableValueConstraints>();
 
             // Each included pair needs its own map too, or the Include has nothing to resolve to.
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.StringConstraints, StringConstraints>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.IntegerConstraints, IntegerConstraints>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.DecimalConstraints, DecimalConstraints>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.DatetimeConstraints, DatetimeConstraints>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.GpsConstraints, GpsConstraints>();
-            Mapper.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.CodeTableValueConstraints, CodeTableValueConstraints>();
+            cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.StringConstraints, StringConstraints>();
+            cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.IntegerConstraints, IntegerConstraints>();
+            cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.DecimalConstraints, DecimalConstraints>();
+            cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.DatetimeConstraints, DatetimeConstraints>();
+            cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.GpsConstraints, GpsConstraints>();
+            cfg.CreateMap<NORVEVIA.ObservationApiV3.DataTransferObjects.CodeTableValueConstraints, CodeTableValueConstraints>();
         }
     }
 }

@@ -130,16 +130,16 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Bluetooth
 		{
 			switch (item.ItemId)
 			{
-				case CameraAndBluetoothScanMenuBuilder.SelectBluetoothDeviceId:
+				case CameraAndBluetoothScanMenuBuilder.MenuItemSelectDevice:
 					Presenter.OnSelectBluetoothDeviceClicked(this);
 
 					break;
 
-				case CameraAndBluetoothScanMenuBuilder.ConnectBluetoothDeviceId:
+				case CameraAndBluetoothScanMenuBuilder.MenuItemConnectLastDevice:
 					Presenter.OnConnectBluetoothDeviceClicked(this);
 
 					break;
-				case CameraAndBluetoothScanMenuBuilder.CameraScanMenuItemId:
+				case CameraAndBluetoothScanMenuBuilder.MenuItemIdCameraScan:
 
 					// Runs on a worker thread so the camera scan and its await do not block the
 					// menu callback.

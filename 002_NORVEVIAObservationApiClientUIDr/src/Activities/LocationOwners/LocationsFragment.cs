@@ -16,7 +16,6 @@ using NORVEVIA.ObservationApi.Client.Core.Locations;
 using NORVEVIA.ObservationApi.Client.Core.Translations;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetWizard;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Adapters.SelectableRecyclerViewAdapter;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Core;
 using NORVEVIA.ObservationApi.Client.UI.Droid.CustomViews;
 using Result = Android.App.Result;
 
@@ -96,7 +95,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.LocationOwners
             var title = view.FindViewById<AppCompatTextView>(Resource.Id.txtTitle);
 
             var context = ObservationApiContextManager.Instance.GetDefaultContext();
-            title.Text = $@"Select {context.Translator.Translate(TranslatorConstants.Location, TranslationOutputStyle.SingularUppercaseFirstLetter)}";
+            title.Text = $@"Select {context.Translator.Translate(TranslatorConstants.Location, TranslationOutputStyle.Capitalized)}";
 
             Presenter.OnCreate(this);
             return view;

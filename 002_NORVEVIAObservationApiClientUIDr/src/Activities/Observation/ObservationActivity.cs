@@ -38,6 +38,7 @@ using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview;
 using NORVEVIA.ObservationApi.Client.UI.Droid.BroadcastReceivers;
 using NORVEVIA.ObservationApi.Client.UI.Droid.CustomViews;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Helpers;
+using NORVEVIA.ObservationApi.Client.UI.Droid.Services;
 using Google.Android.Material.Snackbar;
 using Google.Android.Material.Tabs;
 using static NORVEVIA.ObservationApi.Client.Core.ObservationSheetItemsLoader.ListViewSheetItemActionResult;
@@ -468,6 +469,20 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
             (ObservationPresenter as IBluetoothPresenter).ConnectBluetoothScanner();
         }
 
+        /// <summary>
+        /// The presenter reports the changed connection; the menu is rebuilt so its device items
+        /// show it.
+        /// </summary>
+        public void OnBluetoothDeviceConnected(ObservationBluetoothDevice observationBluetoothDevice)
+        {
+            InvalidateOptionsMenu();
+        }
+
+        public void OnBluetoothDeviceDisconnected()
+        {
+            InvalidateOptionsMenu();
+        }
+
         public void DisconnectDevice()
         {
             if (IsBoundToBluetoothService)
@@ -811,12 +826,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
             // -1 marks an item count that was not provided and is passed to the presenter as null.
             // A missing ResultType is treated as Add.
             var itemCount = data.GetIntExtra("ResultItemCount", -1);
-            var resultType = (ResultType)data.GetIntExtra("ResultType", (int) ResultType.Add);
-            if (resultType == ResultType.Add)
+            var resultType = (ResultType)data.GetIntExtra("ResultType", (int) ResultType.New);
+            if (resultType == ResultType.New)
             {
                 _presenter.OnAfterItemAdded(itemId, itemIndex, itemCount == -1 ? (int?)null : itemCount);
             }
-            else if (resultType == ResultType.Update)
+            else if (resultType == ResultType.Updated)
             {
                 _presenter.OnAfterItemUpdated(itemId, itemIndex, itemCount == -1 ? (int?)null : itemCount);
             }

@@ -10,6 +10,7 @@ using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
+using NORVEVIA.ObservationApi.Client.UI.Droid.Adapters;
 using NORVEVIA.ObservationApi.Client.UI.Droid.CustomViews;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Helpers;
 using AndroidX.Fragment.App;

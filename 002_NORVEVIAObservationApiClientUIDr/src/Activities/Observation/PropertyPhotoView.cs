@@ -20,7 +20,6 @@ using Android.Widget;
 using System.Reactive;
 using System.Reactive.Linq;
 using FFImageLoading;
-using NORVEVIA.ObservationApi.Client.Core.Models.EventArguments;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core;
 

@@ -718,7 +718,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
                                                     (selectedSheetIds.Count == 1 ? "sheet" : "sheets")));
                 builder.SetPositiveButton("Yes", (sender, args) =>
                 {
-                    SynchronizeSheetsImpl(SheetSynchronisationState.ForceSynchronizeAndRemove, selectedSheetIds);
+                    SynchronizeSheetsImpl(SheetSynchronisationState.Final, selectedSheetIds);
                     
                     NotifyListViewDataSetChanged();
                     mode.Finish();
@@ -737,7 +737,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
             {
                 var selectedSheetIds = _sheetsRecyclerAdapter.SelectedSheetIds;
                 // regular synchronization of selected sheets
-                SynchronizeSheetsImpl(SheetSynchronisationState.ForceSynchronize, selectedSheetIds);
+                SynchronizeSheetsImpl(SheetSynchronisationState.Synchronize, selectedSheetIds);
                 
                 NotifyListViewDataSetChanged();
                 mode.Finish();
@@ -748,7 +748,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
             return true;
         }
         
-        private void SynchronizeSheetsImpl(SheetSynchronisationState state = SheetSynchronisationState.Unknown,
+        private void SynchronizeSheetsImpl(SheetSynchronisationState state = SheetSynchronisationState.None,
             IEnumerable<string> selectedSheetIds = null)
         {
             //prepare selection and synchronize

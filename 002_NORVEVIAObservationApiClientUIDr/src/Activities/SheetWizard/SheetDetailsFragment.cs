@@ -53,7 +53,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetWizard
 
             TextView txtTitle = view.FindViewById<TextView>(Resource.Id.txtTitle);
             ObservationApiContext context = ObservationApiContextManager.Instance.GetDefaultContext();
-            txtTitle.Text = context.Translator.Translate(TranslatorConstants.Sheet, TranslationOutputStyle.Plural) + " details";
+            txtTitle.Text = context.Translator.Translate(TranslatorConstants.Sheet, TranslationOutputStyle.Capitalized) + " details";
 
             // Fills the date box from the presenter's sheet so a date chosen earlier shows again
             // when the view is recreated.

@@ -72,7 +72,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetWizard
             else
             {
                 ObservationApiContext context = ObservationApiContextManager.Instance.GetDefaultContext();
-                txtTitle.Text = context.Translator.Translate(TranslatorConstants.Sheet, TranslationOutputStyle.Plural) + " summary";
+                txtTitle.Text = context.Translator.Translate(TranslatorConstants.Sheet, TranslationOutputStyle.Capitalized) + " summary";
             }
             return view;
         }

@@ -130,7 +130,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters.Sheets
                 {
                     // Listeners are attached only when a row is created; reused rows keep the same
                     // adapter listener.
-                    var sheetCardViewItem = new SheetCardViewItem(ItemView.Context, isGrouped: true);
+                    var sheetCardViewItem = new SheetCardViewItem(ItemView.Context, isInGroupedList: true);
                     _llSheetsContent.AddView(sheetCardViewItem);
                     sheetCardViewItem.LayoutParameters = layoutParams;
                     

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 
 namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters.Sheets
 {
-    public delegate void SheetClickDelegate(string sheetId, string locationId);
-    public delegate void SheetLongClickDelegate(View v, string sheetId, string locationId);
     /// <summary>
     /// Base for sheet list adapters. It holds the click events and the selection state shared by
     /// simple and grouped lists.

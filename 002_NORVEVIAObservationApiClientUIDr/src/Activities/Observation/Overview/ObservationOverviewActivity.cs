@@ -23,7 +23,6 @@ using AndroidX.ViewPager.Widget;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Android;
 using NORVEVIA.ObservationApi.Client.Core.Droid.Bluetooth;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Basic;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ContextInformation;
 using Java.Lang;
 using Exception = System.Exception;
@@ -38,22 +37,18 @@ using NORVEVIA.ObservationApi.Client.Core.Interfaces;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Models;
-using NORVEVIA.ObservationApi.Client.Core.ObservationOverview;
-using NORVEVIA.ObservationApi.Client.Core.ObservationSheetItemsLoader;
+using static NORVEVIA.ObservationApi.Client.Core.ObservationSheetItemsLoader;
 using NORVEVIA.ObservationApi.Client.Core.Translations;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Bluetooth;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.BaseGrid;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Observation;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Observations;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueViews;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Refine;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Adapters;
 using NORVEVIA.ObservationApi.Client.UI.Droid.BroadcastReceivers;
-using NORVEVIA.ObservationApi.Client.UI.Droid.CustomViews.ObservationgValueViews;
-using NORVEVIA.ObservationApi.Client.UI.Droid.CustomViews.PropertyDialogFragment;
-using NORVEVIA.ObservationApi.Client.UI.Droid.CustomViews.ObservationItemNavigationView;
+using static NORVEVIA.ObservationApi.Client.UI.Droid.CustomViews.ObservationItemNavigationView;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Helpers;
+using NORVEVIA.ObservationApi.Client.UI.Droid.Services;
 
 namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overview
 {
@@ -686,7 +681,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
             }
             else if (requestCode == RequestCodeEditSheet && resultCode == Result.Ok)
             {
-                ObservationOverviewPresenter.UpdateSheetDisplayNameAndDescription(forceUIUpdate: true);
+                ObservationOverviewPresenter.UpdateSheetDisplayNameAndDescription(forceReload: true);
             }
             else if ((requestCode == RequestCodeRefine || requestCode == RequestCodeSelectProperties) && resultCode == Result.Ok)
             {
@@ -724,9 +719,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
 
             var itemCount = data.GetIntExtra(AddItemActivity.ResultItemCount, -1);
 
-            var type = (ListViewSheetItemActionResult.ResultType)data.GetIntExtra(AddItemActivity.ResultType, (int)ListViewSheetItemActionResult.ResultType.Added);
+            var type = (ListViewSheetItemActionResult.ResultType)data.GetIntExtra(AddItemActivity.ResultType, (int)ListViewSheetItemActionResult.ResultType.New);
 
-            if (type == ListViewSheetItemActionResult.ResultType.Added)
+            if (type == ListViewSheetItemActionResult.ResultType.New)
             {
                 _presenter.OnAfterItemAdded(itemId, itemIndex, itemCount == -1 ? (int?)null : itemCount);
             }

@@ -64,9 +64,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Refine
             // Presenter.
             CreatePresenter();
 
-            // Taxon refinement gets the species sort options; every other refinement value falls
-            // back to observation sort.
-            var fragment = RefineSortFragment.NewInstance(Presenter.CurrentItemRefinement == ItemRefinement.Taxon ? ObservationSortViewType.Taxon : ObservationSortViewType.Observation);
+            // Subitem refinement gets the subitem sort options; every other refinement value falls
+            // back to item sort.
+            var fragment = RefineSortFragment.NewInstance(Presenter.CurrentItemRefinement == ItemRefinement.Subitems ? ObservationSortViewType.Subitems : ObservationSortViewType.Items);
 
             var ft = SupportFragmentManager.BeginTransaction();
             ft.Replace(Resource.Id.flFragment, fragment, TagSortFragment);

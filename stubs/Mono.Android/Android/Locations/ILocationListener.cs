@@ -1,0 +1,17 @@
+// Stand-in for the Android host (Mono.Android): Android.Locations.ILocationListener, receives location updates.
+using Android.OS;
+using Android.Runtime;
+
+namespace Android.Locations
+{
+    public partial interface ILocationListener : IJavaObject
+    {
+        void OnLocationChanged(Location location);
+
+        void OnProviderDisabled(string provider);
+
+        void OnProviderEnabled(string provider);
+
+        void OnStatusChanged(string provider, Availability status, Bundle extras);
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for the Android host (Mono.Android): RegisterAttribute, the Java name (and signature) bound to a managed member.
+using System;
+
+namespace Android.Runtime
+{
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Constructor | AttributeTargets.Field | AttributeTargets.Interface
+            | AttributeTargets.Method | AttributeTargets.Property, AllowMultiple = false)]
+    public sealed partial class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public RegisterAttribute(string name, string signature, string connector)
+            : this(name)
+        {
+            Signature = signature;
+            Connector = connector;
+        }
+
+        public string Name { get; }
+
+        public string Signature { get; set; }
+
+        public string Connector { get; set; }
+
+        public bool DoNotGenerateAcw { get; set; }
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for the Android host (Mono.Android): Android.Widget.Switch, a CompoundButton.
+using System;
+using Android.Content;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Widget
+{
+    public partial class Switch : CompoundButton
+    {
+        public Switch(Context context) : base(context)
+        {
+        }
+
+        public Switch(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public Switch(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+        }
+
+        public Switch(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes)
+        {
+        }
+
+        protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public virtual string TextOn { get; set; }
+
+        public virtual string TextOff { get; set; }
+    }
+}

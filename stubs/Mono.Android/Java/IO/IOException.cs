@@ -1,0 +1,24 @@
+// Stand-in for the Android host (Mono.Android): Java.IO.IOException.
+using System;
+using Android.Runtime;
+
+namespace Java.IO
+{
+    [Register("java/io/IOException", DoNotGenerateAcw = true)]
+    public partial class IOException : Java.Lang.Exception
+    {
+        public IOException()
+        {
+        }
+
+        public IOException(string message)
+            : base(message)
+        {
+        }
+
+        public IOException(IntPtr handle, JniHandleOwnership transfer)
+            : base(handle, transfer)
+        {
+        }
+    }
+}
