@@ -74,7 +74,12 @@ namespace AndroidHost
                 Android.App.Application.DataDirectory = dataDirectory;
             }
 
-            Xamarin.Essentials.FileSystem.AppDataDirectory = System.IO.Path.Combine(Android.App.Application.DataDirectory, "files");
+            // On the device the app's personal folder (Environment.SpecialFolder.Personal) is its files folder;
+            // .NET on Linux takes that folder from XDG_DOCUMENTS_DIR.
+            var files = System.IO.Path.Combine(Android.App.Application.DataDirectory, "files");
+            System.IO.Directory.CreateDirectory(files);
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
+            Xamarin.Essentials.FileSystem.AppDataDirectory = files;
             lock (Android.Widget.Toast.Shown)
             {
                 Android.Widget.Toast.Shown.Clear();
@@ -317,6 +322,10 @@ namespace AndroidHost
             if (top != null && _stack.Contains(top) && top.State == Activity.LifecycleState.Paused)
             {
                 top.PerformStop();
+                if (top.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
+                {
+                    top.Finish();
+                }
             }
         }
 

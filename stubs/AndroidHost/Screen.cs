@@ -252,7 +252,8 @@ namespace AndroidHost
                     return "(no activity: the app is closed)\n";
                 }
 
-                b.Append("== ").Append(top.GetType().Name).Append(string.IsNullOrEmpty(top.Title) ? string.Empty : ": " + top.Title).Append(" ==\n");
+                var title = string.IsNullOrEmpty(top.Title) ? AppResources.Text(System.Reflection.CustomAttributeExtensions.GetCustomAttribute<ActivityAttribute>(top.GetType())?.Label) : top.Title;
+                b.Append("== ").Append(top.GetType().Name).Append(string.IsNullOrEmpty(title) ? string.Empty : ": " + title).Append(" ==\n");
                 AppendMenu(b, "menu", _device.OptionsMenu(top));
                 Append(b, top.Window.DecorView, 0);
                 var dialog = Dialog.TopDialog;

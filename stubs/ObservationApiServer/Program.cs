@@ -1,7 +1,8 @@
 // Stand-in for the Observation API server (shared/gaps/server-api.md lists what the client
 // calls): ASP.NET Core minimal API over ServerState. Start it with
 //   dotnet run --project stubs/ObservationApiServer -- --urls http://127.0.0.1:5080 [--seed file.json]
-// or in-process with Program.Start(url, seedPath). Only API v4 is served.
+// or in-process with Program.Start(url, seedPath). Only API v4 is served, with Basic auth or a Bearer
+// token from the OIDC stand-in under /identity (IdentityServer.cs).
 using System;
 using System.IO;
 using System.Linq;
@@ -49,6 +50,7 @@ namespace ObservationApiServer
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.Logging.AddFilter("ObservationApiServer", LogLevel.Information);
             builder.Services.AddSingleton(state);
+            builder.Services.AddSingleton(new IdentityServer(state));
             var app = builder.Build();
             Map(app, state);
             app.StartAsync().GetAwaiter().GetResult();
@@ -60,12 +62,13 @@ namespace ObservationApiServer
         private static void Map(WebApplication app, ServerState state)
         {
             var log = app.Services.GetRequiredService<ILoggerFactory>().CreateLogger("ObservationApiServer");
+            var identity = app.Services.GetRequiredService<IdentityServer>();
 
-            // every call: the API key; data calls (v4/...): Basic auth of a known, unblocked user
+            // every call but /identity/...: the API key; data calls (v4/...): Basic auth or a Bearer token of a known, unblocked user
             app.Use(async (ctx, next) =>
             {
                 var path = ctx.Request.Path.Value ?? "";
-                var status = Authorize(state, ctx);
+                var status = Authorize(state, identity, ctx);
                 if (status != 0)
                 {
                     ctx.Response.StatusCode = status;
@@ -78,6 +81,7 @@ namespace ObservationApiServer
                     ctx.Response.StatusCode, ctx.Request.Headers["X-Session-Id"].ToString(), ctx.Request.Headers["X-Part-Index"].ToString(), ctx.Request.Headers["X-Total-Part-Count"].ToString());
             });
 
+            identity.Map(app);
             app.MapGet("/isalive", () => Results.Ok());
             app.MapGet("/serviceinformation", () => Json(state, () => state.ServiceInformation));
 
@@ -131,8 +135,12 @@ namespace ObservationApiServer
         private static ServerUser U(HttpContext c) => (ServerUser)c.Items[UserKey];
 
         /// <summary>0 when the request may go on, else 401 or 403.</summary>
-        private static int Authorize(ServerState state, HttpContext ctx)
+        private static int Authorize(ServerState state, IdentityServer identity, HttpContext ctx)
         {
+            if ((ctx.Request.Path.Value ?? "").StartsWith(IdentityServer.PathPrefix + "/", StringComparison.OrdinalIgnoreCase))
+            {
+                return 0; // the identity server knows no API key
+            }
             if (state.ApiKey != null && ctx.Request.Headers["X-Api-Key"].ToString() != state.ApiKey)
             {
                 return StatusCodes.Status401Unauthorized;
@@ -142,6 +150,14 @@ namespace ObservationApiServer
                 return 0;
             }
             var auth = ctx.Request.Headers["Authorization"].ToString();
+            if (auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+            {
+                var bearer = identity.UserOfAccessToken(auth.Substring(7).Trim());
+                if (bearer == null) return StatusCodes.Status401Unauthorized;
+                if (bearer.Blocked) return StatusCodes.Status403Forbidden;
+                ctx.Items[UserKey] = bearer;
+                return 0;
+            }
             if (!auth.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
             {
                 return StatusCodes.Status401Unauthorized;

@@ -48,6 +48,8 @@ namespace ObservationApiServer
         public List<Photo> Photos { get; set; } = new List<Photo>();
         /// <summary>Photo bytes (base64) by photo id.</summary>
         public Dictionary<string, string> PhotoFiles { get; set; } = new Dictionary<string, string>();
+        /// <summary>The client registered with the identity server stand-in (IdentityServer.cs).</summary>
+        public OidcClientSeed Oidc { get; set; }
 
         [JsonIgnore]
         public readonly object Lock = new object();

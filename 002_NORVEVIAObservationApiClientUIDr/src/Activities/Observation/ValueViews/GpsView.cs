@@ -14,6 +14,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
 	using Core.Models;
 	using Helpers;
 	using Xamarin.Essentials;
+	using Resource = NORVEVIA.ObservationApi.Client.UI.Droid.Resource;
 
 	/// <summary>
 	/// Shows the recorded position as a map marker plus an address or coordinate text, and collects
