@@ -180,457 +180,562 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			public const int btnAddSheet = 2131427331;
 			
 			// aapt resource value: 0x7F0B0004
-			public const int btnClear = 2131427332;
+			public const int btnCameraXShutter = 2131427332;
 			
 			// aapt resource value: 0x7F0B0005
-			public const int btnEditLocation = 2131427333;
+			public const int btnClear = 2131427333;
 			
 			// aapt resource value: 0x7F0B0006
-			public const int btnFilter = 2131427334;
+			public const int btnEditLocation = 2131427334;
 			
 			// aapt resource value: 0x7F0B0007
-			public const int btnFind = 2131427335;
+			public const int btnFilter = 2131427335;
 			
 			// aapt resource value: 0x7F0B0008
-			public const int btnFooterSettings = 2131427336;
+			public const int btnFind = 2131427336;
 			
 			// aapt resource value: 0x7F0B0009
-			public const int btnGpsClear = 2131427337;
+			public const int btnFooterSettings = 2131427337;
 			
 			// aapt resource value: 0x7F0B000A
-			public const int btnGpsUpdate = 2131427338;
+			public const int btnGpsClear = 2131427338;
 			
 			// aapt resource value: 0x7F0B000B
-			public const int btnNext = 2131427339;
+			public const int btnGpsUpdate = 2131427339;
 			
 			// aapt resource value: 0x7F0B000C
-			public const int btnNextItem = 2131427340;
+			public const int btnNext = 2131427340;
 			
 			// aapt resource value: 0x7F0B000D
-			public const int btnPrevious = 2131427341;
+			public const int btnNextItem = 2131427341;
 			
 			// aapt resource value: 0x7F0B000E
-			public const int btnPreviousItem = 2131427342;
+			public const int btnPrevious = 2131427342;
 			
 			// aapt resource value: 0x7F0B000F
-			public const int btnRefine = 2131427343;
+			public const int btnPreviousItem = 2131427343;
 			
 			// aapt resource value: 0x7F0B0010
-			public const int btnSearchClear = 2131427344;
+			public const int btnRefine = 2131427344;
 			
 			// aapt resource value: 0x7F0B0011
-			public const int btnSelectProperties = 2131427345;
+			public const int btnSearchClear = 2131427345;
 			
 			// aapt resource value: 0x7F0B0012
-			public const int btnTakePicture = 2131427346;
+			public const int btnSelectProperties = 2131427346;
 			
 			// aapt resource value: 0x7F0B0013
-			public const int content = 2131427347;
+			public const int btnTakePicture = 2131427347;
 			
 			// aapt resource value: 0x7F0B0014
-			public const int content_frame = 2131427348;
+			public const int content = 2131427348;
 			
 			// aapt resource value: 0x7F0B0015
-			public const int coordinatorParent = 2131427349;
+			public const int content_frame = 2131427349;
 			
 			// aapt resource value: 0x7F0B0016
-			public const int dateText = 2131427350;
+			public const int coordinatorParent = 2131427350;
 			
 			// aapt resource value: 0x7F0B0017
-			public const int datetimeClear = 2131427351;
+			public const int dateText = 2131427351;
 			
 			// aapt resource value: 0x7F0B0018
-			public const int datetimeValue = 2131427352;
+			public const int datetimeClear = 2131427352;
 			
 			// aapt resource value: 0x7F0B0019
-			public const int DescriptionText = 2131427353;
+			public const int datetimeValue = 2131427353;
 			
 			// aapt resource value: 0x7F0B001A
-			public const int displayName = 2131427354;
+			public const int DescriptionText = 2131427354;
 			
 			// aapt resource value: 0x7F0B001B
-			public const int DisplayNameText = 2131427355;
+			public const int displayName = 2131427355;
 			
 			// aapt resource value: 0x7F0B001C
-			public const int drawer_layout = 2131427356;
+			public const int DisplayNameText = 2131427356;
 			
 			// aapt resource value: 0x7F0B001D
-			public const int etxtLocationName = 2131427357;
+			public const int drawer_layout = 2131427357;
 			
 			// aapt resource value: 0x7F0B001E
-			public const int etxtLocationOwnerName = 2131427358;
+			public const int etxtItemBarcode = 2131427358;
 			
 			// aapt resource value: 0x7F0B001F
-			public const int etxtSearch = 2131427359;
+			public const int etxtItemDescription = 2131427359;
 			
 			// aapt resource value: 0x7F0B0020
-			public const int etxtSearchBox = 2131427360;
+			public const int etxtItemDisplayName = 2131427360;
 			
 			// aapt resource value: 0x7F0B0021
-			public const int etxtSheeDate = 2131427361;
+			public const int etxtLocationName = 2131427361;
 			
 			// aapt resource value: 0x7F0B0022
-			public const int etxtSheetName = 2131427362;
+			public const int etxtLocationOwnerName = 2131427362;
 			
 			// aapt resource value: 0x7F0B0023
-			public const int expanderImageView = 2131427363;
+			public const int etxtSearch = 2131427363;
 			
 			// aapt resource value: 0x7F0B0024
-			public const int flFragment = 2131427364;
+			public const int etxtSearchBox = 2131427364;
 			
 			// aapt resource value: 0x7F0B0025
-			public const int flPropertyFragment = 2131427365;
+			public const int etxtSheeDate = 2131427365;
 			
 			// aapt resource value: 0x7F0B0026
-			public const int flValueContainerView = 2131427366;
+			public const int etxtSheetName = 2131427366;
 			
 			// aapt resource value: 0x7F0B0027
-			public const int frameLayout = 2131427367;
+			public const int etxtSubitemBarcode = 2131427367;
 			
 			// aapt resource value: 0x7F0B0028
-			public const int gridViewPager = 2131427368;
+			public const int etxtSubitemDescription = 2131427368;
 			
 			// aapt resource value: 0x7F0B0029
-			public const int imgThumbnail = 2131427369;
+			public const int etxtSubitemDisplayName = 2131427369;
 			
 			// aapt resource value: 0x7F0B002A
-			public const int itemList = 2131427370;
+			public const int expanderImageView = 2131427370;
 			
 			// aapt resource value: 0x7F0B002B
-			public const int itemViewPager = 2131427371;
+			public const int flFragment = 2131427371;
 			
 			// aapt resource value: 0x7F0B002C
-			public const int lastItemPropertyLine = 2131427372;
+			public const int flPropertyFragment = 2131427372;
 			
 			// aapt resource value: 0x7F0B002D
-			public const int left_drawer = 2131427373;
+			public const int flValueContainerView = 2131427373;
 			
 			// aapt resource value: 0x7F0B002E
-			public const int leftViewPager = 2131427374;
+			public const int frameLayout = 2131427374;
 			
 			// aapt resource value: 0x7F0B002F
-			public const int llAddSheet = 2131427375;
+			public const int gridViewPager = 2131427375;
 			
 			// aapt resource value: 0x7F0B0030
-			public const int llContent = 2131427376;
+			public const int imgFullscreenPhoto = 2131427376;
 			
 			// aapt resource value: 0x7F0B0031
-			public const int llDividerFixedItems = 2131427377;
+			public const int imgThumbnail = 2131427377;
 			
 			// aapt resource value: 0x7F0B0032
-			public const int llDividerOwnerProperties = 2131427378;
+			public const int itemList = 2131427378;
 			
 			// aapt resource value: 0x7F0B0033
-			public const int llDividerPinnedRows = 2131427379;
+			public const int itemViewPager = 2131427379;
 			
 			// aapt resource value: 0x7F0B0034
-			public const int llDotCenter = 2131427380;
+			public const int lastItemPropertyLine = 2131427380;
 			
 			// aapt resource value: 0x7F0B0035
-			public const int llHeadersContent = 2131427381;
+			public const int left_drawer = 2131427381;
 			
 			// aapt resource value: 0x7F0B0036
-			public const int llItemInfoFooter = 2131427382;
+			public const int leftViewPager = 2131427382;
 			
 			// aapt resource value: 0x7F0B0037
-			public const int llItemValuesContent = 2131427383;
+			public const int llAddSheet = 2131427383;
 			
 			// aapt resource value: 0x7F0B0038
-			public const int llLineOwner = 2131427384;
+			public const int llContent = 2131427384;
 			
 			// aapt resource value: 0x7F0B0039
-			public const int llLocationOwner = 2131427385;
+			public const int llDividerFixedItems = 2131427385;
 			
 			// aapt resource value: 0x7F0B003A
-			public const int llMain = 2131427386;
+			public const int llDividerOwnerProperties = 2131427386;
 			
 			// aapt resource value: 0x7F0B003B
-			public const int llPropertyFragmentTitle = 2131427387;
+			public const int llDividerPinnedRows = 2131427387;
 			
 			// aapt resource value: 0x7F0B003C
-			public const int llPropertyListView = 2131427388;
+			public const int llDotCenter = 2131427388;
 			
 			// aapt resource value: 0x7F0B003D
-			public const int llRefineButtons = 2131427389;
+			public const int llHeadersContent = 2131427389;
 			
 			// aapt resource value: 0x7F0B003E
-			public const int llSearch = 2131427390;
+			public const int llItemInfoFooter = 2131427390;
 			
 			// aapt resource value: 0x7F0B003F
-			public const int llSearchBar = 2131427391;
+			public const int llItemValuesContent = 2131427391;
 			
 			// aapt resource value: 0x7F0B0040
-			public const int llSearchHolder = 2131427392;
+			public const int llLineOwner = 2131427392;
 			
 			// aapt resource value: 0x7F0B0041
-			public const int llSeperatorFooter = 2131427393;
+			public const int llLocationOwner = 2131427393;
 			
 			// aapt resource value: 0x7F0B0042
-			public const int llSheetName = 2131427394;
+			public const int llMain = 2131427394;
 			
 			// aapt resource value: 0x7F0B0043
-			public const int llSheetsHolder = 2131427395;
+			public const int llPropertyFragmentTitle = 2131427395;
 			
 			// aapt resource value: 0x7F0B0044
-			public const int lvTrials = 2131427396;
+			public const int llPropertyListView = 2131427396;
 			
 			// aapt resource value: 0x7F0B0045
-			public const int map = 2131427397;
+			public const int llRefineButtons = 2131427397;
 			
 			// aapt resource value: 0x7F0B0046
-			public const int menu_add_subitem = 2131427398;
+			public const int llRefineOptions = 2131427398;
 			
 			// aapt resource value: 0x7F0B0047
-			public const int menu_clear_focus_target = 2131427399;
+			public const int llSearch = 2131427399;
 			
 			// aapt resource value: 0x7F0B0048
-			public const int menu_context_information = 2131427400;
+			public const int llSearchBar = 2131427400;
 			
 			// aapt resource value: 0x7F0B0049
-			public const int menu_delete_subitem = 2131427401;
+			public const int llSearchHolder = 2131427401;
 			
 			// aapt resource value: 0x7F0B004A
-			public const int menu_edit_subitem = 2131427402;
+			public const int llSeperatorFooter = 2131427402;
 			
 			// aapt resource value: 0x7F0B004B
-			public const int menu_info = 2131427403;
+			public const int llSheetName = 2131427403;
 			
 			// aapt resource value: 0x7F0B004C
-			public const int menu_item_add = 2131427404;
+			public const int llSheetsHolder = 2131427404;
 			
 			// aapt resource value: 0x7F0B004D
-			public const int menu_item_delete = 2131427405;
+			public const int llSubitemProperties = 2131427405;
 			
 			// aapt resource value: 0x7F0B004E
-			public const int menu_item_edit = 2131427406;
+			public const int llSubitemSortOrder = 2131427406;
 			
 			// aapt resource value: 0x7F0B004F
-			public const int menu_scanner_connect = 2131427407;
+			public const int lvTrials = 2131427407;
 			
 			// aapt resource value: 0x7F0B0050
-			public const int menu_scanner_reconnect = 2131427408;
+			public const int map = 2131427408;
 			
 			// aapt resource value: 0x7F0B0051
-			public const int menu_search_scan = 2131427409;
+			public const int menu_add_subitem = 2131427409;
 			
 			// aapt resource value: 0x7F0B0052
-			public const int menuContextInformation = 2131427410;
+			public const int menu_clear_focus_target = 2131427410;
 			
 			// aapt resource value: 0x7F0B0053
-			public const int menuDeviceSelectorConnect = 2131427411;
+			public const int menu_context_information = 2131427411;
 			
 			// aapt resource value: 0x7F0B0054
-			public const int menuDeviceSelectorReconnect = 2131427412;
+			public const int menu_delete_subitem = 2131427412;
 			
 			// aapt resource value: 0x7F0B0055
-			public const int menuEditSheet = 2131427413;
+			public const int menu_edit_subitem = 2131427413;
 			
 			// aapt resource value: 0x7F0B0056
-			public const int menuItemsAdd = 2131427414;
+			public const int menu_info = 2131427414;
 			
 			// aapt resource value: 0x7F0B0057
-			public const int menuItemsDelete = 2131427415;
+			public const int menu_item_add = 2131427415;
 			
 			// aapt resource value: 0x7F0B0058
-			public const int menuItemsEdit = 2131427416;
+			public const int menu_item_delete = 2131427416;
 			
 			// aapt resource value: 0x7F0B0059
-			public const int menuProceedToOverview = 2131427417;
+			public const int menu_item_edit = 2131427417;
 			
 			// aapt resource value: 0x7F0B005A
-			public const int menuSheetProperties = 2131427418;
+			public const int menu_scanner_connect = 2131427418;
 			
 			// aapt resource value: 0x7F0B005B
-			public const int menuSubitemsAdd = 2131427419;
+			public const int menu_scanner_reconnect = 2131427419;
 			
 			// aapt resource value: 0x7F0B005C
-			public const int menuSubitemsDelete = 2131427420;
+			public const int menu_search_scan = 2131427420;
 			
 			// aapt resource value: 0x7F0B005D
-			public const int menuSubitemsEdit = 2131427421;
+			public const int menuContextInformation = 2131427421;
 			
 			// aapt resource value: 0x7F0B005E
-			public const int navigationView = 2131427422;
+			public const int menuDeviceSelectorConnect = 2131427422;
 			
 			// aapt resource value: 0x7F0B005F
-			public const int observationItemsListItemBarcode = 2131427423;
+			public const int menuDeviceSelectorReconnect = 2131427423;
 			
 			// aapt resource value: 0x7F0B0060
-			public const int observationItemsListItemDescription = 2131427424;
+			public const int menuEditSheet = 2131427424;
 			
 			// aapt resource value: 0x7F0B0061
-			public const int observationItemsListItemDisplayValue = 2131427425;
+			public const int menuItemsAdd = 2131427425;
 			
 			// aapt resource value: 0x7F0B0062
-			public const int pagingTextView = 2131427426;
+			public const int menuItemsDelete = 2131427426;
 			
 			// aapt resource value: 0x7F0B0063
-			public const int pbLoading = 2131427427;
+			public const int menuItemsEdit = 2131427427;
 			
 			// aapt resource value: 0x7F0B0064
-			public const int photoIndicatorView = 2131427428;
+			public const int menuProceedToOverview = 2131427428;
 			
 			// aapt resource value: 0x7F0B0065
-			public const int photoIndicatorViewProperty = 2131427429;
+			public const int menuSheetProperties = 2131427429;
 			
 			// aapt resource value: 0x7F0B0066
-			public const int photoLayout = 2131427430;
+			public const int menuSubitemsAdd = 2131427430;
 			
 			// aapt resource value: 0x7F0B0067
-			public const int propertyDecimal = 2131427431;
+			public const int menuSubitemsDelete = 2131427431;
 			
 			// aapt resource value: 0x7F0B0068
-			public const int propertyInteger = 2131427432;
+			public const int menuSubitemsEdit = 2131427432;
 			
 			// aapt resource value: 0x7F0B0069
-			public const int propertyLabel = 2131427433;
+			public const int navigationView = 2131427433;
 			
 			// aapt resource value: 0x7F0B006A
-			public const int propertyNameText = 2131427434;
+			public const int observationItemsListItemBarcode = 2131427434;
 			
 			// aapt resource value: 0x7F0B006B
-			public const int propertyNotificationText = 2131427435;
+			public const int observationItemsListItemDescription = 2131427435;
 			
 			// aapt resource value: 0x7F0B006C
-			public const int propertyString = 2131427436;
+			public const int observationItemsListItemDisplayValue = 2131427436;
 			
 			// aapt resource value: 0x7F0B006D
-			public const int propertyValue = 2131427437;
+			public const int pagingTextView = 2131427437;
 			
 			// aapt resource value: 0x7F0B006E
-			public const int propertyValueText = 2131427438;
+			public const int pbLoading = 2131427438;
 			
 			// aapt resource value: 0x7F0B006F
-			public const int recyclerView = 2131427439;
+			public const int photoIndicatorView = 2131427439;
 			
 			// aapt resource value: 0x7F0B0070
-			public const int recyclerViewPinnedRows = 2131427440;
+			public const int photoIndicatorViewProperty = 2131427440;
 			
 			// aapt resource value: 0x7F0B0071
-			public const int rlAddPhotoButtons = 2131427441;
+			public const int photoLayout = 2131427441;
 			
 			// aapt resource value: 0x7F0B0072
-			public const int rlLocationFooter = 2131427442;
+			public const int propertyDecimal = 2131427442;
 			
 			// aapt resource value: 0x7F0B0073
-			public const int rvFixedItems = 2131427443;
+			public const int propertyInteger = 2131427443;
 			
 			// aapt resource value: 0x7F0B0074
-			public const int rvFooterItems = 2131427444;
+			public const int propertyLabel = 2131427444;
 			
 			// aapt resource value: 0x7F0B0075
-			public const int rvGridItems = 2131427445;
+			public const int propertyNameText = 2131427445;
 			
 			// aapt resource value: 0x7F0B0076
-			public const int rvItems = 2131427446;
+			public const int propertyNotificationText = 2131427446;
 			
 			// aapt resource value: 0x7F0B0077
-			public const int rvLocationOwners = 2131427447;
+			public const int propertyString = 2131427447;
 			
 			// aapt resource value: 0x7F0B0078
-			public const int rvProperties = 2131427448;
+			public const int propertyValue = 2131427448;
 			
 			// aapt resource value: 0x7F0B0079
-			public const int rvSheets = 2131427449;
+			public const int propertyValueText = 2131427449;
 			
 			// aapt resource value: 0x7F0B007A
-			public const int rvSummary = 2131427450;
+			public const int recyclerView = 2131427450;
 			
 			// aapt resource value: 0x7F0B007B
-			public const int rvThumbnails = 2131427451;
+			public const int recyclerViewPinnedRows = 2131427451;
 			
 			// aapt resource value: 0x7F0B007C
-			public const int subItemViewPager = 2131427452;
+			public const int rlAddPhotoButtons = 2131427452;
 			
 			// aapt resource value: 0x7F0B007D
-			public const int switchShowHide = 2131427453;
+			public const int rlLocationFooter = 2131427453;
 			
 			// aapt resource value: 0x7F0B007E
-			public const int switchShowHideFooter = 2131427454;
+			public const int rvBluetoothDevices = 2131427454;
 			
 			// aapt resource value: 0x7F0B007F
-			public const int sync = 2131427455;
+			public const int rvFixedItems = 2131427455;
 			
 			// aapt resource value: 0x7F0B0080
-			public const int sync_remove = 2131427456;
+			public const int rvFooterItems = 2131427456;
 			
 			// aapt resource value: 0x7F0B0081
-			public const int titleBackgroundView = 2131427457;
+			public const int rvGridItems = 2131427457;
 			
 			// aapt resource value: 0x7F0B0082
-			public const int titleView = 2131427458;
+			public const int rvItemExtraInfo = 2131427458;
 			
 			// aapt resource value: 0x7F0B0083
-			public const int tlItemProperties = 2131427459;
+			public const int rvItemProperties = 2131427459;
 			
 			// aapt resource value: 0x7F0B0084
-			public const int toolbar = 2131427460;
+			public const int rvItems = 2131427460;
 			
 			// aapt resource value: 0x7F0B0085
-			public const int tvGpsLabel = 2131427461;
+			public const int rvLocationOwners = 2131427461;
 			
 			// aapt resource value: 0x7F0B0086
-			public const int tvNumberOfItems = 2131427462;
+			public const int rvProperties = 2131427462;
 			
 			// aapt resource value: 0x7F0B0087
-			public const int tvRefinementOptions = 2131427463;
+			public const int rvSheets = 2131427463;
 			
 			// aapt resource value: 0x7F0B0088
-			public const int txtDeviceAddress = 2131427464;
+			public const int rvSubitemProperties = 2131427464;
 			
 			// aapt resource value: 0x7F0B0089
-			public const int txtDeviceName = 2131427465;
+			public const int rvSummary = 2131427465;
 			
 			// aapt resource value: 0x7F0B008A
-			public const int txtEmptySheets = 2131427466;
+			public const int rvThumbnails = 2131427466;
 			
 			// aapt resource value: 0x7F0B008B
-			public const int txtInfo = 2131427467;
+			public const int spFilterOperator = 2131427467;
 			
 			// aapt resource value: 0x7F0B008C
-			public const int txtItemDescription = 2131427468;
+			public const int spFilterProperty = 2131427468;
 			
 			// aapt resource value: 0x7F0B008D
-			public const int txtItemTitle = 2131427469;
+			public const int spItemRefinement = 2131427469;
 			
 			// aapt resource value: 0x7F0B008E
-			public const int txtKey = 2131427470;
+			public const int spSortOrder = 2131427470;
 			
 			// aapt resource value: 0x7F0B008F
-			public const int txtLabel = 2131427471;
+			public const int spSortProperty = 2131427471;
 			
 			// aapt resource value: 0x7F0B0090
-			public const int txtLocationName = 2131427472;
+			public const int spSubitemSortOrder = 2131427472;
 			
 			// aapt resource value: 0x7F0B0091
-			public const int txtLocationOwner = 2131427473;
+			public const int subItemViewPager = 2131427473;
 			
 			// aapt resource value: 0x7F0B0092
-			public const int txtLocationOwnerName = 2131427474;
+			public const int switchShowHide = 2131427474;
 			
 			// aapt resource value: 0x7F0B0093
-			public const int txtNoPhotos = 2131427475;
+			public const int switchShowHideFooter = 2131427475;
 			
 			// aapt resource value: 0x7F0B0094
-			public const int txtNoTrials = 2131427476;
+			public const int sync = 2131427476;
 			
 			// aapt resource value: 0x7F0B0095
-			public const int txtPropertyLabel = 2131427477;
+			public const int sync_remove = 2131427477;
 			
 			// aapt resource value: 0x7F0B0096
-			public const int txtReadOnlyText = 2131427478;
+			public const int titleBackgroundView = 2131427478;
 			
 			// aapt resource value: 0x7F0B0097
-			public const int txtSelectablePropertyName = 2131427479;
+			public const int titleView = 2131427479;
 			
 			// aapt resource value: 0x7F0B0098
-			public const int txtSheet = 2131427480;
+			public const int tlItemProperties = 2131427480;
 			
 			// aapt resource value: 0x7F0B0099
-			public const int txtTitle = 2131427481;
+			public const int toolbar = 2131427481;
 			
 			// aapt resource value: 0x7F0B009A
-			public const int txtValue = 2131427482;
+			public const int tvGpsLabel = 2131427482;
+			
+			// aapt resource value: 0x7F0B009B
+			public const int tvNumberOfItems = 2131427483;
+			
+			// aapt resource value: 0x7F0B009C
+			public const int tvRefinementOptions = 2131427484;
+			
+			// aapt resource value: 0x7F0B009D
+			public const int txtDeviceAddress = 2131427485;
+			
+			// aapt resource value: 0x7F0B009E
+			public const int txtDeviceName = 2131427486;
+			
+			// aapt resource value: 0x7F0B009F
+			public const int txtEmptySheets = 2131427487;
+			
+			// aapt resource value: 0x7F0B00A0
+			public const int txtFilterPropertyLabel = 2131427488;
+			
+			// aapt resource value: 0x7F0B00A1
+			public const int txtInfo = 2131427489;
+			
+			// aapt resource value: 0x7F0B00A2
+			public const int txtItemBarcode = 2131427490;
+			
+			// aapt resource value: 0x7F0B00A3
+			public const int txtItemDescription = 2131427491;
+			
+			// aapt resource value: 0x7F0B00A4
+			public const int txtItemDisplayName = 2131427492;
+			
+			// aapt resource value: 0x7F0B00A5
+			public const int txtItemPropertiesTitle = 2131427493;
+			
+			// aapt resource value: 0x7F0B00A6
+			public const int txtItemRefinementLabel = 2131427494;
+			
+			// aapt resource value: 0x7F0B00A7
+			public const int txtItemTitle = 2131427495;
+			
+			// aapt resource value: 0x7F0B00A8
+			public const int txtKey = 2131427496;
+			
+			// aapt resource value: 0x7F0B00A9
+			public const int txtLabel = 2131427497;
+			
+			// aapt resource value: 0x7F0B00AA
+			public const int txtLocationName = 2131427498;
+			
+			// aapt resource value: 0x7F0B00AB
+			public const int txtLocationOwner = 2131427499;
+			
+			// aapt resource value: 0x7F0B00AC
+			public const int txtLocationOwnerName = 2131427500;
+			
+			// aapt resource value: 0x7F0B00AD
+			public const int txtNoItemInfo = 2131427501;
+			
+			// aapt resource value: 0x7F0B00AE
+			public const int txtNoPhotos = 2131427502;
+			
+			// aapt resource value: 0x7F0B00AF
+			public const int txtNoTrials = 2131427503;
+			
+			// aapt resource value: 0x7F0B00B0
+			public const int txtPropertyLabel = 2131427504;
+			
+			// aapt resource value: 0x7F0B00B1
+			public const int txtReadOnlyText = 2131427505;
+			
+			// aapt resource value: 0x7F0B00B2
+			public const int txtSelectablePropertyName = 2131427506;
+			
+			// aapt resource value: 0x7F0B00B3
+			public const int txtSheet = 2131427507;
+			
+			// aapt resource value: 0x7F0B00B4
+			public const int txtSortOrderLabel = 2131427508;
+			
+			// aapt resource value: 0x7F0B00B5
+			public const int txtSortPropertyLabel = 2131427509;
+			
+			// aapt resource value: 0x7F0B00B6
+			public const int txtSubitemBarcode = 2131427510;
+			
+			// aapt resource value: 0x7F0B00B7
+			public const int txtSubitemDescription = 2131427511;
+			
+			// aapt resource value: 0x7F0B00B8
+			public const int txtSubitemDisplayName = 2131427512;
+			
+			// aapt resource value: 0x7F0B00B9
+			public const int txtSubitemPrefix = 2131427513;
+			
+			// aapt resource value: 0x7F0B00BA
+			public const int txtSubitemPropertiesTitle = 2131427514;
+			
+			// aapt resource value: 0x7F0B00BB
+			public const int txtSubitemSortOrderLabel = 2131427515;
+			
+			// aapt resource value: 0x7F0B00BC
+			public const int txtTitle = 2131427516;
+			
+			// aapt resource value: 0x7F0B00BD
+			public const int txtValue = 2131427517;
 			
 			private Id()
 			{
@@ -641,148 +746,175 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 		{
 			
 			// aapt resource value: 0x7F0E0000
-			public const int AddLocationActivityView = 2131623936;
+			public const int AddItemActivityView = 2131623936;
 			
 			// aapt resource value: 0x7F0E0001
-			public const int AddLocationOwnerActivityView = 2131623937;
+			public const int AddLocationActivityView = 2131623937;
 			
 			// aapt resource value: 0x7F0E0002
-			public const int AddSheetWizardActivityView = 2131623938;
+			public const int AddLocationOwnerActivityView = 2131623938;
 			
 			// aapt resource value: 0x7F0E0003
-			public const int AppPinDotView = 2131623939;
+			public const int AddSheetWizardActivityView = 2131623939;
 			
 			// aapt resource value: 0x7F0E0004
-			public const int BaseGridActivityView = 2131623940;
+			public const int AddSubitemActivityView = 2131623940;
 			
 			// aapt resource value: 0x7F0E0005
-			public const int BluetoothDeviceListItemView = 2131623941;
+			public const int AppPinDotView = 2131623941;
 			
 			// aapt resource value: 0x7F0E0006
-			public const int ContextInformationItemValueView = 2131623942;
+			public const int BaseGridActivityView = 2131623942;
 			
 			// aapt resource value: 0x7F0E0007
-			public const int ContextItemView = 2131623943;
+			public const int BluetoothDeviceListItemView = 2131623943;
 			
 			// aapt resource value: 0x7F0E0008
-			public const int DefaultPropertyValueRecyclerViewItem = 2131623944;
+			public const int BluetoothDeviceSelectorDialogView = 2131623944;
 			
 			// aapt resource value: 0x7F0E0009
-			public const int EditLocationFragmentView = 2131623945;
+			public const int CameraXActivityView = 2131623945;
 			
 			// aapt resource value: 0x7F0E000A
-			public const int EditMutableValueContainerFragmentView = 2131623946;
+			public const int ContextInformationItemValueView = 2131623946;
 			
 			// aapt resource value: 0x7F0E000B
-			public const int EmbedFragmentActivityView = 2131623947;
+			public const int ContextItemView = 2131623947;
 			
 			// aapt resource value: 0x7F0E000C
-			public const int GroupedSheetsCardView = 2131623948;
+			public const int DefaultPropertyValueRecyclerViewItem = 2131623948;
 			
 			// aapt resource value: 0x7F0E000D
-			public const int ItemInfoFooterSettingsActivity = 2131623949;
+			public const int EditLocationFragmentView = 2131623949;
 			
 			// aapt resource value: 0x7F0E000E
-			public const int ItemInfoListItemView = 2131623950;
+			public const int EditMutableValueContainerFragmentView = 2131623950;
 			
 			// aapt resource value: 0x7F0E000F
-			public const int ItemSelectionDialogView = 2131623951;
+			public const int EmbedFragmentActivityView = 2131623951;
 			
 			// aapt resource value: 0x7F0E0010
-			public const int LocationOwnersFragmentView = 2131623952;
+			public const int FullscreenPhotoActivityView = 2131623952;
 			
 			// aapt resource value: 0x7F0E0011
-			public const int MutableValueContainersListFragmentView = 2131623953;
+			public const int GroupedSheetsCardView = 2131623953;
 			
 			// aapt resource value: 0x7F0E0012
-			public const int OberservationPropertiesListItemView = 2131623954;
+			public const int ItemInfoActivityView = 2131623954;
 			
 			// aapt resource value: 0x7F0E0013
-			public const int ObservationDetailsView = 2131623955;
+			public const int ItemInfoFooterSettingsActivity = 2131623955;
 			
 			// aapt resource value: 0x7F0E0014
-			public const int ObservationItemNavigationView = 2131623956;
+			public const int ItemInfoListItemView = 2131623956;
 			
 			// aapt resource value: 0x7F0E0015
-			public const int ObservationItemsView = 2131623957;
+			public const int ItemSelectionDialogView = 2131623957;
 			
 			// aapt resource value: 0x7F0E0016
-			public const int ObservationOverviewItemsValueView = 2131623958;
+			public const int LocationOwnersFragmentView = 2131623958;
 			
 			// aapt resource value: 0x7F0E0017
-			public const int ObservationOverviewItemView = 2131623959;
+			public const int MutableValueContainersListFragmentView = 2131623959;
 			
 			// aapt resource value: 0x7F0E0018
-			public const int ObservationOverviewValuesView = 2131623960;
+			public const int OberservationPropertiesListItemView = 2131623960;
 			
 			// aapt resource value: 0x7F0E0019
-			public const int ObservationPropertiesView = 2131623961;
+			public const int ObservationDetailsView = 2131623961;
 			
 			// aapt resource value: 0x7F0E001A
-			public const int ObservationView = 2131623962;
+			public const int ObservationItemNavigationView = 2131623962;
 			
 			// aapt resource value: 0x7F0E001B
-			public const int PhotoThumbnailTitleView = 2131623963;
+			public const int ObservationItemsView = 2131623963;
 			
 			// aapt resource value: 0x7F0E001C
-			public const int PhotoThumbnailView = 2131623964;
+			public const int ObservationOverviewItemsValueView = 2131623964;
 			
 			// aapt resource value: 0x7F0E001D
-			public const int PropertyDatetimeView = 2131623965;
+			public const int ObservationOverviewItemView = 2131623965;
 			
 			// aapt resource value: 0x7F0E001E
-			public const int PropertyDecimalView = 2131623966;
+			public const int ObservationOverviewValuesView = 2131623966;
 			
 			// aapt resource value: 0x7F0E001F
-			public const int PropertyGpsView = 2131623967;
+			public const int ObservationPropertiesView = 2131623967;
 			
 			// aapt resource value: 0x7F0E0020
-			public const int PropertyIntegerView = 2131623968;
+			public const int ObservationView = 2131623968;
 			
 			// aapt resource value: 0x7F0E0021
-			public const int PropertyListItemView = 2131623969;
+			public const int PhotoThumbnailTitleView = 2131623969;
 			
 			// aapt resource value: 0x7F0E0022
-			public const int PropertyListView = 2131623970;
+			public const int PhotoThumbnailView = 2131623970;
 			
 			// aapt resource value: 0x7F0E0023
-			public const int PropertyPhotoView = 2131623971;
+			public const int PropertyDatetimeView = 2131623971;
 			
 			// aapt resource value: 0x7F0E0024
-			public const int PropertyStringView = 2131623972;
+			public const int PropertyDecimalView = 2131623972;
 			
 			// aapt resource value: 0x7F0E0025
-			public const int PropertyView = 2131623973;
+			public const int PropertyGpsView = 2131623973;
 			
 			// aapt resource value: 0x7F0E0026
-			public const int PropertyViewFragmentDialog = 2131623974;
+			public const int PropertyIntegerView = 2131623974;
 			
 			// aapt resource value: 0x7F0E0027
-			public const int ReadOnlyPropertyView = 2131623975;
+			public const int PropertyListItemView = 2131623975;
 			
 			// aapt resource value: 0x7F0E0028
-			public const int RefineSelectablePropertyListItemView = 2131623976;
+			public const int PropertyListView = 2131623976;
 			
 			// aapt resource value: 0x7F0E0029
-			public const int SelectFilteredItemsFragmentView = 2131623977;
+			public const int PropertyPhotoView = 2131623977;
 			
 			// aapt resource value: 0x7F0E002A
-			public const int SheetDetailsActivityView = 2131623978;
+			public const int PropertyStringView = 2131623978;
 			
 			// aapt resource value: 0x7F0E002B
-			public const int SheetDetailsFragmentView = 2131623979;
+			public const int PropertyView = 2131623979;
 			
 			// aapt resource value: 0x7F0E002C
-			public const int SheetsActivityView = 2131623980;
+			public const int PropertyViewFragmentDialog = 2131623980;
 			
 			// aapt resource value: 0x7F0E002D
-			public const int SheetsFragmentView = 2131623981;
+			public const int ReadOnlyPropertyView = 2131623981;
 			
 			// aapt resource value: 0x7F0E002E
-			public const int SheetSummaryFragmentView = 2131623982;
+			public const int RefineFilterActivityView = 2131623982;
 			
 			// aapt resource value: 0x7F0E002F
-			public const int TrialsActivityView = 2131623983;
+			public const int RefineSelectablePropertyListItemView = 2131623983;
+			
+			// aapt resource value: 0x7F0E0030
+			public const int RefineSortFragmentView = 2131623984;
+			
+			// aapt resource value: 0x7F0E0031
+			public const int SelectFilteredItemsFragmentView = 2131623985;
+			
+			// aapt resource value: 0x7F0E0032
+			public const int SelectPropertiesActivityView = 2131623986;
+			
+			// aapt resource value: 0x7F0E0033
+			public const int SheetDetailsActivityView = 2131623987;
+			
+			// aapt resource value: 0x7F0E0034
+			public const int SheetDetailsFragmentView = 2131623988;
+			
+			// aapt resource value: 0x7F0E0035
+			public const int SheetsActivityView = 2131623989;
+			
+			// aapt resource value: 0x7F0E0036
+			public const int SheetsFragmentView = 2131623990;
+			
+			// aapt resource value: 0x7F0E0037
+			public const int SheetSummaryFragmentView = 2131623991;
+			
+			// aapt resource value: 0x7F0E0038
+			public const int TrialsActivityView = 2131623992;
 			
 			private Layout()
 			{

@@ -37,14 +37,32 @@ namespace AndroidHost
             ZXing.Mobile.StandInBarcodeScannerDevice.Enqueue(code);
         }
 
-        /// <summary>A line the paired Bluetooth scanner sends.</summary>
-        public void BluetoothLine(string line)
+        /// <summary>Pairs a stand-in Bluetooth scanner with the phone (it is switched on, in range).</summary>
+        public void AddBluetoothDevice(string name, string address)
         {
-            throw new InvalidOperationException("The stand-in Bluetooth device is not there yet.");
+            BluetoothComponent.AddDevice(name, address);
         }
 
+        /// <summary>A line the connected Bluetooth scanner sends (followed by the end-of-line text the app expects).</summary>
+        public void BluetoothLine(string line)
+        {
+            if (!BluetoothComponent.SendLine(line))
+            {
+                throw new InvalidOperationException("No Bluetooth scanner is connected.");
+            }
+        }
+
+        /// <summary>The Bluetooth scanner with the address goes out of range: its connection is lost.</summary>
+        public void SwitchOffBluetoothDevice(string address)
+        {
+            BluetoothComponent.SwitchOff(address);
+        }
+
+        /// <summary>A new app process: the Java side of the Bluetooth component, no connections from before.</summary>
         private void InstallDevices()
         {
+            BluetoothComponent.Install();
+            BluetoothComponent.CloseAll();
         }
 
         private void HandleOutside(Intent intent, Activity caller, int requestCode)

@@ -23,8 +23,13 @@ namespace AndroidHost
         private int _delayedSoon;
         private long _lastBusyTicks;
 
+        /// <summary>Pool threads the process keeps busy before the app starts (a test runner's channel, a server's
+        /// accept loop): they never end, so only threads above this count are the app's background work.</summary>
+        private readonly int _busyPoolThreadsBefore;
+
         public MainLoop()
         {
+            _busyPoolThreadsBefore = BusyPoolThreads();
             _thread = new Thread(Loop) { IsBackground = true, Name = "main" };
             _thread.Start();
         }
@@ -137,10 +142,10 @@ namespace AndroidHost
             while (true)
             {
                 ThrowCrash();
-                if (IsIdle && BusyPoolThreads() == 0 && Environment.TickCount64 - Interlocked.Read(ref _lastBusyTicks) >= 60)
+                if (IsIdle && BusyPoolThreads() <= _busyPoolThreadsBefore && Environment.TickCount64 - Interlocked.Read(ref _lastBusyTicks) >= 60)
                 {
                     Thread.Sleep(20);
-                    if (IsIdle && BusyPoolThreads() == 0)
+                    if (IsIdle && BusyPoolThreads() <= _busyPoolThreadsBefore)
                     {
                         ThrowCrash();
                         return;
@@ -149,7 +154,7 @@ namespace AndroidHost
 
                 if (Environment.TickCount64 > end)
                 {
-                    throw new TimeoutException("The main thread did not become idle within " + timeoutMillis + " ms.");
+                    throw new TimeoutException("The main thread did not become idle within " + timeoutMillis + " ms (queued " + _queue.Count + ", running " + _running + ", async operations " + _operations + ", delayed posts due soon " + _delayedSoon + ", busy pool threads " + BusyPoolThreads() + " of " + _busyPoolThreadsBefore + " before the start).");
                 }
 
                 Thread.Sleep(10);

@@ -14,6 +14,9 @@ namespace AndroidHost
     {
         private const string Help = "commands: click ID | longclick ID | type ID TEXT | done ID | row ID N | menu TITLE | button TEXT | back | open URL | scan CODE | bt LINE | gps LAT LON | screen | quit";
 
+        public const string StandInScannerName = "Stand-in scanner";
+        public const string StandInScannerAddress = "00:11:22:33:44:55";
+
         public static int Main(string[] args)
         {
             var data = args.SkipWhile(a => a != "--data").Skip(1).FirstOrDefault();
@@ -29,6 +32,8 @@ namespace AndroidHost
                 return 2;
             }
 
+            // The phone comes with one paired Bluetooth scanner; `bt LINE` makes it send once the app has connected.
+            BluetoothComponent.AddDevice(StandInScannerName, StandInScannerAddress);
             Device device;
             try
             {

@@ -187,6 +187,14 @@ namespace AndroidHost
         {
             foreach (XmlAttribute attribute in element.Attributes)
             {
+                if (attribute.LocalName == "layoutManager" && view is AndroidX.RecyclerView.Widget.RecyclerView recyclerView)
+                {
+                    // app:layoutManager: RecyclerView creates the named manager with the view's context.
+                    var managerType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(attribute.Value, false, true)).FirstOrDefault(t => t != null);
+                    recyclerView.SetLayoutManager((AndroidX.RecyclerView.Widget.RecyclerView.LayoutManager)Activator.CreateInstance(managerType, view.Context));
+                    continue;
+                }
+
                 if (attribute.NamespaceURI != AndroidNs)
                 {
                     continue;

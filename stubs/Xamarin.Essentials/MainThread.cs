@@ -1,4 +1,4 @@
-// Stand-in for the Xamarin.Essentials package: MainThread, runs work on the UI thread (for now on the caller's thread).
+// Stand-in for the Xamarin.Essentials package: MainThread, runs work on the app's main thread (through the host).
 using System;
 using System.Threading.Tasks;
 
@@ -6,25 +6,32 @@ namespace Xamarin.Essentials
 {
     public static partial class MainThread
     {
+        /// <summary>At once when called on the main thread, else queued there.</summary>
         public static void BeginInvokeOnMainThread(Action action)
         {
-            action();
+            global::Android.App.Application.RunOnMainThread(action);
         }
 
         /// <summary>
-        /// An exception of the action comes back in the task, as Essentials does.
+        /// Runs the action on the main thread; the task completes when it has run, with its exception
+        /// if it threw, as Essentials does.
         /// </summary>
         public static Task InvokeOnMainThreadAsync(Action action)
         {
-            try
+            var done = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+            global::Android.App.Application.RunOnMainThread(() =>
             {
-                action();
-                return Task.CompletedTask;
-            }
-            catch (Exception e)
-            {
-                return Task.FromException(e);
-            }
+                try
+                {
+                    action();
+                    done.SetResult(null);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task;
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the Android host (Mono.Android): Android.Bluetooth.BluetoothAdapter, the device's (stand-in) Bluetooth radio.
+// Stand-in for the Android host (Mono.Android): Android.Bluetooth.BluetoothAdapter, the device's (stand-in) Bluetooth radio;
+// the host pairs stand-in devices with AddStandInBondedDevice.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -28,6 +29,23 @@ namespace Android.Bluetooth
             {
                 lock (_bondedDevices)
                     return _bondedDevices.ToList();
+            }
+        }
+
+        /// <summary>
+        /// Pairs a stand-in device (the host's part: a test or the console); an address already
+        /// paired gives the device paired before.
+        /// </summary>
+        public static BluetoothDevice AddStandInBondedDevice(string name, string address)
+        {
+            if (address == null || !Regex.IsMatch(address, "^[0-9A-F]{2}(:[0-9A-F]{2}){5}$"))
+                throw new Java.Lang.IllegalArgumentException(address + " is not a valid Bluetooth address");
+            lock (_defaultAdapter._bondedDevices)
+            {
+                var device = _defaultAdapter._bondedDevices.FirstOrDefault(d => d.Address == address);
+                if (device == null)
+                    _defaultAdapter._bondedDevices.Add(device = new BluetoothDevice(address, name, Bond.Bonded));
+                return device;
             }
         }
 

@@ -1,5 +1,7 @@
-// Stand-in for the Android host (Mono.Android): Android.OS.AsyncTask and AsyncTask<,,>, work on a background thread.
+// Stand-in for the Android host (Mono.Android): Android.OS.AsyncTask and AsyncTask<,,>, work on a background thread
+// whose result comes back on the main thread.
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using Android.Runtime;
 
@@ -41,25 +43,54 @@ namespace Android.OS
         }
 
         /// <summary>
-        /// OnPreExecute runs on the caller's thread, RunInBackground on a pool thread, then
-        /// OnPostExecute on that same thread (the host's main thread comes later). An exception in
-        /// the background work is logged and ends the task without OnPostExecute.
+        /// OnPreExecute runs on the caller's (main) thread, RunInBackground on a pool thread, then
+        /// OnPostExecute on the main thread, or OnCancelled when the task was cancelled meanwhile; the
+        /// status is Finished there. An exception in the background work crashes the app, as on a device
+        /// (it is rethrown on the main thread).
         /// </summary>
         public AsyncTask<TParams, TProgress, TResult> Execute(params TParams[] @params)
         {
+            if (_status != Status.Pending)
+            {
+                throw new Java.Lang.IllegalStateException(_status == Status.Running
+                    ? "Cannot execute task: the task is already running."
+                    : "Cannot execute task: the task has already been executed (a task can be executed only once)");
+            }
+
             _status = Status.Running;
             OnPreExecute();
             Task.Run(() =>
             {
+                var result = default(TResult);
                 try
                 {
-                    OnPostExecute(RunInBackground(@params));
+                    if (!IsCancelled)
+                    {
+                        result = RunInBackground(@params);
+                    }
                 }
                 catch (Exception e)
                 {
-                    Android.Util.Log.Error("AsyncTask", Java.Lang.Throwable.FromException(e), "Exception in background work");
+                    Android.App.Application.RunOnMainThread(() =>
+                    {
+                        _status = Status.Finished;
+                        ExceptionDispatchInfo.Capture(e).Throw();
+                    });
+                    return;
                 }
-                _status = Status.Finished;
+
+                Android.App.Application.RunOnMainThread(() =>
+                {
+                    _status = Status.Finished;
+                    if (IsCancelled)
+                    {
+                        OnCancelled();
+                    }
+                    else
+                    {
+                        OnPostExecute(result);
+                    }
+                });
             });
             return this;
         }

@@ -1,6 +1,5 @@
-// Stand-in for the Android host (Mono.Android): Android.OS.Handler, runs work later.
+// Stand-in for the Android host (Mono.Android): Android.OS.Handler, queues work on the main thread's looper.
 using System;
-using System.Threading.Tasks;
 using Android.Runtime;
 
 namespace Android.OS
@@ -17,12 +16,16 @@ namespace Android.OS
         {
         }
 
-        /// <summary>
-        /// Runs the action after the delay on a pool thread (the host's main thread comes later).
-        /// </summary>
+        /// <summary>Queues the action on the main thread (the one looper there is), after the work queued before it.</summary>
+        public bool Post(Action action)
+        {
+            return PostDelayed(action, 0);
+        }
+
+        /// <summary>Queues the action on the main thread once the delay has passed.</summary>
         public bool PostDelayed(Action action, long delayMillis)
         {
-            Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, delayMillis))).ContinueWith(t => action());
+            Android.App.Application.PostToMainThread(action, Math.Max(0, delayMillis));
             return true;
         }
     }

@@ -10,10 +10,11 @@ namespace Android.Runtime
     /// or a Java object (with its managed peer, if any). A method call is dispatched by class name,
     /// method name and signature to a handler that a managed stand-in of that Java class registered
     /// with RegisterMethod, trying the object's own class first, then the classes and interfaces its
-    /// peer's managed type is registered for. A call no handler serves does nothing and returns the
-    /// default value. A managed peer is held weakly, as only Java's references keep it alive: a
-    /// handler that keeps an object argument past the call takes a global reference
-    /// (NewGlobalRef), as JNI code must, and drops it with DeleteGlobalRef.
+    /// peer's managed type is registered for. A call no handler serves reaches a managed listener's
+    /// implementation of a bound interface method (as Android's callable wrapper), else does
+    /// nothing and returns the default value. A managed peer is held weakly, as only Java's
+    /// references keep it alive: a handler that keeps an object argument past the call takes a
+    /// global reference (NewGlobalRef), as JNI code must, and drops it with DeleteGlobalRef.
     /// </summary>
     public static partial class JNIEnv
     {
@@ -339,7 +340,60 @@ namespace Android.Runtime
                         break;
                 }
             }
+            if (method == null && jclass == IntPtr.Zero)
+                method = ManagedImplementation(PeerOf(jobject), name, signature);
             return method == null ? default : method(jobject, args ?? Array.Empty<JValue>());
+        }
+
+        /// <summary>
+        /// What Android's callable wrapper does for a managed class implementing a bound Java
+        /// interface (a listener): Java's call reaches the managed method through the connector
+        /// named in the interface method's [Register] (its n_ callback). Only for managed classes:
+        /// bindings and invokers are Java's own objects (DoNotGenerateAcw).
+        /// </summary>
+        private static JavaMethod ManagedImplementation(IJavaObject peer, string name, string signature)
+        {
+            var type = peer?.GetType();
+            if (type == null || type.GetCustomAttribute<RegisterAttribute>(false)?.DoNotGenerateAcw == true)
+                return null;
+            foreach (var iface in type.GetInterfaces())
+            {
+                foreach (var m in iface.GetMethods())
+                {
+                    var register = m.GetCustomAttribute<RegisterAttribute>(false);
+                    if (register == null || register.Name != name || register.Signature != signature || string.IsNullOrEmpty(register.Connector))
+                        continue;
+                    var connector = register.Connector.Split(new[] { ':' }, 2);
+                    var owner = connector.Length < 2 ? iface
+                        : Type.GetType(connector[1]) ?? iface.Assembly.GetType(connector[1].Split(',')[0].Trim(), true);
+                    var callback = (Delegate)owner.GetMethod(connector[0], BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+                    var parameters = callback.Method.GetParameters();
+                    return (self, args) =>
+                    {
+                        var values = new object[parameters.Length];
+                        values[0] = IntPtr.Zero;
+                        values[1] = self;
+                        for (var i = 2; i < values.Length; i++)
+                        {
+                            var t = parameters[i].ParameterType;
+                            var arg = i - 2 < args.Length ? args[i - 2] : default;
+                            values[i] = t == typeof(int) ? arg.Int32 : t == typeof(bool) ? arg.Boolean : t == typeof(long) ? arg.Int64 : (object)arg.Handle;
+                        }
+                        object result;
+                        try
+                        {
+                            result = callback.DynamicInvoke(values);
+                        }
+                        catch (TargetInvocationException e) when (e.InnerException != null)
+                        {
+                            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                            throw;
+                        }
+                        return result is IntPtr h ? new JValue(h) : result is int n ? new JValue(n) : result is bool b ? new JValue(b) : result is long l ? new JValue(l) : default;
+                    };
+                }
+            }
+            return null;
         }
 
         private static List<string> ClassChain(IntPtr jobject)

@@ -29,10 +29,12 @@ namespace AndroidX.Fragment.App
         private bool executing;
         private bool postScheduled;
 
+        /// <summary>A child manager (made when first asked for) starts at its parent fragment's state.</summary>
         internal FragmentManager(FragmentActivity activity, Fragment parent)
         {
             this.activity = activity;
             this.parent = parent;
+            CurrentState = parent?.State ?? StateInitializing;
         }
 
         /// <summary>The activity the fragments live in (for a child manager: its parent fragment's activity).</summary>

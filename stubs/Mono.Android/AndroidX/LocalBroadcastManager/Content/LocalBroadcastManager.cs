@@ -13,7 +13,7 @@ namespace AndroidX.LocalBroadcastManager.Content
         private static LocalBroadcastManager _instance;
 
         private readonly Context _appContext;
-        private readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> _receivers = new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
+        private readonly List<Registration> _receivers = new List<Registration>();
 
         private LocalBroadcastManager(Context appContext)
         {
@@ -32,27 +32,49 @@ namespace AndroidX.LocalBroadcastManager.Content
         public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             lock (_receivers)
-                _receivers.Add(new KeyValuePair<BroadcastReceiver, IntentFilter>(receiver, filter));
-        }
-
-        public void UnregisterReceiver(BroadcastReceiver receiver)
-        {
-            lock (_receivers)
-                _receivers.RemoveAll(r => r.Key == receiver);
+                _receivers.Add(new Registration { Receiver = receiver, Filter = filter });
         }
 
         /// <summary>
-        /// Every receiver whose filter has the intent's action gets it, at once on the caller's
-        /// thread (the host's main thread comes later); false when none matched.
+        /// The receiver gets nothing more, not even broadcasts sent before but not yet delivered.
+        /// </summary>
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (_receivers)
+            {
+                foreach (var registration in _receivers.Where(r => r.Receiver == receiver))
+                    registration.Dead = true;
+                _receivers.RemoveAll(r => r.Receiver == receiver);
+            }
+        }
+
+        /// <summary>
+        /// Every receiver whose filter has the intent's action gets it, later on the main thread (as
+        /// Android posts it to the main looper); false when none matched.
         /// </summary>
         public bool SendBroadcast(Intent intent)
         {
-            List<BroadcastReceiver> matching;
+            List<Registration> matching;
             lock (_receivers)
-                matching = _receivers.Where(r => r.Value.HasAction(intent.Action)).Select(r => r.Key).ToList();
-            foreach (var receiver in matching)
-                receiver.OnReceive(_appContext, intent);
-            return matching.Count > 0;
+                matching = _receivers.Where(r => r.Filter.HasAction(intent.Action)).ToList();
+            if (matching.Count == 0)
+                return false;
+            Android.App.Application.PostToMainThread(() =>
+            {
+                foreach (var registration in matching)
+                {
+                    if (!registration.Dead)
+                        registration.Receiver.OnReceive(_appContext, intent);
+                }
+            }, 0);
+            return true;
+        }
+
+        private sealed class Registration
+        {
+            public BroadcastReceiver Receiver;
+            public IntentFilter Filter;
+            public volatile bool Dead;
         }
     }
 }
