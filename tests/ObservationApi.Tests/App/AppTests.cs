@@ -116,6 +116,39 @@ namespace ObservationApi.Tests.Jobs
             Assert.Equal("LoginActivity", _device.Top.GetType().Name);
         }
 
+        [Fact]
+        public void AfterARestartTheSingleSignOnUserIsOfferedOfflineAndSignsInWithThePin()
+        {
+            var key = _server.Services.GetRequiredService<ServerState>().ApiKey;
+            var server = _server.Urls.First();
+            _device.Open($"obsapp://settings?url={Uri.EscapeDataString(server)}&key={key}&name=Stand-in"
+                + $"&authority={Uri.EscapeDataString(server + "/identity")}&c=observation-app&s=observation-app-secret");
+            _device.Main.WaitUntilIdle();
+            Screen.Button("OK");
+
+            Screen.Click("btnOidcSignIn");
+            _device.Main.WaitFor(() => Screen.Find("txtPinTitle") != null);
+            EnterPin("123456");
+            Assert.Equal("Re-enter your code to confirm", Screen.Text("txtPinInstruction"));
+            EnterPin("123456");
+            _device.Main.WaitFor(() => _device.Top.GetType().Name == "TrialsActivity");
+
+            _device.Dispose();
+            _device = StartApp();
+            Assert.Equal(new[] { "anna" }, Rows("lvOfflineUsers"));
+            Screen.Row("lvOfflineUsers", 0);
+            EnterPin("123456");
+            _device.Main.WaitFor(() => _device.Top.GetType().Name == "TrialsActivity");
+        }
+
+        private void EnterPin(string pin)
+        {
+            foreach (var digit in pin)
+            {
+                Screen.Click("btnPin" + digit);
+            }
+        }
+
         public void Dispose()
         {
             _device.Dispose();
