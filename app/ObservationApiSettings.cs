@@ -118,10 +118,14 @@ namespace ObservationApp
 
         public string LoginLogoName => string.Empty;
 
+        /// <summary>
+        /// Null when none were saved: the presenters then use their defaults (footer shown, no
+        /// properties selected).
+        /// </summary>
         public FooterSettings GetFooterSettings(string trialId, string locationId, string userId)
         {
             var json = GetString(string.Format(KeyFooterSettingsFormat, trialId, locationId, userId), null);
-            return json == null ? new FooterSettings() : JsonConvert.DeserializeObject<FooterSettings>(json);
+            return json == null ? null : JsonConvert.DeserializeObject<FooterSettings>(json);
         }
 
         public void SaveFooterSettings(string trialId, string locationId, string userId, FooterSettings settings)

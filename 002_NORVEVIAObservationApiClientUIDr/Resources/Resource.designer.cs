@@ -410,77 +410,77 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B0050
 			public const int map = 2131427408;
 			
-			// aapt resource value: 0x7F0B0051
-			public const int menu_add_subitem = 2131427409;
+			// aapt resource value: 0x0997
+			public const int menu_add_subitem = 2455;
 			
-			// aapt resource value: 0x7F0B0052
-			public const int menu_clear_focus_target = 2131427410;
+			// aapt resource value: 0x099E
+			public const int menu_clear_focus_target = 2462;
 			
-			// aapt resource value: 0x7F0B0053
-			public const int menu_context_information = 2131427411;
+			// aapt resource value: 0x09A4
+			public const int menu_context_information = 2468;
 			
-			// aapt resource value: 0x7F0B0054
-			public const int menu_delete_subitem = 2131427412;
+			// aapt resource value: 0x0999
+			public const int menu_delete_subitem = 2457;
 			
-			// aapt resource value: 0x7F0B0055
-			public const int menu_edit_subitem = 2131427413;
+			// aapt resource value: 0x0998
+			public const int menu_edit_subitem = 2456;
 			
-			// aapt resource value: 0x7F0B0056
-			public const int menu_info = 2131427414;
+			// aapt resource value: 0x0996
+			public const int menu_info = 2454;
 			
-			// aapt resource value: 0x7F0B0057
-			public const int menu_item_add = 2131427415;
+			// aapt resource value: 0x09A1
+			public const int menu_item_add = 2465;
 			
-			// aapt resource value: 0x7F0B0058
-			public const int menu_item_delete = 2131427416;
+			// aapt resource value: 0x09A3
+			public const int menu_item_delete = 2467;
 			
-			// aapt resource value: 0x7F0B0059
-			public const int menu_item_edit = 2131427417;
+			// aapt resource value: 0x09A2
+			public const int menu_item_edit = 2466;
 			
-			// aapt resource value: 0x7F0B005A
-			public const int menu_scanner_connect = 2131427418;
+			// aapt resource value: 0x099C
+			public const int menu_scanner_connect = 2460;
 			
-			// aapt resource value: 0x7F0B005B
-			public const int menu_scanner_reconnect = 2131427419;
+			// aapt resource value: 0x099D
+			public const int menu_scanner_reconnect = 2461;
 			
-			// aapt resource value: 0x7F0B005C
-			public const int menu_search_scan = 2131427420;
+			// aapt resource value: 0x09A0
+			public const int menu_search_scan = 2464;
 			
-			// aapt resource value: 0x7F0B005D
-			public const int menuContextInformation = 2131427421;
+			// aapt resource value: 0x09A4
+			public const int menuContextInformation = 2468;
 			
-			// aapt resource value: 0x7F0B005E
-			public const int menuDeviceSelectorConnect = 2131427422;
+			// aapt resource value: 0x099C
+			public const int menuDeviceSelectorConnect = 2460;
 			
-			// aapt resource value: 0x7F0B005F
-			public const int menuDeviceSelectorReconnect = 2131427423;
+			// aapt resource value: 0x099D
+			public const int menuDeviceSelectorReconnect = 2461;
 			
-			// aapt resource value: 0x7F0B0060
-			public const int menuEditSheet = 2131427424;
+			// aapt resource value: 0x09A0
+			public const int menuEditSheet = 2464;
 			
-			// aapt resource value: 0x7F0B0061
-			public const int menuItemsAdd = 2131427425;
+			// aapt resource value: 0x09A1
+			public const int menuItemsAdd = 2465;
 			
-			// aapt resource value: 0x7F0B0062
-			public const int menuItemsDelete = 2131427426;
+			// aapt resource value: 0x09A3
+			public const int menuItemsDelete = 2467;
 			
-			// aapt resource value: 0x7F0B0063
-			public const int menuItemsEdit = 2131427427;
+			// aapt resource value: 0x09A2
+			public const int menuItemsEdit = 2466;
 			
-			// aapt resource value: 0x7F0B0064
-			public const int menuProceedToOverview = 2131427428;
+			// aapt resource value: 0x099E
+			public const int menuProceedToOverview = 2462;
 			
-			// aapt resource value: 0x7F0B0065
-			public const int menuSheetProperties = 2131427429;
+			// aapt resource value: 0x099F
+			public const int menuSheetProperties = 2463;
 			
-			// aapt resource value: 0x7F0B0066
-			public const int menuSubitemsAdd = 2131427430;
+			// aapt resource value: 0x0997
+			public const int menuSubitemsAdd = 2455;
 			
-			// aapt resource value: 0x7F0B0067
-			public const int menuSubitemsDelete = 2131427431;
+			// aapt resource value: 0x0999
+			public const int menuSubitemsDelete = 2457;
 			
-			// aapt resource value: 0x7F0B0068
-			public const int menuSubitemsEdit = 2131427432;
+			// aapt resource value: 0x0998
+			public const int menuSubitemsEdit = 2456;
 			
 			// aapt resource value: 0x7F0B0069
 			public const int navigationView = 2131427433;

@@ -51,16 +51,32 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>The first shown view with the id name (e.g. "etxtUserName"), topmost tree first; null when none.</summary>
+        /// <summary>The first shown view with the id name (e.g. "etxtUserName"), topmost tree first; null when none.
+        /// Views built in code without an id are found by their content description, the name UI tests use for them
+        /// (e.g. "etxtSearch"). Ids repeat (one layout per property, item and subitem pagers): a view shown, on the
+        /// page shown, wins.</summary>
         public View Find(string idName)
         {
             var id = AppResources.IdOf("Id", idName);
-            if (id == 0)
+            return _device.Main.Invoke(() =>
             {
-                throw new ArgumentException("No view id named " + idName);
+                var matches = Roots().SelectMany(r => All(r)).Where(v => (id != 0 && v.Id == id) || v.ContentDescription == idName).ToList();
+                return matches.FirstOrDefault(v => v.IsShown && OnShownPage(v)) ?? matches.FirstOrDefault(v => v.IsShown) ?? matches.FirstOrDefault();
+            });
+        }
+
+        /// <summary>False for a view on a page of a ViewPager that is not the page shown.</summary>
+        private static bool OnShownPage(View view)
+        {
+            for (var child = view; child.Parent is View parent; child = parent)
+            {
+                if (parent is AndroidX.ViewPager.Widget.ViewPager pager && pager.CurrentPageView != null && pager.CurrentPageView != child)
+                {
+                    return false;
+                }
             }
 
-            return _device.Main.Invoke(() => Roots().SelectMany(r => All(r)).FirstOrDefault(v => v.Id == id));
+            return true;
         }
 
         public T Find<T>(string idName) where T : View
@@ -86,16 +102,44 @@ namespace AndroidHost
             return _device.Main.Invoke(() => TextOf(view));
         }
 
+        /// <summary>Clicks a view by its id name or, when no id has that name, the view that shows that text.</summary>
         public void Click(string idName)
         {
-            var view = Get(idName);
+            var view = Touched(idName, v => v.HasClickListeners);
             Act(() => view.PerformClick());
         }
 
         public void LongClick(string idName)
         {
-            var view = Get(idName);
+            var view = Touched(idName, v => v.LongClickable);
             Act(() => view.PerformLongClick());
+        }
+
+        /// <summary>
+        /// A finger lands on a view by its id name or, for views without an id of their own (the rows built in code,
+        /// such as a trial's sheets), on the text shown: the touch goes to the nearest view from there up that takes it.
+        /// </summary>
+        private View Touched(string idNameOrText, Func<View, bool> takesTouch)
+        {
+            if (AppResources.IdOf("Id", idNameOrText) != 0)
+            {
+                return Get(idNameOrText);
+            }
+
+            return _device.Main.Invoke(() => Roots().SelectMany(r => AllWithRows(r))
+                       .Where(v => v.Visibility == ViewStates.Visible && TextOf(v) == idNameOrText)
+                       .Select(v =>
+                       {
+                           var p = v;
+                           while (p != null && !takesTouch(p))
+                           {
+                               p = p.Parent as View;
+                           }
+
+                           return p;
+                       })
+                       .FirstOrDefault(p => p != null))
+                   ?? throw new InvalidOperationException("No view " + idNameOrText + " on the screen");
         }
 
         /// <summary>Types into a text field: it gets the focus, and its text becomes the given one.</summary>
@@ -104,6 +148,10 @@ namespace AndroidHost
             var view = Get(idName) as TextView ?? throw new InvalidOperationException(idName + " is no text field");
             Act(() =>
             {
+                // The finger taps the field first, as a user does: the value views learn from that touch which field
+                // is being edited (ObservationViewPager), and save it when it loses the focus.
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, MetaKeyStates.None));
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, MetaKeyStates.None));
                 view.RequestFocus();
                 view.Text = text;
             });
@@ -338,6 +386,8 @@ namespace AndroidHost
             }
 
             var id = view.Id == View.NoId || view.Id >> 24 == 1 ? null : AppResources.IdName(view.Id);
+            // A view built in code is named by its content description (e.g. the search box "etxtSearch").
+            id = id ?? (string.IsNullOrEmpty(view.ContentDescription) ? null : view.ContentDescription);
             var text = TextOf(view);
             var rows = Rows(view);
             if (id != null || !string.IsNullOrEmpty(text))
@@ -420,7 +470,29 @@ namespace AndroidHost
                 return textView.Text;
             }
 
+            // A spinner shows its selected entry.
+            if (view is AbsSpinner spinner)
+            {
+                return spinner.SelectedItem?.ToString();
+            }
+
             return view.GetType().GetProperty("Title", typeof(string))?.GetValue(view) as string;
+        }
+
+        /// <summary>The shown views from this one down, depth first, the rows of lists included.</summary>
+        private static IEnumerable<View> AllWithRows(View view)
+        {
+            if (view.Visibility == ViewStates.Gone)
+            {
+                yield break;
+            }
+
+            yield return view;
+            var children = Rows(view) ?? (view as ViewGroup)?.Children ?? (IReadOnlyList<View>)Array.Empty<View>();
+            foreach (var v in children.SelectMany(AllWithRows))
+            {
+                yield return v;
+            }
         }
 
         /// <summary>The view and every view under it, depth first.</summary>

@@ -190,6 +190,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
 
             _propertyValueView = GetViewForProperty(property);
             _propertyValueView.Callback = this;
+            _propertyValueView.ViewPagerCallback = this;
 
             if (photosEnabled) {
                 _propertyPhotoView = new PropertyPhotoView(Activity, UserId, SheetId,

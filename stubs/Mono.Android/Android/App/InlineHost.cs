@@ -99,7 +99,20 @@ namespace Android.App
                 boundServices[connection] = instance;
             }
 
-            connection.OnServiceConnected(new ComponentName(context?.PackageName ?? "app", type.FullName), binder);
+            // As on Android, the connection hears of the binder later on the main thread, never inside
+            // bindService, and not at all once it was unbound in between.
+            Post(() =>
+            {
+                lock (gate)
+                {
+                    if (!boundServices.ContainsKey(connection))
+                    {
+                        return;
+                    }
+                }
+
+                connection.OnServiceConnected(new ComponentName(context?.PackageName ?? "app", type.FullName), binder);
+            }, 0);
             return true;
         }
 

@@ -59,6 +59,9 @@ namespace Android.OS
 
             _status = Status.Running;
             OnPreExecute();
+            // The main thread of the app that started the task: a task still running when that app has
+            // gone (the next start of the app in a test) ends there, not in the new app.
+            var host = Android.App.Application.Host;
             Task.Run(() =>
             {
                 var result = default(TResult);
@@ -71,7 +74,7 @@ namespace Android.OS
                 }
                 catch (Exception e)
                 {
-                    Android.App.Application.RunOnMainThread(() =>
+                    host.RunOnUiThread(() =>
                     {
                         _status = Status.Finished;
                         ExceptionDispatchInfo.Capture(e).Throw();
@@ -79,7 +82,7 @@ namespace Android.OS
                     return;
                 }
 
-                Android.App.Application.RunOnMainThread(() =>
+                host.RunOnUiThread(() =>
                 {
                     _status = Status.Finished;
                     if (IsCancelled)
