@@ -72,6 +72,14 @@ namespace ObservationApi.Tests.Jobs
             Device.Main.WaitFor(() => Rows("lvTrials").Length > 1);
         }
 
+        /// <summary>Signed in and synchronised, the trial "Wheat 2024" opened: its sheets at Field A and Field B are listed.</summary>
+        public void OpenWheatSheets()
+        {
+            SignInAndSynchronise();
+            Screen.Row("lvTrials", 2);
+            Screen.WaitFor(() => Screen.Render().Contains("Field B, final count"));
+        }
+
         public string[] Rows(string listIdName)
         {
             var list = Screen.Find<ListView>(listIdName);

@@ -24,9 +24,7 @@ namespace ObservationApi.Tests.Jobs
         /// <summary>Signed in and synchronised, the trial "Wheat 2024" and its sheet at Field A opened: Plot 101 is shown.</summary>
         private void OpenSheetAtFieldA()
         {
-            _app.SignInAndSynchronise();
-            Screen.Row("lvTrials", 2);
-            Screen.WaitFor(() => Screen.Render().Contains("Field A, June"));
+            _app.OpenWheatSheets();
             Tap("06/01/2024...06/30/2024 | Field A, June");
             Screen.WaitFor(() => Screen.Find("txtItemTitle") != null && Screen.Text("txtItemTitle") == "Plot 101 (P101)");
         }

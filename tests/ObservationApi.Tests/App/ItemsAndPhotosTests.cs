@@ -20,11 +20,9 @@ namespace ObservationApi.Tests.Jobs
         /// <summary>Signs in, synchronises and opens the sheet: its items are loaded in the background.</summary>
         private void OpenSheet()
         {
-            _app.SignInAndSynchronise();
-            Screen.Row("lvTrials", 2);
-            W(() => Screen.Render().Contains("Field B, final count"));
+            _app.OpenWheatSheets();
             Screen.Click("Field B, final count");
-            W(() => Rows("rvItems").Contains("Plot 104 | P104") && _app.DialogMessage == null);
+            Screen.WaitFor(() => Rows("rvItems").Contains("Plot 104 | P104") && _app.DialogMessage == null);
         }
 
         /// <summary>Back to the sheets and Synchronize; with local changes the app first asks which sheets
@@ -35,7 +33,7 @@ namespace ObservationApi.Tests.Jobs
             _app.Device.Main.WaitUntilIdle();
             Screen.Menu("Synchronize");
             Screen.Menu("Synchronize");
-            W(() => !Screen.Render().Contains("to sync"));
+            Screen.WaitFor(() => !Screen.Render().Contains("to sync"));
         }
 
         /// <summary>The texts of each row of a list built by a RecyclerView.</summary>
@@ -46,12 +44,6 @@ namespace ObservationApi.Tests.Jobs
                 .Select(h => string.Join(" | ", Screen.All(h.ItemView).OfType<Android.Widget.TextView>()
                     .Where(t => t.Visibility == Android.Views.ViewStates.Visible && !string.IsNullOrEmpty(t.Text)).Select(t => t.Text)))
                 .ToArray());
-        }
-
-        private void W(Func<bool> c)
-        {
-            try { Screen.WaitFor(c); }
-            catch (Exception e) { System.IO.File.AppendAllText("/tmp/j2/fail.txt", "\n=====" + e + "\n" + Screen.Render()); throw; }
         }
 
         [Fact]
@@ -93,7 +85,7 @@ namespace ObservationApi.Tests.Jobs
             Assert.DoesNotContain(items, i => i.DisplayName == "Plot 106");
 
             Screen.Click("Field B, final count");
-            W(() => Rows("rvItems").Contains("Plot 105 | Border row | P105") && Rows("rvItems").Contains("Plot 105.001"));
+            Screen.WaitFor(() => Rows("rvItems").Contains("Plot 105 | Border row | P105") && Rows("rvItems").Contains("Plot 105.001"));
         }
 
         [Fact]
@@ -105,7 +97,7 @@ namespace ObservationApi.Tests.Jobs
             Screen.Click("Plant height (cm)");
             // The picture is stored in the background; then the day's heading and the photo show.
             Screen.Click("btnTakePicture");
-            W(() => Rows("rvThumbnails").Length == 2);
+            Screen.WaitFor(() => Rows("rvThumbnails").Length == 2);
 
             Screen.Row("rvThumbnails", 1);
             Assert.Equal("FullscreenPhotoActivity", _app.Device.Top.GetType().Name);
@@ -114,7 +106,7 @@ namespace ObservationApi.Tests.Jobs
             Assert.Empty(Rows("rvThumbnails"));
 
             Screen.Click("btnTakePicture");
-            W(() => Rows("rvThumbnails").Length == 2);
+            Screen.WaitFor(() => Rows("rvThumbnails").Length == 2);
             SynchroniseFromSheets();
 
             var photo = Assert.Single(_app.ServerState.Items.Single(i => i.ItemId == "itm-101").PropertyPhotos);

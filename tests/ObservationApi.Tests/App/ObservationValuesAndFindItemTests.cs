@@ -20,9 +20,7 @@ namespace ObservationApi.Tests.Jobs
         /// <summary>Signed in and synchronised, the sheet at Field B opened: Plot 101 is shown.</summary>
         private void OpenSheetAtFieldB()
         {
-            _app.SignInAndSynchronise();
-            Screen.Row("lvTrials", 2);
-            Screen.WaitFor(() => Screen.Render().Contains("Field B, final count"));
+            _app.OpenWheatSheets();
             Screen.Click("Field B, final count");
             Screen.WaitFor(() => Screen.Find("txtItemTitle") != null && Screen.Text("txtItemTitle") == "Plot 101 (P101)");
         }

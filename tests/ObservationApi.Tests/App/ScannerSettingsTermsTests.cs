@@ -19,9 +19,7 @@ namespace ObservationApi.Tests.Jobs
         public void AScannerPickedOnTheObservationScreenJumpsToTheScannedItemAndReconnectsOnTheNextSheet()
         {
             _app.Device.AddBluetoothDevice("Scanner X", ScannerAddress);
-            _app.SignInAndSynchronise();
-            _app.Screen.Row("lvTrials", 2);
-            _app.Device.Main.WaitFor(() => _app.Screen.Render().Contains("Field B"));
+            _app.OpenWheatSheets();
             _app.Screen.Click("Field B, final count");
             _app.Device.Main.WaitFor(() => _app.Screen.Find("txtItemTitle") != null && _app.Screen.Text("txtItemTitle") == "Plot 101 (P101)");
 
@@ -44,9 +42,7 @@ namespace ObservationApi.Tests.Jobs
         [Fact]
         public void TheTrialsTermsNameTheSheetsAndItemsOnTheScreens()
         {
-            _app.SignInAndSynchronise();
-            _app.Screen.Row("lvTrials", 2);
-            _app.Device.Main.WaitFor(() => _app.Screen.Render().Contains("Field B"));
+            _app.OpenWheatSheets();
             Assert.Contains("Add | SHEET", _app.Screen.Render());
 
             _app.Screen.Click("Field B, final count");

@@ -18,9 +18,7 @@ namespace ObservationApi.Tests.Jobs
 
         public SheetWizardAndLocationsTests()
         {
-            _app.SignInAndSynchronise();
-            Screen.Row("lvTrials", 2);
-            Screen.WaitFor(() => Screen.Render().Contains("Field B, final count"));
+            _app.OpenWheatSheets();
         }
 
         private Screen Screen => _app.Screen;
