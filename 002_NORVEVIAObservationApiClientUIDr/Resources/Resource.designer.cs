@@ -185,6 +185,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B0005
 			public const int btnClear = 2131427333;
 			
+			// aapt resource value: 0x7F0B00BE
+			public const int btnCloseTips = 2131427518;
+			
 			// aapt resource value: 0x7F0B0006
 			public const int btnEditLocation = 2131427334;
 			
@@ -403,6 +406,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0B004E
 			public const int llSubitemSortOrder = 2131427406;
+			
+			// aapt resource value: 0x7F0B00BF
+			public const int lvTips = 2131427519;
 			
 			// aapt resource value: 0x7F0B004F
 			public const int lvTrials = 2131427407;
@@ -912,6 +918,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0E0037
 			public const int SheetSummaryFragmentView = 2131623991;
+			
+			// aapt resource value: 0x7F0E0039
+			public const int TipsDialogView = 2131623993;
 			
 			// aapt resource value: 0x7F0E0038
 			public const int TrialsActivityView = 2131623992;

@@ -63,11 +63,13 @@ namespace ObservationApi.Tests.Jobs
             Screen.Click("btnSignIn");
         }
 
-        /// <summary>Settings link, sign-in as the seeded user and the first synchronisation: the trials screen.</summary>
+        /// <summary>Settings link, sign-in as the seeded user, the tips of the first sign-in closed and the first
+        /// synchronisation: the trials screen.</summary>
         public void SignInAndSynchronise(string username = "anna", string password = "anna-pass")
         {
             Configure();
             SignIn(username, password);
+            Screen.Click("btnCloseTips");
             Screen.Menu("Synchronize");
             Device.Main.WaitFor(() => Rows("lvTrials").Length > 1);
         }

@@ -27,6 +27,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
     public class TrialsActivity : AppCompatActivity, ITrialsView
     {
         private const string TagSheetsFragment = "SheetsFragment";
+        private const string TagTipsDialog = "TipsDialog";
 
         private ITrialsPresenter _presenter;
         private ListView _trialsListView;
@@ -141,10 +142,16 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
         }
 
         /// <summary>
-        /// The tips screen is not part of this screen; the presenter marks the tips as shown.
+        /// Called from OnResume when the tips were not shown yet; the presenter then marks them
+        /// shown, so they come once. A recreated activity finds a tips dialog still open in the
+        /// fragment manager and does not add a second one.
         /// </summary>
         public void ShowTipsView()
         {
+            if (SupportFragmentManager.FindFragmentByTag(TagTipsDialog) == null)
+            {
+                TipsDialogFragment.GetInstance().Show(SupportFragmentManager, TagTipsDialog);
+            }
         }
 
         // A synchronisation started for the trials is shown by the sheets fragment, which shows
