@@ -188,6 +188,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B00BE
 			public const int btnCloseTips = 2131427518;
 			
+			// aapt resource value: 0x7F0B7300
+			public const int btnDeepSearch = 2131456768;
+			
 			// aapt resource value: 0x7F0B0006
 			public const int btnEditLocation = 2131427334;
 			
@@ -786,6 +789,15 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0E000B
 			public const int ContextItemView = 2131623947;
+			
+			// aapt resource value: 0x7F0E7300
+			public const int DeepSearchActivityView = 2131653376;
+			
+			// aapt resource value: 0x7F0E7301
+			public const int DeepSearchItemView = 2131653377;
+			
+			// aapt resource value: 0x7F0E7302
+			public const int DeepSearchSheetView = 2131653378;
 			
 			// aapt resource value: 0x7F0E000C
 			public const int DefaultPropertyValueRecyclerViewItem = 2131623948;

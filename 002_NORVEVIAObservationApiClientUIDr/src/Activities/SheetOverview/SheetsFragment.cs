@@ -57,6 +57,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
         private ISheetOverviewPresenter _presenter;
 
         private FloatingActionButton _addSheetButton;
+        private FloatingActionButton _deepSearchButton;
 
         private AppCompatTextView _txtEmptySheets;
         private string _sheetIdToNavigateAfterReload;
@@ -167,6 +168,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
                     var intent = AddSheetWizardActivity.CreateIntent(Activity, TrialId, null);
                     StartActivityForResult(intent, RequestCodeAddSheet);
                 };
+
+            _deepSearchButton = fragmentView.FindViewById<FloatingActionButton>(Resource.Id.btnDeepSearch);
+            _deepSearchButton.Click += (sender, e) => StartActivity(DeepSearchActivity.CreateIntent(Activity));
             
             // Only the flat list gets a plain white background. The grouped view keeps the
             // layout's background.
@@ -259,6 +263,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
             {
                 _sheetsRecyclerView.SetLayoutManager(new LinearLayoutManager(Context));
             }
+
+            // The switch is on the settings screen, which is opened over this one, so it is read
+            // again each time this screen comes back.
+            _deepSearchButton.Visibility = ObservationApiContextManager.Instance.GetDefaultContext().Settings.ShowDeepSearchButtonInSheetsView
+                ? ViewStates.Visible
+                : ViewStates.Gone;
 
             // OnActivityResult runs before OnResume. When a sheet was just added, it has already
             // asked the presenter to reload, so the reload is skipped here to avoid loading twice.
