@@ -53,9 +53,13 @@ namespace ObservationApp
 
         public string ApiKey => GetString(PreferenceKeyNames.ApiKey, string.Empty);
 
+        /// <summary>
+        /// Null while unset, as a link without an authority gives it: AppLinkPresenter compares the
+        /// two to tell whether the same link changed the sign-in.
+        /// </summary>
         public string AuthorityUrl
         {
-            get => GetString(PreferenceKeyNames.AuthorityUrl, string.Empty);
+            get => GetString(PreferenceKeyNames.AuthorityUrl, null);
             set => PutString(PreferenceKeyNames.AuthorityUrl, value);
         }
 

@@ -418,7 +418,8 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>The back key: the top dialog takes it first, else the top activity.</summary>
+        /// <summary>The back key: the top dialog takes it first, then the top activity's action mode (finished, and
+        /// the activity stays), else the top activity.</summary>
         public void Back()
         {
             Main.Invoke(() =>
@@ -427,6 +428,13 @@ namespace AndroidHost
                 if (dialog != null)
                 {
                     dialog.PerformBack();
+                    return;
+                }
+
+                var mode = Screen.ActionMode;
+                if (mode != null && mode.Context == Top)
+                {
+                    mode.Finish();
                     return;
                 }
 

@@ -36,6 +36,14 @@ namespace ObservationApi.Tests.Jobs
         }
 
         [Fact]
+        public void TheSameSettingsLinkAgainChangesNothing()
+        {
+            _app.Configure();
+            _app.OpenAppLink(Server);
+            Assert.Equal("You already configured this app with the same settings for 'Stand-in'", _app.DialogMessage);
+        }
+
+        [Fact]
         public void TheSeededUserSeesTheTrialsAfterTheFirstSynchronisationAndATrialsSheetsByLocation()
         {
             _app.Configure();

@@ -54,6 +54,7 @@ namespace ObservationApi.Tests.Jobs
             Screen.Click("btnGpsUpdate");
             _app.Device.SetLocation(59.91, 10.75);
             Screen.WaitFor(() => Screen.Text("btnGpsUpdate") == "Update");
+            Assert.Equal("59.91 10.75", Screen.Text("tvGpsLabel"));
             Screen.Row("rvProperties", 7);
             Screen.Type("propertyString", "Tall and even");
             Screen.Click("btnNextItem");

@@ -122,6 +122,17 @@ namespace ObservationApi.Tests.Jobs
         }
 
         [Fact]
+        public void BackWhileTheSheetsToSendAreSelectedEndsOnlyTheSelection()
+        {
+            Screen.Menu("Synchronize");
+            _app.Device.Back();
+
+            Assert.Null(Screen.ActionMode);
+            Assert.StartsWith("== TrialsActivity", Top);
+            Assert.DoesNotContain("[ ]", Screen.Render());
+        }
+
+        [Fact]
         public void SynchroniseAndRemoveOneSheetFromItsPopup()
         {
             Screen.LongClick("Field B, final count");

@@ -1,5 +1,6 @@
 // Stand-in for the Android host (Mono.Android): Android.Locations.Geocoder. The stand-in device has no geocoding
-// service: it answers from the entries a test registers with AddStandInAddress (nearest within ~1 km), else none.
+// service: it answers from the entries a test registers with AddStandInAddress (nearest within ~1 km); elsewhere it
+// throws IOException, as Android's Geocoder does on a device without a geocoding service.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,13 +41,14 @@ namespace Android.Locations
         {
             lock (Known)
             {
-                return Known
+                var addresses = Known
                     .Select(a => new { a, d = Math.Abs(a.Latitude - latitude) + Math.Abs(a.Longitude - longitude) })
                     .Where(x => x.d < 0.01)
                     .OrderBy(x => x.d)
                     .Take(Math.Max(0, maxResults))
                     .Select(x => x.a)
                     .ToList();
+                return addresses.Count > 0 ? addresses : throw new Java.IO.IOException("Service not Available");
             }
         }
     }
