@@ -188,6 +188,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B00BE
 			public const int btnCloseTips = 2131427518;
 			
+			// aapt resource value: 0x7F0B7200
+			public const int btnConnect = 2131456512;
+			
 			// aapt resource value: 0x7F0B0006
 			public const int btnEditLocation = 2131427334;
 			
@@ -644,6 +647,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B009C
 			public const int tvRefinementOptions = 2131427484;
 			
+			// aapt resource value: 0x7F0B7201
+			public const int txtConnectionStatus = 2131456513;
+			
 			// aapt resource value: 0x7F0B009D
 			public const int txtDeviceAddress = 2131427485;
 			
@@ -706,6 +712,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0B00B1
 			public const int txtReadOnlyText = 2131427505;
+			
+			// aapt resource value: 0x7F0B7202
+			public const int txtScannedValues = 2131456514;
 			
 			// aapt resource value: 0x7F0B00B2
 			public const int txtSelectablePropertyName = 2131427506;
@@ -777,6 +786,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0E0008
 			public const int BluetoothDeviceSelectorDialogView = 2131623944;
+			
+			// aapt resource value: 0x7F0E7200
+			public const int BluetoothDeviceTestActivityView = 2131653120;
 			
 			// aapt resource value: 0x7F0E0009
 			public const int CameraXActivityView = 2131623945;
@@ -956,6 +968,15 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F130001
 			public const int clear = 2131951617;
 			
+			// aapt resource value: 0x7F137200
+			public const int connect = 2131980800;
+			
+			// aapt resource value: 0x7F137201
+			public const int connecting = 2131980801;
+			
+			// aapt resource value: 0x7F137202
+			public const int disconnect = 2131980802;
+			
 			// aapt resource value: 0x7F130002
 			public const int drawer_close = 2131951618;
 			
@@ -967,6 +988,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F130005
 			public const int find = 2131951621;
+			
+			// aapt resource value: 0x7F137203
+			public const int not_connected = 2131980803;
 			
 			// aapt resource value: 0x7F130006
 			public const int search = 2131951622;
