@@ -29,7 +29,7 @@ namespace ObservationApi.Tests.Jobs
             Assert.Equal("Connect", Screen.Text("btnConnect"));
 
             Screen.Menu("Select bluetooth device");
-            Screen.Row("rvBluetoothDevices", 0);
+            Screen.Click("Scanner T");
             Screen.WaitFor(() => Screen.Render().Contains("menu: Connected with 'Scanner T'"));
             Assert.Equal("Connected with 'Scanner T'", Screen.Text("txtConnectionStatus"));
 

@@ -24,7 +24,7 @@ namespace ObservationApi.Tests.Jobs
             _app.Device.Main.WaitFor(() => _app.Screen.Find("txtItemTitle") != null && _app.Screen.Text("txtItemTitle") == "Plot 101 (P101)");
 
             _app.Screen.Menu("Select bluetooth device");
-            _app.Screen.Row("rvBluetoothDevices", 0);
+            _app.Screen.Click("Scanner X");
             _app.Device.Main.WaitFor(() => _app.Screen.Render().Contains("Connected with 'Scanner X'"));
             _app.Device.BluetoothLine("P103");
             _app.Device.Main.WaitFor(() => _app.Screen.Text("txtItemTitle") == "Plot 103 (P103)");
