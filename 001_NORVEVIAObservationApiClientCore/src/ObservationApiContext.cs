@@ -594,6 +594,8 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			try
 			{
 				List<LogEntry> logs;
+				// Buffered entries are written first, so the file holds what was logged just before.
+				DbLoggerBuffer.Instance.Flush();
 				using (var dbContext = LogDbContext.Create(FileSystem, LogDatabasePath))
 				{
 					logs = dbContext.GetAllLogEntries();

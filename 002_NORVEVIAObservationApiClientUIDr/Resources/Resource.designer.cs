@@ -227,6 +227,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B0012
 			public const int btnSelectProperties = 2131427346;
 			
+			// aapt resource value: 0x7F0B7100
+			public const int btnSend = 2131456256;
+			
 			// aapt resource value: 0x7F0B0013
 			public const int btnTakePicture = 2131427347;
 			
@@ -259,6 +262,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0B001D
 			public const int drawer_layout = 2131427357;
+			
+			// aapt resource value: 0x7F0B7101
+			public const int etxtBackupPassword = 2131456257;
 			
 			// aapt resource value: 0x7F0B001E
 			public const int etxtItemBarcode = 2131427358;
@@ -406,6 +412,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0B004E
 			public const int llSubitemSortOrder = 2131427406;
+			
+			// aapt resource value: 0x7F0B7102
+			public const int lvLogEntries = 2131456258;
 			
 			// aapt resource value: 0x7F0B00BF
 			public const int lvTips = 2131427519;
@@ -653,6 +662,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B009F
 			public const int txtEmptySheets = 2131427487;
 			
+			// aapt resource value: 0x7F0B7103
+			public const int txtExplain = 2131456259;
+			
+			// aapt resource value: 0x7F0B7104
+			public const int txtExplainPassword = 2131456260;
+			
 			// aapt resource value: 0x7F0B00A0
 			public const int txtFilterPropertyLabel = 2131427488;
 			
@@ -796,6 +811,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0E000E
 			public const int EditMutableValueContainerFragmentView = 2131623950;
 			
+			// aapt resource value: 0x7F0E7100
+			public const int EmailBackupActivityView = 2131652864;
+			
 			// aapt resource value: 0x7F0E000F
 			public const int EmbedFragmentActivityView = 2131623951;
 			
@@ -925,6 +943,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0E0038
 			public const int TrialsActivityView = 2131623992;
 			
+			// aapt resource value: 0x7F0E7101
+			public const int ViewLogActivityView = 2131652865;
+			
 			private Layout()
 			{
 			}
@@ -970,6 +991,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F130006
 			public const int search = 2131951622;
+			
+			// aapt resource value: 0x7F137100
+			public const int send = 2131980544;
 			
 			// aapt resource value: 0x7F130007
 			public const int show_footer = 2131951623;

@@ -1,7 +1,9 @@
 // Stand-in for the Android device (not an Android type): what other apps and the hardware do for the app. The camera
 // app writes a small blank JPEG to the file it is handed; the browser follows a page over HTTP until it redirects to
-// an address another app (this one) handles, which then gets it as an app link; share, e-mail and pickers are
-// recorded (a picker is left with back: result Canceled). GPS, Bluetooth and the barcode scanner are set from outside.
+// an address another app (this one) handles, which then gets it as an app link; the mail app (MailApp) takes a send
+// intent, and StartActivity throws ActivityNotFoundException for one when the phone has no mail app. Every intent
+// handed out is recorded (a picker is left with back: result Canceled). GPS, Bluetooth and the barcode scanner are
+// set from outside.
 using System;
 using System.IO;
 using System.Linq;
@@ -21,6 +23,9 @@ namespace AndroidHost
         public static readonly byte[] BlankJpeg = BuildBlankJpeg();
 
         private readonly CookieContainer _browserCookies = new CookieContainer();
+
+        /// <summary>The mail app on the phone; null when it has none.</summary>
+        public MailApp MailApp { get; set; } = new MailApp();
 
         /// <summary>The last page the browser stayed on (an address that did not redirect back to the app), or null.</summary>
         public string BrowserPage { get; private set; }
@@ -67,6 +72,11 @@ namespace AndroidHost
 
         private void HandleOutside(Intent intent, Activity caller, int requestCode)
         {
+            if (intent.Action == Intent.ActionSend && MailApp == null)
+            {
+                throw new ActivityNotFoundException("No Activity found to handle " + intent.Action);
+            }
+
             Record(intent);
             var target = intent.Action == Intent.ActionChooser ? intent.GetExtra(Intent.ExtraIntent) as Intent ?? intent : intent;
             if (target.Action == ActionImageCapture)
@@ -80,6 +90,12 @@ namespace AndroidHost
                 }
 
                 DeliverResult(caller, requestCode, path != null ? Result.Ok : Result.Canceled);
+                return;
+            }
+
+            if (target.Action == Intent.ActionSend && MailApp != null)
+            {
+                MailApp.Compose(target);
                 return;
             }
 

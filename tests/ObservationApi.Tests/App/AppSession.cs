@@ -8,6 +8,7 @@ using AndroidHost;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using NORVEVIA.ObservationApi.Client.Core;
+using NORVEVIA.ObservationApi.Client.Core.Database;
 using ObservationApiServer;
 
 namespace ObservationApi.Tests.Jobs
@@ -36,11 +37,15 @@ namespace ObservationApi.Tests.Jobs
         public string DialogMessage => Dialog.TopDialog?.MessageText;
 
         /// <summary>
-        /// A new start of the app process: its context of the last run is gone with that process.
+        /// A new start of the app process: its context and its log buffer of the last run are gone with that process
+        /// (the buffer writes what it still holds first), so the new start's log buffer writes to its own log
+        /// database, the one the event log screen reads.
         /// </summary>
         public Device StartApp()
         {
             ObservationApiContextManager.Instance.TryUnregister(ObservationApiContextManager.DefaultContextId, out _);
+            DbLoggerBuffer.Instance.Flush();
+            typeof(DbLoggerBuffer).GetField("_initialized", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(DbLoggerBuffer.Instance, false);
             return Device = Device.Start(Assembly.Load("ObservationApp"), Data);
         }
 
@@ -96,8 +101,7 @@ namespace ObservationApi.Tests.Jobs
             NORVEVIA.ObservationApi.Client.Core.Logging.LogManager.LogFactory = null;
             Server.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)Server).Dispose();
-            // The data folder stays: Core's DbLoggerBuffer keeps the log database of the first start for the rest
-            // of the process, as it would on a device, and later tests still write to it.
+            // The data folder stays: Core's DbLoggerBuffer writes to its log database until the next start.
         }
     }
 }
