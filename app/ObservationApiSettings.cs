@@ -319,10 +319,16 @@ namespace ObservationApp
         }
 
         /// <summary>
-        /// A new session starts with photo compression as the user set it.
+        /// A new session starts with photo compression on again where the last one had it off only
+        /// until the next session (the settings screen stores that as compression off plus the flag).
         /// </summary>
         public void ResetSessionSettings()
         {
+            if (NoCompressionUntilNextSession)
+            {
+                CompressImages = true;
+            }
+
             _preferences.Edit().Remove(PreferenceKeyNames.NoCompressUntilNextSession).Apply();
         }
 

@@ -17,6 +17,7 @@
 //     Menu:      0x7f100000 - 0x7f107fff  (this library, entries in name order)
 //     String:    0x7f130000 - 0x7f137fff  (this library, entries in name order)
 //     Style:     0x7f140000 - 0x7f147fff  (this library, entries in name order)
+//     Xml:       0x7f150000 - 0x7f157fff  (this library, entries in name order)
 //     An app project's own Resource class gives its own resources entries 0x8000 - 0xffff of
 //     the same type bytes (e.g. its first layout 0x7f0e8000), so no app id equals a library id;
 //     for a name it shares with this library (e.g. Id.toolbar) it uses this library's value, as
@@ -1007,6 +1008,17 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			public const int ObsApiDialog = 2132017156;
 			
 			private Style()
+			{
+			}
+		}
+		
+		public partial class Xml
+		{
+			
+			// aapt resource value: 0x7F150000
+			public const int preferences = 2132082688;
+			
+			private Xml()
 			{
 			}
 		}

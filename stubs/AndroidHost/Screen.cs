@@ -53,14 +53,14 @@ namespace AndroidHost
 
         /// <summary>The first shown view with the id name (e.g. "etxtUserName"), topmost tree first; null when none.
         /// Views built in code without an id are found by their content description, the name UI tests use for them
-        /// (e.g. "etxtSearch"). Ids repeat (one layout per property, item and subitem pagers): a view shown, on the
-        /// page shown, wins.</summary>
+        /// (e.g. "etxtSearch"), and the entries of a preference screen by their preference's key. Ids repeat (one
+        /// layout per property, item and subitem pagers): a view shown, on the page shown, wins.</summary>
         public View Find(string idName)
         {
             var id = AppResources.IdOf("Id", idName);
             return _device.Main.Invoke(() =>
             {
-                var matches = Roots().SelectMany(r => All(r)).Where(v => (id != 0 && v.Id == id) || v.ContentDescription == idName).ToList();
+                var matches = Roots().SelectMany(r => All(r)).Where(v => (id != 0 && v.Id == id) || v.ContentDescription == idName || PreferenceOf(v)?.Key == idName).ToList();
                 return matches.FirstOrDefault(v => v.IsShown && OnShownPage(v)) ?? matches.FirstOrDefault(v => v.IsShown) ?? matches.FirstOrDefault();
             });
         }
@@ -121,7 +121,7 @@ namespace AndroidHost
         /// </summary>
         private View Touched(string idNameOrText, Func<View, bool> takesTouch)
         {
-            if (AppResources.IdOf("Id", idNameOrText) != 0)
+            if (AppResources.IdOf("Id", idNameOrText) != 0 || _device.Main.Invoke(() => Roots().SelectMany(All).Any(v => PreferenceOf(v)?.Key == idNameOrText)))
             {
                 return Get(idNameOrText);
             }
@@ -142,10 +142,21 @@ namespace AndroidHost
                    ?? throw new InvalidOperationException("No view " + idNameOrText + " on the screen");
         }
 
-        /// <summary>Types into a text field: it gets the focus, and its text becomes the given one.</summary>
+        /// <summary>Types into a text field: it gets the focus, and its text becomes the given one. A text preference
+        /// (by its key) takes the text in its dialog, as on Android: its entry opens it, OK takes the text.</summary>
         public void Type(string idName, string text)
         {
-            var view = Get(idName) as TextView ?? throw new InvalidOperationException(idName + " is no text field");
+            var found = Get(idName);
+            if (PreferenceOf(found) is AndroidX.Preference.EditTextPreference)
+            {
+                Act(() => found.PerformClick());
+                var field = _device.Main.Invoke(() => Roots().SelectMany(All).OfType<EditText>().First());
+                Act(() => field.Text = text);
+                Button("OK");
+                return;
+            }
+
+            var view = found as TextView ?? throw new InvalidOperationException(idName + " is no text field");
             Act(() =>
             {
                 // The finger taps the field first, as a user does: the value views learn from that touch which field
@@ -385,6 +396,22 @@ namespace AndroidHost
                 return;
             }
 
+            // The entry of a preference: one line, named by the preference's key, with its kind (a ListPreference opens
+            // a choice, an EditTextPreference takes `type KEY TEXT`).
+            var preference = PreferenceOf(view);
+            if (preference != null)
+            {
+                b.Append(new string(' ', depth * 2)).Append(preference.Key ?? "-").Append("  ").Append(preference.GetType().Name);
+                foreach (var shown in All(view).OfType<TextView>().Where(t => !(t is CompoundButton) && t.Visibility == ViewStates.Visible && !string.IsNullOrEmpty(t.Text)))
+                {
+                    b.Append("  \"").Append(shown.Text.Replace("\n", "\\n")).Append('"');
+                }
+
+                var toggle = All(view).OfType<CompoundButton>().FirstOrDefault();
+                b.Append(toggle == null ? string.Empty : toggle.Checked ? "  [x]" : "  [ ]").Append(view.Enabled ? string.Empty : "  disabled").Append('\n');
+                return;
+            }
+
             var id = view.Id == View.NoId || view.Id >> 24 == 1 ? null : AppResources.IdName(view.Id);
             // A view built in code is named by its content description (e.g. the search box "etxtSearch").
             id = id ?? (string.IsNullOrEmpty(view.ContentDescription) ? null : view.ContentDescription);
@@ -493,6 +520,12 @@ namespace AndroidHost
             {
                 yield return v;
             }
+        }
+
+        /// <summary>The preference whose entry the view is (PreferenceFragmentCompat's list), or null.</summary>
+        private static AndroidX.Preference.Preference PreferenceOf(View view)
+        {
+            return view.Tag as AndroidX.Preference.Preference;
         }
 
         /// <summary>The view and every view under it, depth first.</summary>

@@ -1,8 +1,10 @@
-// Stand-in for the Android device (not an Android type): the layout and menu inflaters of the platform. They read the
-// app's own layout and menu XML (AppResources) and build the views and items as Android's LayoutInflater and
-// MenuInflater do: element names map to view classes (plain names to Android.Widget/Android.Views, dotted names
-// such as androidx.recyclerview.widget.RecyclerView or the app's own custom views to the type whose full name matches
+// Stand-in for the Android device (not an Android type): the layout, menu and preference inflaters of the platform.
+// They read the app's own layout, menu and xml/ preference XML (AppResources) and build the views, items and
+// preferences as Android's LayoutInflater, MenuInflater and AndroidX's PreferenceInflater do: element names map to
+// view classes (plain names to Android.Widget/Android.Views, dotted names such as
+// androidx.recyclerview.widget.RecyclerView or the app's own custom views to the type whose full name matches
 // case-insensitively), made through their (Context, IAttributeSet) constructor; <include> and <merge> work.
+// Preference element names are the AndroidX.Preference classes.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,6 +31,7 @@ namespace AndroidHost
         {
             LayoutInflater.InflateHandler = Inflate;
             MenuInflater.InflateHandler = InflateMenu;
+            AndroidX.Preference.PreferenceManager.InflateHandler = InflatePreferences;
             Menu.ResourceStringResolver = (context, id) => AppResources.StringOf(id) ?? id.ToString(CultureInfo.InvariantCulture);
             MenuItem.ActionViewFactory = CreateActionView;
             Android.Content.Res.Resources.StringResolver = AppResources.StringOf;
@@ -401,6 +404,50 @@ namespace AndroidHost
                     menuItem.ActionLayout = actionLayout;
                 }
             }
+        }
+
+        /// <summary>PreferenceManager's inflation of a preferences XML (Resources/xml): its PreferenceScreen.</summary>
+        public static AndroidX.Preference.PreferenceScreen InflatePreferences(Context context, int xmlRes)
+        {
+            var document = AppResources.Load(xmlRes) ?? throw new InvalidOperationException("Resources$NotFoundException: xml resource " + xmlRes);
+            return (AndroidX.Preference.PreferenceScreen)CreatePreference(context, document.DocumentElement);
+        }
+
+        private static AndroidX.Preference.Preference CreatePreference(Context context, XmlElement element)
+        {
+            var type = typeof(AndroidX.Preference.Preference).Assembly.GetType("AndroidX.Preference." + element.LocalName)
+                ?? throw new InvalidOperationException("InflateException: Error inflating class " + element.Name);
+            var preference = (AndroidX.Preference.Preference)Activator.CreateInstance(type, context, new XmlAttributeSet(element));
+            preference.Key = Attribute(element, "key");
+            preference.Title = AppResources.Text(Attribute(element, "title"));
+            preference.Summary = AppResources.Text(Attribute(element, "summary"));
+            preference.Enabled = Attribute(element, "enabled") != "false";
+            preference.Selectable &= Attribute(element, "selectable") != "false";
+            preference.Persistent = Attribute(element, "persistent") != "false";
+            var defaultValue = Attribute(element, "defaultValue");
+            if (defaultValue != null)
+            {
+                preference.SetDefaultValue(preference is AndroidX.Preference.TwoStatePreference ? (Java.Lang.Object)(defaultValue == "true") : defaultValue);
+            }
+
+            if (preference is AndroidX.Preference.DialogPreference dialogPreference)
+            {
+                dialogPreference.DialogTitle = AppResources.Text(Attribute(element, "dialogTitle"));
+            }
+
+            if (Attribute(element, "useSimpleSummaryProvider") == "true")
+            {
+                preference.SummaryProvider = preference is AndroidX.Preference.ListPreference
+                    ? AndroidX.Preference.ListPreference.SimpleSummaryProvider.Instance
+                    : (AndroidX.Preference.Preference.ISummaryProvider)AndroidX.Preference.EditTextPreference.SimpleSummaryProvider.Instance;
+            }
+
+            foreach (var child in element.ChildNodes.OfType<XmlElement>())
+            {
+                ((AndroidX.Preference.PreferenceGroup)preference).AddPreference(CreatePreference(context, child));
+            }
+
+            return preference;
         }
 
         private static View CreateActionView(Context context, string className, int layout)

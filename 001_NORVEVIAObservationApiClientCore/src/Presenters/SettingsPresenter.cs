@@ -134,7 +134,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
         /// <summary>
         /// async void: callers cannot await this or observe exceptions, and the setting is written
-        /// only after the biometrics check completes.
+        /// only after the biometrics check completes; the view then gets the stored value.
         /// </summary>
         public async void UpdateUseBiometrics(bool enabled)
         {
@@ -146,6 +146,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             }
 
             Settings.UseBiometrics = enabled;
+            UpdateConnectionSettingsInView();
         }
 
         /// <summary>

@@ -82,6 +82,13 @@ namespace ObservationApi.Tests.Jobs
             Screen.WaitFor(() => Screen.Render().Contains("Field B, final count"));
         }
 
+        /// <summary>From the trials screen, Settings through its menu: the settings screen with its preferences.</summary>
+        public void OpenSettings()
+        {
+            Screen.Menu("Settings");
+            Device.Main.WaitFor(() => Device.Top.GetType().Name == "SettingsActivity" && Screen.Find(PreferenceKeyNames.BackendUri) != null);
+        }
+
         public string[] Rows(string listIdName)
         {
             var list = Screen.Find<ListView>(listIdName);
