@@ -421,18 +421,12 @@ namespace AndroidHost
             preference.Key = Attribute(element, "key");
             preference.Title = AppResources.Text(Attribute(element, "title"));
             preference.Summary = AppResources.Text(Attribute(element, "summary"));
-            preference.Enabled = Attribute(element, "enabled") != "false";
             preference.Selectable &= Attribute(element, "selectable") != "false";
             preference.Persistent = Attribute(element, "persistent") != "false";
             var defaultValue = Attribute(element, "defaultValue");
             if (defaultValue != null)
             {
                 preference.SetDefaultValue(preference is AndroidX.Preference.TwoStatePreference ? (Java.Lang.Object)(defaultValue == "true") : defaultValue);
-            }
-
-            if (preference is AndroidX.Preference.DialogPreference dialogPreference)
-            {
-                dialogPreference.DialogTitle = AppResources.Text(Attribute(element, "dialogTitle"));
             }
 
             if (Attribute(element, "useSimpleSummaryProvider") == "true")

@@ -1,5 +1,5 @@
 // Stand-in for the Android host (AndroidX.Preference): AndroidX.Preference.DialogPreference, an entry whose tap opens
-// a dialog titled with its dialog title (else its title) to pick or type the new value.
+// a dialog titled with its title to pick or type the new value.
 using Android.App;
 using Android.Content;
 using Android.Util;
@@ -13,11 +13,9 @@ namespace AndroidX.Preference
         {
         }
 
-        public string DialogTitle { get; set; }
-
         protected override void OnClick()
         {
-            var builder = new AlertDialog.Builder(Context).SetTitle(DialogTitle ?? Title);
+            var builder = new AlertDialog.Builder(Context).SetTitle(Title);
             OnPrepareDialogBuilder(builder);
             builder.Show();
         }
