@@ -189,6 +189,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B00BE
 			public const int btnCloseTips = 2131427518;
 			
+			// aapt resource value: 0x7F0B7200
+			public const int btnConnect = 2131456512;
+			
 			// aapt resource value: 0x7F0B0006
 			public const int btnEditLocation = 2131427334;
 			
@@ -228,6 +231,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B0012
 			public const int btnSelectProperties = 2131427346;
 			
+			// aapt resource value: 0x7F0B7100
+			public const int btnSend = 2131456256;
+			
 			// aapt resource value: 0x7F0B0013
 			public const int btnTakePicture = 2131427347;
 			
@@ -260,6 +266,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0B001D
 			public const int drawer_layout = 2131427357;
+			
+			// aapt resource value: 0x7F0B7101
+			public const int etxtBackupPassword = 2131456257;
 			
 			// aapt resource value: 0x7F0B001E
 			public const int etxtItemBarcode = 2131427358;
@@ -407,6 +416,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0B004E
 			public const int llSubitemSortOrder = 2131427406;
+			
+			// aapt resource value: 0x7F0B7102
+			public const int lvLogEntries = 2131456258;
 			
 			// aapt resource value: 0x7F0B00BF
 			public const int lvTips = 2131427519;
@@ -645,6 +657,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0B009C
 			public const int tvRefinementOptions = 2131427484;
 			
+			// aapt resource value: 0x7F0B7201
+			public const int txtConnectionStatus = 2131456513;
+			
 			// aapt resource value: 0x7F0B009D
 			public const int txtDeviceAddress = 2131427485;
 			
@@ -653,6 +668,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0B009F
 			public const int txtEmptySheets = 2131427487;
+			
+			// aapt resource value: 0x7F0B7103
+			public const int txtExplain = 2131456259;
+			
+			// aapt resource value: 0x7F0B7104
+			public const int txtExplainPassword = 2131456260;
 			
 			// aapt resource value: 0x7F0B00A0
 			public const int txtFilterPropertyLabel = 2131427488;
@@ -707,6 +728,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0B00B1
 			public const int txtReadOnlyText = 2131427505;
+			
+			// aapt resource value: 0x7F0B7202
+			public const int txtScannedValues = 2131456514;
 			
 			// aapt resource value: 0x7F0B00B2
 			public const int txtSelectablePropertyName = 2131427506;
@@ -779,6 +803,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0E0008
 			public const int BluetoothDeviceSelectorDialogView = 2131623944;
 			
+			// aapt resource value: 0x7F0E7200
+			public const int BluetoothDeviceTestActivityView = 2131653120;
+			
 			// aapt resource value: 0x7F0E0009
 			public const int CameraXActivityView = 2131623945;
 			
@@ -796,6 +823,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			
 			// aapt resource value: 0x7F0E000E
 			public const int EditMutableValueContainerFragmentView = 2131623950;
+			
+			// aapt resource value: 0x7F0E7100
+			public const int EmailBackupActivityView = 2131652864;
 			
 			// aapt resource value: 0x7F0E000F
 			public const int EmbedFragmentActivityView = 2131623951;
@@ -926,6 +956,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F0E0038
 			public const int TrialsActivityView = 2131623992;
 			
+			// aapt resource value: 0x7F0E7101
+			public const int ViewLogActivityView = 2131652865;
+			
 			private Layout()
 			{
 			}
@@ -957,6 +990,15 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F130001
 			public const int clear = 2131951617;
 			
+			// aapt resource value: 0x7F137200
+			public const int connect = 2131980800;
+			
+			// aapt resource value: 0x7F137201
+			public const int connecting = 2131980801;
+			
+			// aapt resource value: 0x7F137202
+			public const int disconnect = 2131980802;
+			
 			// aapt resource value: 0x7F130002
 			public const int drawer_close = 2131951618;
 			
@@ -969,8 +1011,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 			// aapt resource value: 0x7F130005
 			public const int find = 2131951621;
 			
+			// aapt resource value: 0x7F137203
+			public const int not_connected = 2131980803;
+			
 			// aapt resource value: 0x7F130006
 			public const int search = 2131951622;
+			
+			// aapt resource value: 0x7F137100
+			public const int send = 2131980544;
 			
 			// aapt resource value: 0x7F130007
 			public const int show_footer = 2131951623;

@@ -6,7 +6,7 @@ namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
     /// Jobs 23 and 28 on the device: a paired Bluetooth barcode scanner connected from the
-    /// observation screen, and the trial's terms on the screens. Jobs 22 and 24-27 have no screen.
+    /// observation screen, and the trial's terms on the screens. Jobs 22 and 24 have no screen.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]
     public sealed class ScannerSettingsTermsTests : IDisposable
@@ -24,7 +24,7 @@ namespace ObservationApi.Tests.Jobs
             _app.Device.Main.WaitFor(() => _app.Screen.Find("txtItemTitle") != null && _app.Screen.Text("txtItemTitle") == "Plot 101 (P101)");
 
             _app.Screen.Menu("Select bluetooth device");
-            _app.Screen.Row("rvBluetoothDevices", 0);
+            _app.Screen.Click("Scanner X");
             _app.Device.Main.WaitFor(() => _app.Screen.Render().Contains("Connected with 'Scanner X'"));
             _app.Device.BluetoothLine("P103");
             _app.Device.Main.WaitFor(() => _app.Screen.Text("txtItemTitle") == "Plot 103 (P103)");
