@@ -1,5 +1,5 @@
 using System;
-using Android.Content;
+using NORVEVIA.ObservationApi.Client.Core;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Bluetooth;
 using ObservationApi.Tests.Database;
 using Xunit;
@@ -43,10 +43,10 @@ namespace ObservationApi.Tests.Jobs
             Assert.Equal("Connect", Screen.Text("btnConnect"));
         }
 
-        /// <summary>Until the settings screen is merged: the test screen started over the trials screen.</summary>
         private void OpenTestScreen()
         {
-            Screen.Act(() => _app.Device.Top.StartActivity(new Intent(_app.Device.Top, typeof(BluetoothDeviceTestActivity))));
+            _app.OpenSettings();
+            Screen.Click(PreferenceKeyNames.TestBluetoothDevice);
             Screen.WaitFor(() => _app.Device.Top is BluetoothDeviceTestActivity);
         }
 

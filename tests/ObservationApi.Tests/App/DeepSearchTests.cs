@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Android.Preferences;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using ObservationApi.Tests.Database;
@@ -20,14 +19,14 @@ namespace ObservationApi.Tests.Jobs
         private AndroidHost.Screen Screen => _app.Screen;
 
         /// <summary>
-        /// The settings switch on, signed in and synchronised, the trial "Wheat 2024" opened. The settings screen
-        /// is not there yet, so the switch's preference is written as that screen would write it.
+        /// Signed in and synchronised, the trial "Wheat 2024" opened, and the deep search switch turned on in Settings.
         /// </summary>
         private void SwitchDeepSearchOnAndOpenWheatSheets()
         {
-            _app.Device.Main.Invoke(() => PreferenceManager.GetDefaultSharedPreferences(_app.Device.Application).Edit()
-                .PutBoolean("configuration_show_deep_search_button", true).Commit());
             _app.OpenWheatSheets();
+            _app.OpenSettings();
+            Screen.Click("configuration_show_deep_search_button");
+            _app.Device.Back();
         }
 
         /// <summary>The rows of a list as shown: the texts of each row, joined by " | ".</summary>

@@ -7,7 +7,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using NORVEVIA.ObservationApi.Client.Core;
 using NORVEVIA.ObservationApi.Client.Core.Database;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Settings;
 using ObservationApi.Tests.Database;
 using Xunit;
 
@@ -74,10 +73,10 @@ namespace ObservationApi.Tests.Jobs
             Assert.Contains("Signin successful.", Unzipped(mail).Single().Text);
 
             _app.Device.Back();
-            OpenSetting(PreferenceKeyNames.EventLog);
+            Screen.Click(PreferenceKeyNames.EventLog);
             Screen.Menu("Clear");
             _app.Device.Back();
-            OpenSetting(PreferenceKeyNames.EventLogEmail);
+            Screen.Click(PreferenceKeyNames.EventLogEmail);
             Screen.Click("btnSend");
             Assert.Equal("The event log is empty, nothing to mail", LastToast);
             Assert.Same(mail, _app.Device.OutsideIntents.Last());
@@ -99,16 +98,10 @@ namespace ObservationApi.Tests.Jobs
             get { lock (Toast.Shown) { return Toast.Shown.LastOrDefault(); } }
         }
 
-        /// <summary>
-        /// The settings entry's screen, started from the trials screen as the settings screen does.
-        /// </summary>
         private void OpenSetting(string key)
         {
-            var top = _app.Device.Top;
-            var intent = key == PreferenceKeyNames.EventLog
-                ? ViewLogActivity.CreateIntent(top)
-                : EmailBackupActivity.CreateIntent(top, key == PreferenceKeyNames.EventLogEmail);
-            Screen.Act(() => top.StartActivity(intent));
+            _app.OpenSettings();
+            Screen.Click(key);
         }
 
         /// <summary>The entries of the mail's zip attachment, opened with the password typed.</summary>

@@ -6,7 +6,7 @@ namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
     /// Jobs 23 and 28 on the device: a paired Bluetooth barcode scanner connected from the
-    /// observation screen, and the trial's terms on the screens. Jobs 22 and 24 have no screen.
+    /// observation screen, and the trial's terms on the screens.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]
     public sealed class ScannerSettingsTermsTests : IDisposable

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Android.Content;
 using Android.OS;
 using AndroidX.Preference;
 using NORVEVIA.ObservationApi.Client.Core;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
+using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Bluetooth;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview;
 
 namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Settings
@@ -148,6 +150,18 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Settings
             {
                 case PreferenceKeyNames.WhatsNew:
                     TipsDialogFragment.GetInstance().Show(ParentFragmentManager, TagTipsDialog);
+                    return true;
+                case PreferenceKeyNames.TestBluetoothDevice:
+                    StartActivity(new Intent(Activity, typeof(BluetoothDeviceTestActivity)));
+                    return true;
+                case PreferenceKeyNames.EventLog:
+                    StartActivity(ViewLogActivity.CreateIntent(Activity));
+                    return true;
+                case PreferenceKeyNames.DatabaseBackup:
+                    StartActivity(EmailBackupActivity.CreateIntent(Activity, false));
+                    return true;
+                case PreferenceKeyNames.EventLogEmail:
+                    StartActivity(EmailBackupActivity.CreateIntent(Activity, true));
                     return true;
                 default:
                     return base.OnPreferenceTreeClick(preference);
