@@ -2,8 +2,8 @@
 // app writes a small blank JPEG to the file it is handed; the browser follows a page over HTTP until it redirects to
 // an address another app (this one) handles, which then gets it as an app link; the mail app (MailApp) takes a send
 // intent, and StartActivity throws ActivityNotFoundException for one when the phone has no mail app. Every intent
-// handed out is recorded (a picker is left with back: result Canceled). GPS, Bluetooth and the barcode scanner are
-// set from outside.
+// handed out is recorded (a picker is left with back: result Canceled). GPS, Bluetooth, the barcode scanner and the
+// built-in scanner are set from outside.
 using System;
 using System.IO;
 using System.Linq;
@@ -40,6 +40,18 @@ namespace AndroidHost
         public void Scan(string code)
         {
             ZXing.Mobile.StandInBarcodeScannerDevice.Enqueue(code);
+        }
+
+        /// <summary>The intent action the phone's built-in scanner broadcasts its reads with, as set on the scanner.</summary>
+        public const string BuiltInScannerAction = "stand-in.scanner.BARCODE";
+
+        /// <summary>The extra of that broadcast that holds the code read.</summary>
+        public const string BuiltInScannerExtra = "barcode";
+
+        /// <summary>The phone's built-in scanner reads a code: it broadcasts it to whichever app listens.</summary>
+        public void BuiltInScan(string code)
+        {
+            Main.Invoke(() => Application.SendBroadcast(new Intent(BuiltInScannerAction).PutExtra(BuiltInScannerExtra, code)));
         }
 
         /// <summary>Pairs a stand-in Bluetooth scanner with the phone (it is switched on, in range).</summary>

@@ -12,7 +12,7 @@ namespace AndroidHost
 {
     public static class Program
     {
-        private const string Help = "commands: click ID|KEY|TEXT | longclick ID|TEXT | type ID|KEY TEXT | done ID | row ID N | menu TITLE | button TEXT | back | open URL | scan CODE | bt LINE | gps LAT LON | screen | quit";
+        private const string Help = "commands: click ID|KEY|TEXT | longclick ID|TEXT | type ID|KEY TEXT | done ID | row ID N | menu TITLE | button TEXT | back | open URL | scan CODE | hwscan CODE | bt LINE | gps LAT LON | screen | quit";
 
         public const string StandInScannerName = "Stand-in scanner";
         public const string StandInScannerAddress = "00:11:22:33:44:55";
@@ -153,6 +153,9 @@ namespace AndroidHost
                     break;
                 case "scan":
                     device.Scan(rest);
+                    break;
+                case "hwscan":
+                    device.BuiltInScan(rest);
                     break;
                 case "bt":
                     device.BluetoothLine(rest);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using NORVEVIA.ObservationApi.Client.Core;
 using NORVEVIA.ObservationApiV3.DataTransferObjects;
 using ObservationApi.Tests.Database;
 using Xunit;
@@ -8,7 +9,8 @@ namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
     /// Jobs 7 and 8 on the seeded sheet "Field B, final count" of "Wheat 2024": values of every property type entered
-    /// for Plot 101 and synchronised to the server, and an item found by the search box and by a scanned barcode.
+    /// for Plot 101 and synchronised to the server, and an item found by the search box and by a barcode
+    /// scanned with the camera or the phone's built-in scanner.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]
     public sealed class ObservationValuesAndFindItemTests : IDisposable
@@ -17,10 +19,12 @@ namespace ObservationApi.Tests.Jobs
 
         private AndroidHost.Screen Screen => _app.Screen;
 
-        /// <summary>Signed in and synchronised, the sheet at Field B opened: Plot 101 is shown.</summary>
-        private void OpenSheetAtFieldB()
+        /// <summary>Signed in and synchronised, the steps given taken on the trials screen, the sheet at Field B opened:
+        /// Plot 101 is shown.</summary>
+        private void OpenSheetAtFieldB(Action onTrialsScreen = null)
         {
             _app.OpenWheatSheets();
+            onTrialsScreen?.Invoke();
             Screen.Click("Field B, final count");
             Screen.WaitFor(() => Screen.Find("txtItemTitle") != null && Screen.Text("txtItemTitle") == "Plot 101 (P101)");
         }
@@ -83,7 +87,14 @@ namespace ObservationApi.Tests.Jobs
         [Fact]
         public void TheSearchBoxAndAScannedBarcodeSelectTheItem()
         {
-            OpenSheetAtFieldB();
+            // The settings name the broadcast of the phone's built-in scanner.
+            OpenSheetAtFieldB(() =>
+            {
+                _app.OpenSettings();
+                Screen.Type(PreferenceKeyNames.ScanIntentAction, AndroidHost.Device.BuiltInScannerAction);
+                Screen.Type(PreferenceKeyNames.ScanIntentExtraBarcode, AndroidHost.Device.BuiltInScannerExtra);
+                _app.Device.Back();
+            });
 
             Screen.Menu("home");
             Screen.Type("etxtSearch", "plot 103");
@@ -98,6 +109,9 @@ namespace ObservationApi.Tests.Jobs
             _app.Device.Scan("P102");
             Screen.Menu("Scan barcode");
             Screen.WaitFor(() => Screen.Text("txtItemTitle") == "Plot 102 (P102)");
+
+            _app.Device.BuiltInScan("P103");
+            Screen.WaitFor(() => Screen.Text("txtItemTitle") == "Plot 103 (P103)");
 
             _app.Device.Scan("Z9");
             Screen.Menu("Scan barcode");
