@@ -419,7 +419,7 @@ namespace AndroidHost
         }
 
         /// <summary>The back key: the top dialog takes it first, then the top activity's action mode (finished, and
-        /// the activity stays), else the top activity.</summary>
+        /// the activity stays), else the top activity; as after every input, it waits until the app is idle again.</summary>
         public void Back()
         {
             Main.Invoke(() =>
@@ -440,6 +440,7 @@ namespace AndroidHost
 
                 Top?.PerformBackPressed();
             });
+            Main.WaitUntilIdle();
         }
 
         private void Record(Intent intent)

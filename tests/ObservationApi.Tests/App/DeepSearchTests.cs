@@ -76,7 +76,6 @@ namespace ObservationApi.Tests.Jobs
             Screen.Row("rvItems", 0);
             Screen.Menu("Done");
             _app.Device.Back();
-            _app.Device.Main.WaitUntilIdle();
 
             Screen.Click("btnDeepSearch");
             Screen.Type("etxtSearch", "Plot 103");

@@ -65,7 +65,6 @@ namespace ObservationApi.Tests.Jobs
         private void Back()
         {
             _app.Device.Back();
-            _app.Device.Main.WaitUntilIdle();
         }
 
         [Fact]

@@ -30,7 +30,6 @@ namespace ObservationApi.Tests.Jobs
         private void SynchroniseFromSheets()
         {
             _app.Device.Back();
-            _app.Device.Main.WaitUntilIdle();
             Screen.Menu("Synchronize");
             Screen.Menu("Synchronize");
             Screen.WaitFor(() => !Screen.Render().Contains("to sync"));

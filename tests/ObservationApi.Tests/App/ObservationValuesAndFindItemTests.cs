@@ -64,7 +64,6 @@ namespace ObservationApi.Tests.Jobs
             Screen.Click("btnNextItem");
 
             _app.Device.Back();
-            _app.Device.Main.WaitUntilIdle();
             Assert.Contains("Field B, final count | to sync", Screen.Render());
             Screen.Menu("Synchronize");
             Screen.Menu("Synchronize");
