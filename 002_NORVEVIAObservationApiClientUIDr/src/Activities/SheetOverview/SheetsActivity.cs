@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Settings;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
@@ -17,8 +16,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
     public class SheetsActivity : AppCompatActivity
     {
         private const string TagSheetsFragment = "SheetsFragment";
-        private const int MenuItemIdSettings = 7001;
-        private const int MenuOrderSettings = 100;
 
         private ProgressBar _progressBar;
 
@@ -42,26 +39,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
                     .Add(Resource.Id.flFragment, SheetsFragment.Create(null, false), TagSheetsFragment)
                     .Commit();
             }
-        }
-
-        /// <summary>
-        /// Settings comes after the items the sheets fragment adds (search, Synchronize).
-        /// </summary>
-        public override bool OnCreateOptionsMenu(IMenu menu)
-        {
-            menu.Add(0, MenuItemIdSettings, MenuOrderSettings, "Settings");
-            return base.OnCreateOptionsMenu(menu);
-        }
-
-        public override bool OnOptionsItemSelected(IMenuItem item)
-        {
-            if (item.ItemId == MenuItemIdSettings)
-            {
-                StartActivity(SettingsActivity.CreateIntent(this));
-                return true;
-            }
-
-            return base.OnOptionsItemSelected(item);
         }
 
         /// <summary>

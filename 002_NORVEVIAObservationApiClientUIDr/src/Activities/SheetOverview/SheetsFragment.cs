@@ -17,6 +17,7 @@ using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Models.View;
 using NORVEVIA.ObservationApi.Client.Core.Presenters;
+using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Settings;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetWizard;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Adapters.Sheets;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Helpers;
@@ -49,6 +50,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 
         private const int MenuItemIdSheetDetails = 1313;
         private const int MenuItemIdDeleteSheet = 1414;
+        private const int MenuItemIdSettings = 7001;
+        private const int MenuOrderSettings = 100;
         private bool _addActionInProgress;
 
         private SearchView _searchView;
@@ -543,6 +546,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
                        
             inflater.Inflate (Resource.Menu.SearchMenu, menu);
             Presenter.CreateMenu(new WrappedMenu(menu));
+            // Settings is offered on both hosts of this fragment (the trials screen and the simple
+            // sheet overview), after the presenter's items.
+            menu.Add(0, MenuItemIdSettings, MenuOrderSettings, "Settings");
             // The search item comes from SearchMenu, which is inflated before the presenter adds
             // its own items.
             _searchViewMenuItem = menu.FindItem(Resource.Id.action_search);
@@ -559,6 +565,17 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
                 _searchView.ClearFocus();
                 e.Handled = true;
             }; 
+        }
+
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            if (item.ItemId == MenuItemIdSettings)
+            {
+                StartActivity(SettingsActivity.CreateIntent(Activity));
+                return true;
+            }
+
+            return base.OnOptionsItemSelected(item);
         }
 
         public void NavigateToSheet(string sheetId)

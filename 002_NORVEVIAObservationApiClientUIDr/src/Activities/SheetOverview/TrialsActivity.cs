@@ -11,7 +11,6 @@ using NORVEVIA.ObservationApi.Client.Core.Interfaces;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Presenters.ViewModels;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Settings;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Helpers;
 using AndroidX.AppCompat.App;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
@@ -29,8 +28,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
     {
         private const string TagSheetsFragment = "SheetsFragment";
         private const string TagTipsDialog = "TipsDialog";
-        private const int MenuItemIdSettings = 7001;
-        private const int MenuOrderSettings = 100;
 
         private ITrialsPresenter _presenter;
         private ListView _trialsListView;
@@ -80,26 +77,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
         {
             base.OnResume();
             _presenter.OnResume(this);
-        }
-
-        /// <summary>
-        /// Settings comes after the items the sheets fragment adds (search, Synchronize).
-        /// </summary>
-        public override bool OnCreateOptionsMenu(IMenu menu)
-        {
-            menu.Add(0, MenuItemIdSettings, MenuOrderSettings, "Settings");
-            return base.OnCreateOptionsMenu(menu);
-        }
-
-        public override bool OnOptionsItemSelected(IMenuItem item)
-        {
-            if (item.ItemId == MenuItemIdSettings)
-            {
-                StartActivity(SettingsActivity.CreateIntent(this));
-                return true;
-            }
-
-            return base.OnOptionsItemSelected(item);
         }
 
         /// <summary>
