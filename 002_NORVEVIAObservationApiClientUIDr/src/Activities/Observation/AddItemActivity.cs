@@ -1,18 +1,13 @@
-using System;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
-using Android.Views;
 using Android.Widget;
-using AndroidX.AppCompat.App;
 using NORVEVIA.ObservationApi.Client.Core;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Translations;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Helpers;
-using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 {
@@ -27,7 +22,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         Theme = "@style/ObsApiDialog",
         ConfigurationChanges = ConfigChanges.Keyboard | ConfigChanges.KeyboardHidden | ConfigChanges.Orientation | ConfigChanges.ScreenSize,
         ExcludeFromRecents = true)]
-    public class AddItemActivity : AppCompatActivity, IAddItemView
+    public class AddItemActivity : AddItemActivityBase, IAddItemView
     {
         #region Public variables
 
@@ -60,11 +55,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         private const string ParameterTrial = "ParameterTrial";
         private const string ParameterItem = "ParameterItem";
 
-        /// <summary>
-        /// This id must not clash with other menu item ids, including Home.
-        /// </summary>
-        private const int MenuItemIdSave = 2335;
-
         private Trial _trial;
         private Item _item;
 
@@ -73,11 +63,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         private EditText _etxtDescription;
 
         #endregion
-        #region Properties
 
-        private IAddItemPresenter Presenter { get; set; }
-
-        #endregion
+        protected override int ContentLayoutId => Resource.Layout.AddItemActivityView;
 
         #region Static methods
 
@@ -92,41 +79,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             return intent;
         }
 
-        /// <summary>
-        /// The result extras both add screens return for a saved (sub)item. The count is left out
-        /// when the loader gives none.
-        /// </summary>
-        internal static Intent CreateResultData(ObservationSheetItemsLoader.ListViewSheetItemActionResult result)
-        {
-            var data = new Intent();
-            data.PutExtra(ResultItemId, result.ItemId);
-            data.PutExtra(ResultItemIndex, result.Index);
-            if (result.UpdatedItemCount.HasValue)
-            {
-                data.PutExtra(ResultItemCount, result.UpdatedItemCount.Value);
-            }
-            data.PutExtra(ResultType, (int)result.ActionResultType);
-            return data;
-        }
-
-        /// <summary>
-        /// Reads an object CreateIntent put as JSON; a null object was written as "null" and comes
-        /// back as null, as does a missing extra.
-        /// </summary>
-        internal static T GetJsonExtra<T>(Intent intent, string name) where T : class
-        {
-            var json = intent.GetStringExtra(name);
-            return json == null ? null : JsonConverter.Deserialize<T>(json);
-        }
-
-        /// <summary>
-        /// An empty field is saved as null: the barcode uniqueness check counts only null as "no
-        /// barcode", so an empty string would clash with the next item left without one.
-        /// </summary>
-        internal static string NullIfEmpty(string text)
-        {
-            return string.IsNullOrEmpty(text) ? null : text;
-        }
 
         #endregion
 
@@ -154,17 +106,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
-            this.DialogToFullScreenOnPhone();
-
+            // The base shows the layout and creates the presenter.
             base.OnCreate(savedInstanceState);
-
-            SetContentView(Resource.Layout.AddItemActivityView);
-            // A tap outside the dialog would drop what was typed.
-            SetFinishOnTouchOutside(false);
-
-            var toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
-            SetSupportActionBar(toolbar);
-            SupportActionBar.SetDisplayHomeAsUpEnabled(true);
 
             _trial = GetJsonExtra<Trial>(Intent, ParameterTrial);
             _item = GetJsonExtra<Item>(Intent, ParameterItem);
@@ -172,9 +115,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             _etxtDisplayName = FindViewById<EditText>(Resource.Id.etxtItemDisplayName);
             _etxtBarcode = FindViewById<EditText>(Resource.Id.etxtItemBarcode);
             _etxtDescription = FindViewById<EditText>(Resource.Id.etxtItemDescription);
-
-            // Throws when no default context exists, so the activity fails to start.
-            CreatePresenter();
 
             var translator = ObservationApiContextManager.Instance.GetDefaultContext().Translator;
 
@@ -203,73 +143,16 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
         #endregion
 
-        #region Menu
+        #region Save
 
-        public override bool OnCreateOptionsMenu(IMenu menu)
+        protected override ValidateItemResult Validate()
         {
-            menu.Add(0, MenuItemIdSave, 0, "Save").SetShowAsAction(ShowAsAction.Always);
-            return base.OnCreateOptionsMenu(menu);
+            return Presenter.ValidateItem(this);
         }
 
-        public override bool OnOptionsItemSelected(IMenuItem item)
+        protected override ObservationSheetItemsLoader.ListViewSheetItemActionResult SaveValues()
         {
-            switch (item.ItemId)
-            {
-                case MenuItemIdSave:
-                    Save();
-                    return true;
-                case Android.Resource.Id.Home:
-                    // Canceled: the callers act on Ok results only.
-                    SetResult(Result.Canceled);
-                    Finish();
-                    return true;
-            }
-
-            return base.OnOptionsItemSelected(item);
-        }
-
-        #endregion
-
-        #region Private methods
-
-        private void CreatePresenter()
-        {
-            var context = ObservationApiContextManager.Instance.GetDefaultContext();
-            if (context == null)
-            {
-                throw new ApplicationException("Unable to create presenter. No context with default context id");
-            }
-
-            Presenter = context.CreateAddItemPresenter();
-        }
-
-        /// <summary>
-        /// An invalid item keeps the screen open with all of the presenter's reasons in one
-        /// message; a valid one is saved and returned to the caller as Ok.
-        /// </summary>
-        private void Save()
-        {
-            var validateResult = Presenter.ValidateItem(this);
-            if (!validateResult.IsValid)
-            {
-                ShowErrorMessage(Title, validateResult.ValidationMessage);
-                return;
-            }
-
-            var result = Presenter.SaveItem(this);
-
-            SetResult(Result.Ok, CreateResultData(result));
-            Finish();
-        }
-
-        private void ShowErrorMessage(string title, string errorMessage)
-        {
-            new Android.App.AlertDialog.Builder(this)
-                .SetTitle(title)
-                .SetMessage(errorMessage)
-                // The button only dismisses the dialog.
-                .SetPositiveButton("OK", (sender, e) => { /* NOP */ })
-                .Show();
+            return Presenter.SaveItem(this);
         }
 
         #endregion

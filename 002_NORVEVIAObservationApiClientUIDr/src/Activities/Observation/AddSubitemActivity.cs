@@ -1,18 +1,13 @@
-using System;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
-using Android.Views;
 using Android.Widget;
-using AndroidX.AppCompat.App;
 using NORVEVIA.ObservationApi.Client.Core;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.Core.Translations;
-using NORVEVIA.ObservationApi.Client.UI.Droid.Helpers;
-using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 {
@@ -27,7 +22,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         Theme = "@style/ObsApiDialog",
         ConfigurationChanges = ConfigChanges.Keyboard | ConfigChanges.KeyboardHidden | ConfigChanges.Orientation | ConfigChanges.ScreenSize,
         ExcludeFromRecents = true)]
-    public class AddSubitemActivity : AppCompatActivity, IAddSubitemView
+    public class AddSubitemActivity : AddItemActivityBase, IAddSubitemView
     {
         #region Private variables
 
@@ -38,11 +33,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         private const string ParameterParentItem = "ParameterParentItem";
         private const string ParameterItem = "ParameterItem";
 
-        /// <summary>
-        /// This id must not clash with other menu item ids, including Home.
-        /// </summary>
-        private const int MenuItemIdSave = 2338;
-
         private Item _parentItem;
         private Item _item;
         private string _displayNamePrefix;
@@ -52,11 +42,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         private EditText _etxtDescription;
 
         #endregion
-        #region Properties
 
-        private IAddItemPresenter Presenter { get; set; }
-
-        #endregion
+        protected override int ContentLayoutId => Resource.Layout.AddSubitemActivityView;
 
         #region Static methods
 
@@ -94,9 +81,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         /// </summary>
         public string CalculatedDisplayName => _displayNamePrefix + DisplayName;
 
-        public string Barcode => AddItemActivity.NullIfEmpty(_etxtBarcode.Text);
+        public string Barcode => NullIfEmpty(_etxtBarcode.Text);
 
-        public string SubitemDescription => AddItemActivity.NullIfEmpty(_etxtDescription.Text);
+        public string SubitemDescription => NullIfEmpty(_etxtDescription.Text);
 
         #endregion
 
@@ -104,27 +91,15 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
-            this.DialogToFullScreenOnPhone();
-
+            // The base shows the layout and creates the presenter.
             base.OnCreate(savedInstanceState);
 
-            SetContentView(Resource.Layout.AddSubitemActivityView);
-            // A tap outside the dialog would drop what was typed.
-            SetFinishOnTouchOutside(false);
-
-            var toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
-            SetSupportActionBar(toolbar);
-            SupportActionBar.SetDisplayHomeAsUpEnabled(true);
-
-            _parentItem = AddItemActivity.GetJsonExtra<Item>(Intent, ParameterParentItem);
-            _item = AddItemActivity.GetJsonExtra<Item>(Intent, ParameterItem);
+            _parentItem = GetJsonExtra<Item>(Intent, ParameterParentItem);
+            _item = GetJsonExtra<Item>(Intent, ParameterItem);
 
             _etxtDisplayName = FindViewById<EditText>(Resource.Id.etxtSubitemDisplayName);
             _etxtBarcode = FindViewById<EditText>(Resource.Id.etxtSubitemBarcode);
             _etxtDescription = FindViewById<EditText>(Resource.Id.etxtSubitemDescription);
-
-            // Throws when no default context exists, so the activity fails to start.
-            CreatePresenter();
 
             var translator = ObservationApiContextManager.Instance.GetDefaultContext().Translator;
 
@@ -157,73 +132,16 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
         #endregion
 
-        #region Menu
+        #region Save
 
-        public override bool OnCreateOptionsMenu(IMenu menu)
+        protected override ValidateItemResult Validate()
         {
-            menu.Add(0, MenuItemIdSave, 0, "Save").SetShowAsAction(ShowAsAction.Always);
-            return base.OnCreateOptionsMenu(menu);
+            return Presenter.ValidateSubitem(this);
         }
 
-        public override bool OnOptionsItemSelected(IMenuItem item)
+        protected override ObservationSheetItemsLoader.ListViewSheetItemActionResult SaveValues()
         {
-            switch (item.ItemId)
-            {
-                case MenuItemIdSave:
-                    Save();
-                    return true;
-                case Android.Resource.Id.Home:
-                    // Canceled: the callers act on Ok results only.
-                    SetResult(Result.Canceled);
-                    Finish();
-                    return true;
-            }
-
-            return base.OnOptionsItemSelected(item);
-        }
-
-        #endregion
-
-        #region Private methods
-
-        private void CreatePresenter()
-        {
-            var context = ObservationApiContextManager.Instance.GetDefaultContext();
-            if (context == null)
-            {
-                throw new ApplicationException("Unable to create presenter. No context with default context id");
-            }
-
-            Presenter = context.CreateAddItemPresenter();
-        }
-
-        /// <summary>
-        /// An invalid subitem keeps the screen open with all of the presenter's reasons in one
-        /// message; a valid one is saved and returned to the caller as Ok.
-        /// </summary>
-        private void Save()
-        {
-            var validateResult = Presenter.ValidateSubitem(this);
-            if (!validateResult.IsValid)
-            {
-                ShowErrorMessage(Title, validateResult.ValidationMessage);
-                return;
-            }
-
-            var result = Presenter.SaveSubitem(this);
-
-            SetResult(Result.Ok, AddItemActivity.CreateResultData(result));
-            Finish();
-        }
-
-        private void ShowErrorMessage(string title, string errorMessage)
-        {
-            new Android.App.AlertDialog.Builder(this)
-                .SetTitle(title)
-                .SetMessage(errorMessage)
-                // The button only dismisses the dialog.
-                .SetPositiveButton("OK", (sender, e) => { /* NOP */ })
-                .Show();
+            return Presenter.SaveSubitem(this);
         }
 
         #endregion
