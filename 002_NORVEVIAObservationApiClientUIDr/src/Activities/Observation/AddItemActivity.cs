@@ -79,7 +79,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             return intent;
         }
 
-
         #endregion
 
         #region Implementation of IAddItemView
