@@ -418,12 +418,20 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>The back key: the top dialog takes it first, then the top activity's action mode (finished, and
-        /// the activity stays), else the top activity; as after every input, it waits until the app is idle again.</summary>
+        /// <summary>The back key: an open popup menu takes it first (dismissed), then the top dialog, then the top
+        /// activity's action mode (finished, and the activity stays), else the top activity; as after every input, it
+        /// waits until the app is idle again.</summary>
         public void Back()
         {
             Main.Invoke(() =>
             {
+                var popup = AndroidX.AppCompat.Widget.PopupMenu.Shown.LastOrDefault();
+                if (popup != null)
+                {
+                    popup.Dismiss();
+                    return;
+                }
+
                 var dialog = Dialog.TopDialog;
                 if (dialog != null)
                 {

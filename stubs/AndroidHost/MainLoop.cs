@@ -1,11 +1,12 @@
 // Stand-in for the Android device (not an Android type): the app's one main thread. A dedicated thread runs queued
 // work in order (its SynchronizationContext is this, so awaits in UI code come back to it); delayed posts wait on a
 // timer. Tests and the console wait until it is idle: nothing queued or running, no async void handler in flight,
-// no delayed post due soon. An exception escaping main-thread work is what crashes the app on a device: it is
+// no delayed post due soon, no HTTP request of the app waiting on the server. An exception escaping main-thread work is what crashes the app on a device: it is
 // recorded, and WaitUntilIdle throws it.
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Xamarin.Android.Net;
 
 namespace AndroidHost
 {
@@ -129,8 +130,9 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>Waits until the main thread has been idle, and no pool thread busy, for a short quiet spell
-        /// (background work may still post back in it); throws a recorded crash, or TimeoutException.</summary>
+        /// <summary>Waits until the main thread has been idle, and no pool thread busy nor HTTP request of the app in
+        /// flight, for a short quiet spell (background work may still post back in it); throws a recorded crash, or
+        /// TimeoutException.</summary>
         public void WaitUntilIdle(int timeoutMillis = 30000)
         {
             if (IsCurrent)
@@ -142,10 +144,10 @@ namespace AndroidHost
             while (true)
             {
                 ThrowCrash();
-                if (IsIdle && BusyPoolThreads() <= _busyPoolThreadsBefore && Environment.TickCount64 - Interlocked.Read(ref _lastBusyTicks) >= 60)
+                if (IsIdle && NoBackgroundWork() && Environment.TickCount64 - Interlocked.Read(ref _lastBusyTicks) >= 60)
                 {
                     Thread.Sleep(20);
-                    if (IsIdle && BusyPoolThreads() <= _busyPoolThreadsBefore)
+                    if (IsIdle && NoBackgroundWork())
                     {
                         ThrowCrash();
                         return;
@@ -154,7 +156,7 @@ namespace AndroidHost
 
                 if (Environment.TickCount64 > end)
                 {
-                    throw new TimeoutException("The main thread did not become idle within " + timeoutMillis + " ms (queued " + _queue.Count + ", running " + _running + ", async operations " + _operations + ", delayed posts due soon " + _delayedSoon + ", busy pool threads " + BusyPoolThreads() + " of " + _busyPoolThreadsBefore + " before the start).");
+                    throw new TimeoutException("The main thread did not become idle within " + timeoutMillis + " ms (queued " + _queue.Count + ", running " + _running + ", async operations " + _operations + ", delayed posts due soon " + _delayedSoon + ", busy pool threads " + BusyPoolThreads() + " of " + _busyPoolThreadsBefore + " before the start, HTTP requests " + AndroidClientHandler.RequestsInFlight + ").");
                 }
 
                 Thread.Sleep(10);
@@ -181,6 +183,11 @@ namespace AndroidHost
 
                 Thread.Sleep(25);
             }
+        }
+
+        private bool NoBackgroundWork()
+        {
+            return BusyPoolThreads() <= _busyPoolThreadsBefore && AndroidClientHandler.RequestsInFlight == 0;
         }
 
         private static int BusyPoolThreads()

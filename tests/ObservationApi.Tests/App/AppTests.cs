@@ -52,7 +52,6 @@ namespace ObservationApi.Tests.Jobs
             Assert.Equal(ViewStates.Visible, Screen.Find("txtNoTrials").Visibility);
 
             Screen.Menu("Synchronize");
-            _app.Device.Main.WaitFor(() => _app.Rows("lvTrials").Length == 3);
             var trials = _app.Rows("lvTrials");
             Assert.StartsWith("All sheets", trials[0]);
             Assert.StartsWith("Barley 2024", trials[1]);

@@ -51,8 +51,10 @@ namespace ObservationApi.Tests.Jobs
 
             Screen.Type("etxtSearch", "t 103");
             Assert.Equal(new[] { "Plot 103 | P103" }, Rows("rvItems"));
+            Screen.Row("rvItems", 0);
             Screen.Type("etxtSearch", "zzz");
             Assert.Empty(Rows("rvItems"));
+            Assert.Empty(Rows("rvSheets"));
 
             _app.Device.Scan("P103");
             Screen.Menu("Scan barcode");

@@ -34,6 +34,9 @@ namespace ObservationApi.Tests.Jobs
         public void SheetDetailsFromASheetsPopupShowTrialOwnerLocationDateAndName()
         {
             Screen.LongClick("06/01/2024...06/30/2024 | Field A, June");
+            _app.Device.Back();
+            Assert.DoesNotContain("popup:", Screen.Render());
+            Screen.LongClick("06/01/2024...06/30/2024 | Field A, June");
             Screen.Menu("Sheet details");
 
             var details = Screen.Render();

@@ -137,9 +137,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 
         /// <summary>
         /// The cell models decide the match: part of the name or description, or the whole barcode.
+        /// A new search drops the item picked before, so no sheets show until one is picked anew.
         /// </summary>
         private void ShowItemsForSearch(string text)
         {
+            _presenter.Item = null;
+            _sheetsRecyclerView.SetAdapter(null);
             _itemViewModel.Items.Clear();
             _itemViewModel.Items.AddRange(_itemViewModel.AllItems.Where(i => i.IsResultForSearch(text)));
         }
