@@ -57,9 +57,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
             var resource = ResourceNames.Photos + "/" + photoId;
             var request = new HttpRequestMessage(HttpMethod.Get, resource);
 
-            // Sent directly rather than through ExecuteRequestImpl, so a failed status is neither
-            // logged nor thrown; the body of an error response is returned as the photo bytes.
-            var response = await httpClient.SendAsync(request);
+            // Sent through ExecuteRequestImpl, so a failed status is logged and thrown; the body
+            // is only read after a 200.
+            var response = await ExecuteRequestImpl(httpClient, request, () => "Unable to download photo '" + photoId + "'.");
 
             return await response.Content.ReadAsByteArrayAsync();
         }
