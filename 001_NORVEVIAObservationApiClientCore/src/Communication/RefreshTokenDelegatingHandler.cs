@@ -131,7 +131,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
         public async Task<bool> RefreshTokensAsync(CancellationToken cancellationToken)
         {
             // The lock is taken and released for this read, then taken again for the refresh.
-            // Another caller may refresh in between and use up this refresh token.
+            // If another caller refreshes in between, its newly stored tokens are kept and used.
             var refreshToken = await GetRefreshTokenAsync(cancellationToken);
 
             if (refreshToken.IsMissing())
@@ -144,6 +144,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
             {
                 try
                 {
+                    var currentRefreshToken = (await OidcKeychain.GetUserTokens(_userId))?.RefreshToken;
+                    if (currentRefreshToken != refreshToken)
+                    {
+                        return !currentRefreshToken.IsMissing();
+                    }
+
                     var result = await _oidcClient.RefreshTokenAsync(refreshToken).ConfigureAwait(false);
 
                     // On an error result, the stored tokens stay unchanged and the method returns
