@@ -415,7 +415,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
                 }
 
                 // When both or neither side has local changes, the later observation wins. On
-                // equal times neither list is touched for the pair.
+                // equal times the value already in the new group is kept.
                 if (propertyValue.ObservationDateTime > newPropertyValue.ObservationDateTime)
                 {
                     //CHANGE id
@@ -424,7 +424,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
                     continue;
                 }
 
-                if (newPropertyValue.ObservationDateTime > propertyValue.ObservationDateTime)
+                if (newPropertyValue.ObservationDateTime >= propertyValue.ObservationDateTime)
                 {
                     //DO NOT CHANGE id
                     nameLookupIpvIdsToDelete.Add(propertyValue.ItemPropertyValueId);
