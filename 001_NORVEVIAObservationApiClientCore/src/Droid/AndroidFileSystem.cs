@@ -37,10 +37,10 @@ namespace NORVEVIA.ObservationApi.Client.Core.Droid
 
         public void MoveDirectory(string sourcePath, string destinationPath)
         {
-            // Trailing backslashes and spaces are trimmed so that the Replace below matches the
-            // enumerated paths.
-            string sourcePathWithoutTrailingBackslashOrSpaces = sourcePath.TrimEnd('\\', ' ');
-            string destinationPathWithoutTrailingBackslashOrSpaces = destinationPath.TrimEnd('\\', ' ');
+            // Trailing backslashes, forward slashes and spaces are trimmed so that the Replace
+            // below matches the enumerated paths.
+            string sourcePathWithoutTrailingBackslashOrSpaces = sourcePath.TrimEnd('\\', '/', ' ');
+            string destinationPathWithoutTrailingBackslashOrSpaces = destinationPath.TrimEnd('\\', '/', ' ');
             // Only files are enumerated and grouped by folder. Empty subfolders are not recreated
             // at the destination.
             var folders = System.IO.Directory.EnumerateFiles(sourcePathWithoutTrailingBackslashOrSpaces, "*", SearchOption.AllDirectories)
@@ -155,7 +155,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Droid
         public void CopyTo(string targetPath, Stream inputStream)
         {
             EnsureDirectoryExists(targetPath, false);
-            using (var fileStream = System.IO.File.OpenWrite(targetPath))
+            using (var fileStream = System.IO.File.Create(targetPath))
             {
                 inputStream.CopyTo(fileStream);
             }
