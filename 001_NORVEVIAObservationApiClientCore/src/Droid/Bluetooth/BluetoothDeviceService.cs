@@ -107,11 +107,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Droid.Bluetooth
             {
                 // Disconnecting before unsubscribing lets a synchronous Disconnected event still
                 // reach ConnectorOnDisconnected.
-                this._connector.DisconnectDevice();
-                this._connector.Connected -= ConnectorOnConnected;
-                this._connector.ConnectFailed -= ConnectorOnConnectFailed;
-                this._connector.Disconnected -= ConnectorOnDisconnected;
-                this._connector.LineReceived -= ConnectorOnLineReceived;
+                var connector = this._connector;
+                connector.DisconnectDevice();
+                connector.Connected -= ConnectorOnConnected;
+                connector.ConnectFailed -= ConnectorOnConnectFailed;
+                connector.Disconnected -= ConnectorOnDisconnected;
+                connector.LineReceived -= ConnectorOnLineReceived;
                 this._connector = null;
             }
         }
