@@ -122,6 +122,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.LocationOwners
                 using (DbContext ctx = CreateDbContext())
                 {
                     LocationOwner locationOwner = ctx.GetLocationOwners(new[] { selectedLocationOwner.LocationOwnerId }).FirstOrDefault();
+                    int index = _locationOwners.IndexOf(selectedLocationOwner);
+                    if (locationOwner != null && index >= 0)
+                        _locationOwners[index] = _locationOwnerFactory.CreateMutableLocationOwner(locationOwner);
                 }
             }
             else
