@@ -430,7 +430,11 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			if (File.Exists(restoreDatabasePath))
 			{
 				// Create backup of local database if it exists before restoring new data from restore.sqlite
-				CreateDatabaseBackupZip();
+				var (_, appDatabaseIncluded, _) = CreateDatabaseBackupZip();
+				if (File.Exists(DatabasePath) && !appDatabaseIncluded)
+				{
+					throw new InvalidOperationException("Failed to backup database, you can't restore without saving the old DB");
+				}
 				RestoreDatabaseImpl(restoreDatabasePath);
 				Log.Info(m => m("Database restored."));
 			}
@@ -483,7 +487,11 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			if (File.Exists(DatabasePath))
 			{
 				// Create backup of local database if it exists before restoring new data from backup-file
-				CreateDatabaseBackupZip();
+				var (_, appDatabaseIncluded, _) = CreateDatabaseBackupZip();
+				if (!appDatabaseIncluded)
+				{
+					throw new InvalidOperationException("Failed to backup database, you can't restore without saving the old DB");
+				}
 				FileSystem.DeleteFile(DatabasePath);
 			}
 
@@ -498,8 +506,8 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			{
 				//Remove all tables, insert default values, create triggers and set new db version if needed
 
-				var (success, _,_) = CreateDatabaseBackupZip();
-				if (success)
+				var (_, appDatabaseIncluded, _) = CreateDatabaseBackupZip();
+				if (appDatabaseIncluded)
 				{
 					string dbVersion;
 					DbContext.TryGetDBVersionString(DatabasePath, out dbVersion);
@@ -731,7 +739,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 				}
 			}
 
-			return (appDatabaseIncluded, logDatabaseIncluded, outZipPath);
+			return (true, appDatabaseIncluded, outZipPath);
 		}
 
 		private void DeleteDatabase(string databasePath)
