@@ -59,7 +59,11 @@ namespace NORVEVIA.ObservationApi.Client.Core
             if (string.IsNullOrEmpty(_currentlyPinnedItemId))
                 return null;
 
-            return CreateObservationOverviewItem(SheetItemLoader.ListViewSheetItems.FirstOrDefault(lvsi => lvsi.Item.ItemId == _currentlyPinnedItemId));
+            var pinnedItem = SheetItemLoader.ListViewSheetItems.FirstOrDefault(lvsi => lvsi.Item.ItemId == _currentlyPinnedItemId);
+            if (pinnedItem == null)
+                return null;
+
+            return CreateObservationOverviewItem(pinnedItem);
         }
 
         /// <summary>
