@@ -95,10 +95,10 @@ namespace NORVEVIA.ObservationApi.Client.Core
                 stream.CopyTo(fs);
             }
             stream.Dispose();
-            // The original is deleted before the copy, so a failing copy leaves only the temp file
-            // holding the photo.
+            // The original is deleted and the temp file is renamed in its place, which needs no
+            // extra storage.
             File.Delete(originalPath);
-            File.Copy(resizedPath, originalPath, true);
+            File.Move(resizedPath, originalPath);
             File.Delete(resizedPath);
         }
 
