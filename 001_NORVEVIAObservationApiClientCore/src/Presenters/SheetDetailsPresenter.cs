@@ -28,10 +28,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         public string DateLabelText => Translator.Translate(TranslatorConstants.SheetDate, TranslationOutputStyle.Capitalized);
 
         /// <summary>
-        /// This has no null guard, unlike the others. It throws if OnCreate found no matching
-        /// property value group.
+        /// Null if OnCreate found no matching property value group.
         /// </summary>
-        public DateTime? SheetDate => _propertyValueGroup.StartDateTime;
+        public DateTime? SheetDate => _propertyValueGroup?.StartDateTime;
 
         public string SheetNameLabelText => Translator.Translate(TranslatorConstants.SheetName, TranslationOutputStyle.Capitalized);
 
@@ -74,7 +73,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
                 _location = dbContext.Find<Location>(l => l.LocationId == _sheet.LocationId);
                 // Location owner is optional. Without an owner id it stays null and
                 // LocationOwnerName returns null.
-                if (!string.IsNullOrEmpty(_location.LocationOwnerId))
+                if (!string.IsNullOrEmpty(_location?.LocationOwnerId))
                 {
                     _locationOwner = dbContext.Find<LocationOwner>(lo => lo.LocationOwnerId == _location.LocationOwnerId);
                 }
