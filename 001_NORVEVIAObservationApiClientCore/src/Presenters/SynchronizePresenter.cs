@@ -80,9 +80,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             }
             catch (Exception ex)
             {
-                // A failed version check shows its message, but synchronization still continues
-                // afterwards.
+                // A failed version check shows its message and synchronization does not start.
                 view.ShowUnableToSynchronize(ex.Message);
+                return;
             }
             
             _cancellationToken = new CancellationTokenSource();
