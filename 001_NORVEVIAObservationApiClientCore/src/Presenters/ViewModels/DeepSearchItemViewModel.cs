@@ -38,14 +38,14 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters.ViewModels
             BaseList.Sort((a, b) => string.Compare(a.DisplayName, b.DisplayName, StringComparison.Ordinal));
 
             //Add Items to list
-            AllItems.AddRange(BaseList.Select((item) => new DeepSearchItemCellModel(item)));
+            var NewItems = BaseList.Select((item) => new DeepSearchItemCellModel(item)).ToList();
+            AllItems.AddRange(NewItems);
 
             // The bulk update wraps the adds, so the collection raises its change notifications in
             // a batch.
             Items.BeginBulkUpdate();
-            // This adds all of AllItems, not just the new batch. Calling AddItems a second time
-            // adds the earlier items to Items again.
-            AllItems.ForEach((item) => { Items.Add(item); });
+            // Only the new batch is added, so the earlier items are not added to Items again.
+            NewItems.ForEach((item) => { Items.Add(item); });
             Items.EndBulkUpdate();
         }
 
