@@ -32,7 +32,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
             var nextMatch = items.Skip(currentPosition + 1).FirstOrDefault(i => regex.IsMatch(i));
             if (nextMatch != null)
             {
-                return Array.IndexOf(items, nextMatch);
+                return Array.IndexOf(items, nextMatch, currentPosition + 1);
             }
 
             nextMatch = items.Take(currentPosition + 1).FirstOrDefault(i => regex.IsMatch(i));
