@@ -18,8 +18,13 @@ namespace NORVEVIA.ObservationApi.Client.Core.Validators
                 return true;
             }
 
-            var latitude = Convert.ToDouble(input.Split(' ')[0]);
-            var longitude = Convert.ToDouble(input.Split(' ')[1]);
+            double latitude, longitude;
+            var parts = input.Split(' ');
+            if (parts.Length < 2 || !double.TryParse(parts[0], out latitude) || !double.TryParse(parts[1], out longitude))
+            {
+                message = "Invalid value";
+                return false;
+            }
 
             if (latitude != double.NaN && longitude != double.NaN)
             {
