@@ -123,9 +123,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.LocationOwners
         public override void OnResume()
         {
             base.OnResume();
-            // A new receiver is registered on every resume but removed only in OnDetach, so each
-            // pause and resume cycle leaves one more receiver registered, and an owner change then
-            // rebuilds the list once per receiver.
+            // A receiver is registered on the first resume and removed only in OnDetach, so later
+            // pause and resume cycles keep using the receiver already registered.
+            if (_receiver != null)
+            {
+                return;
+            }
             _receiver = new LocationOwnerUpdateReceiver(this);
             // This action string must match the one the owner screen broadcasts when the owner
             // changes; otherwise the location list is not refreshed.
@@ -134,8 +137,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.LocationOwners
 
         public override void OnDetach()
         {
-            // Only the latest receiver is unregistered; receivers from earlier resumes stay
-            // registered and keep a reference to this fragment.
+            // The single registered receiver is unregistered here and releases its reference to
+            // this fragment.
             LocalBroadcastManager.GetInstance(Context).UnregisterReceiver(_receiver);
             _receiver = null;
             base.OnDetach();
