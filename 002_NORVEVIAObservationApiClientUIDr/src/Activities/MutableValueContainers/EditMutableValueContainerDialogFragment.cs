@@ -71,12 +71,15 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.MutableValueContain
                 }
             }
 
-            var fragment = EditMutableValueContainerFragment.Create(PropertyId, PhotosEnabled);
-            
-            var transaction = ChildFragmentManager.BeginTransaction();
-            transaction.Add(_propertyFragmentFrameLayout.Id, fragment, TagEditMutableValueContainerFragment);
-            transaction.SetTransition((int) FragmentTransit.None);
-            transaction.Commit();
+            if (EditMutableValueContainerFragment == null)
+            {
+                var fragment = EditMutableValueContainerFragment.Create(PropertyId, PhotosEnabled);
+                
+                var transaction = ChildFragmentManager.BeginTransaction();
+                transaction.Add(_propertyFragmentFrameLayout.Id, fragment, TagEditMutableValueContainerFragment);
+                transaction.SetTransition((int) FragmentTransit.None);
+                transaction.Commit();
+            }
             
             return v;
         }
@@ -121,7 +124,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.MutableValueContain
             // delay, once the child fragment and its view exist. Activity is checked because the
             // dialog may be detached by the time this runs.
             new Handler().PostDelayed(()=>{
-                var requestsFocusInDialogView = EditMutableValueContainerFragment.RequestsFocusInDialogView;
+                if (Activity == null || !IsAdded) return;
+                var requestsFocusInDialogView = EditMutableValueContainerFragment?.RequestsFocusInDialogView;
                 if (requestsFocusInDialogView != null && Activity != null)
                 {
                     requestsFocusInDialogView.RequestFocus();
