@@ -40,7 +40,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
     [Activity(Label = "Context information", Theme = "@style/ObsApi", ScreenOrientation = Android.Content.PM.ScreenOrientation.Landscape, ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
 	public class ContextInformationActivity : BaseGridActivity, IContextInformationView, IHasBluetoothDeviceSelectorOptionView, 
             IHasPictureUtility, IHasObservationPresenter, IItemInfoFooterView, CustomViews.ObservationItemNavigationView.IDelegate,
-            EditMutableValueContainerDialogFragment.ICallback, EditMutableValueContainerFragment.ICallback
+            EditMutableValueContainerDialogFragment.ICallback, EditMutableValueContainerFragment.ICallback, IItemSelectionDialogDismissListener
     {
         #region Properties
 
@@ -642,6 +642,11 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
                 ItemSelectionDialogFragment.GetInstance(items, barcode).Show(SupportFragmentManager, TagItemSelectionDialog);
                 _itemSelectionDialogIsActive = true;
             }
+        }
+
+        public void OnItemSelectionDialogDismissed()
+        {
+            _itemSelectionDialogIsActive = false;
         }
 
         /// <summary>
