@@ -32,8 +32,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         private string Barcode => Arguments.GetString(ArgsBarcode);
 
         /// <summary>
-        /// Items are set on a field, not the bundle, so a fragment the system recreates has a null
-        /// list and the title line fails.
+        /// Items are set on a field, not the bundle, so a fragment the system recreates starts with
+        /// an empty list.
         /// </summary>
         public static ItemSelectionDialogFragment GetInstance(List<ListViewSheetItem> items, string barcode)
         {
@@ -119,6 +119,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (_items == null)
+            {
+                _items = new List<ListViewSheetItem>();
+            }
             SetStyle(StyleNoTitle, Theme);
         }
 
