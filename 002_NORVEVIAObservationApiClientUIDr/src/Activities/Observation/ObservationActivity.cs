@@ -1418,7 +1418,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
         public void OpenEditSheetDialog()
         {
             var intent = SheetDetailsActivity.CreateIntent(this, SheetId);
-            this.StartActivity(intent);
+            this.StartActivityForResult(intent, RequestCodeEditSheet);
         }
 
         public void OnPropertyValueScanned(string scannedValue)
