@@ -158,9 +158,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         private void ViewPagerGlobalLayout()
         {
             // This is decided before the adapters are touched. An adapter created with a zero
-            // count per page (before the first layout) is treated as not yet sized, so it is not
-            // resized or notified here.
-            var setAdapter = _adapter == null || _adapter.FragmentsPerPage == 0;
+            // count per page (before the first layout) is sized here like any other.
+            var setAdapter = _adapter == null;
             _lastFragmentsPerPage =
                 PropertiesPerPageHelper.CalculatePropertiesPerPage(Presenter, ActiveViewPager.Width);
             if (!setAdapter)
