@@ -1121,7 +1121,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
         public void OpenEditSheetDialog()
         {
             var intent = SheetDetailsActivity.CreateIntent(this, SheetId);
-            StartActivity(intent);
+            StartActivityForResult(intent, RequestCodeEditSheet);
         }
 
         /// <summary>
