@@ -175,7 +175,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
                         this.PropertyId, this.PropertyValueGroupId)
                     .Do(id => ObservationPresenter.CreatePhoto(id))
                     .Finally(() => ObservationPresenter.OnAfterPictureTaken())
-                    .Subscribe();
+                    .Subscribe(_ => { }, ex => { });
             }
         }
 
@@ -189,7 +189,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
                     this.PropertyId, this.PropertyValueGroupId)
                 .Do(id => presenter.CreatePhoto(id))
                 .Finally(() => presenter.OnAfterPictureTaken())
-                .Subscribe();
+                .Subscribe(_ => { }, ex => { });
         }
 
         void ThumbsApdaterOnThumbnailLongPress(Photo photo)
