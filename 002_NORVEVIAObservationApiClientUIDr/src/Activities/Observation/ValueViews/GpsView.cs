@@ -83,7 +83,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
 				if (_locationHelper != null)
 				{
 					_locationHelper.OnLocationResult -= OnLocationResult;
+					_locationHelper.StopRequestingLocationUpdates();
 				}
+
+				_timer?.Dispose();
 			}
 
 			base.Dispose(disposing);
@@ -271,6 +274,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
 				// request.
 				_locationHelper.RequestLocation();
 
+				_textView = this.MainView.FindViewById<TextView>(Resource.Id.tvGpsLabel);
 				_textView.Text = "Updating...";
 				if (_map != null)
 				{
@@ -390,6 +394,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
 			// AfterGpsUpdated then replaces.
 			this.StopUpdatingLocations();
 			this.AfterGpsUpdated();
+			this.ExecuteOnValueContainerUpdated();
 		}
 	}
 }
