@@ -74,10 +74,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetWizard
                 LocalBroadcastManager.GetInstance(Context).RegisterReceiver(_fieldsReceiver, new IntentFilter("addsheet.detailsfields.updated"));
             }
             
-            // The check reads DetailsFields, but SummaryFields is what gets applied.
+            // The check reads DetailsFields, and DetailsFields is what gets applied.
             if (WizardActivity?.DetailsFields != null)
             {
-                SetFields(WizardActivity.SummaryFields);
+                SetFields(WizardActivity.DetailsFields);
             }
         }
 
@@ -165,7 +165,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetWizard
 
         private void OnFieldsUpdated()
         {
-            SetFields(WizardActivity.SummaryFields);
+            SetFields(WizardActivity.DetailsFields);
         }
 
         private class FieldsUpdateReceiver : BroadcastReceiver
