@@ -161,7 +161,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetWizard
         /// </summary>
         private void ReloadSummary()
         {
-            _adapter.NotifyDataSetChanged();
+            _adapter?.NotifyDataSetChanged();
         }
 
         /// <summary>
