@@ -59,7 +59,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
         {
             // AdapterPosition is -1 (NO_POSITION) while the data is being changed; that value
             // would fail the list lookup below.
-            if (v.Tag is BluetoothDeviceViewHolder holder) OnPostionClicked(holder.AdapterPosition);
+            if (v.Tag is BluetoothDeviceViewHolder holder && holder.AdapterPosition != RecyclerView.NoPosition) OnPostionClicked(holder.AdapterPosition);
         }
 
         protected virtual void OnPostionClicked(int position)
