@@ -289,9 +289,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 
             if (ObservationApiContext.Settings.CompressImages)
             {
-                // Compression runs in the background without being awaited, so subscribers may
-                // read the file before or after it is compressed.
-                Task.Run(() => { PhotoHelper.CompressPhoto(picture); });
+                // Compression finishes before subscribers are notified, so they read the
+                // compressed file.
+                PhotoHelper.CompressPhoto(picture);
             }
 
             try
