@@ -82,7 +82,22 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.CustomViews
 
         protected SheetCardViewItem(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
-            InitializeView();
+            if (ChildCount == 0)
+                InitializeView();
+            else
+                BindExistingViews();
+        }
+
+        private void BindExistingViews()
+        {
+            ViewGroup parent = GetChildAt(0).JavaCast<ViewGroup>();
+            _llSheet = parent.GetChildAt(0).JavaCast<LinearLayout>();
+            _llSeperator = parent.GetChildAt(1).JavaCast<LinearLayout>();
+            _ckbSheetSelected = _llSheet.GetChildAt(0).JavaCast<CheckBox>();
+            ViewGroup llSheetTextContainer = _llSheet.GetChildAt(1).JavaCast<ViewGroup>();
+            _txtSheetDisplayName = llSheetTextContainer.GetChildAt(0).JavaCast<TextView>();
+            _txtSheetDescription = llSheetTextContainer.GetChildAt(1).JavaCast<TextView>();
+            _txtToSync = _llSheet.GetChildAt(2).JavaCast<TextView>();
         }
 
         private void InitializeView()
