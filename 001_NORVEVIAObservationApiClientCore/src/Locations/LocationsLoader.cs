@@ -139,6 +139,13 @@ namespace NORVEVIA.ObservationApi.Client.Core.Locations
                 {
                     return false;
                 }
+                using (DbContext ctx = CreateDbContext())
+                {
+                    Location storedLocation = ctx.Find<Location>(l => l.LocationId == location.LocationId);
+                    int index = _locations.IndexOf(location);
+                    if (storedLocation != null && index >= 0)
+                        _locations[index] = _locationFactory.CreateMutableLocation(storedLocation);
+                }
             }
             // Every successful selection creates this loader, so it is set whenever
             // SelectedLocation is not null.
