@@ -68,7 +68,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters.SelectableRecyclerVie
 
         public void OnClick(View v)
         {
-            if (!(v.Tag is ListViewSheetItemViewHolder holder))
+            if (!(v.Tag is ListViewSheetItemViewHolder holder) || holder.AdapterPosition == RecyclerView.NoPosition)
             {
                 return;
             }

@@ -83,7 +83,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters.SelectableRecyclerVie
 
         public void OnClick(View v)
         {
-            if (!(v.Tag is SelectableItemViewHolder holder))
+            if (!(v.Tag is SelectableItemViewHolder holder) || holder.AdapterPosition == RecyclerView.NoPosition)
             {
                 return;
             }
