@@ -114,6 +114,22 @@ namespace ObservationApi.Tests.Database
         }
 
         [Fact]
+        public void AGroupMappedToOneAlreadyHereKeepsOneOfTwoValuesObservedAtTheSameTime()
+        {
+            _app.Synchronize(Download.Create());
+            using (var db = _app.Db())
+            {
+                db.InsertPropertyValueGroup(new PropertyValueGroup { PropertyValueGroupId = "tmp-G", TrialId = T, LocationId = Download.Location, UserId = U, StartDateTime = Download.ObservedAt.AddDays(1), IsNew = true });
+                db.InsertItemPropertyValue(new ItemPropertyValue { ItemPropertyValueId = "tmp-V", ItemId = Download.Plot1, PropertyId = "P-INT", PropertyValueGroupId = "tmp-G", UserId = U, ObservationDateTime = Download.ObservedAt, Integer = 8, IsNew = false });
+
+                db.UpdatePropertyValueGroupFromIdMapping("tmp-G", Download.Group);
+
+                Assert.Equal(7, Assert.Single(db.GetItems<ItemPropertyValue>(v => v.ItemId == Download.Plot1 && v.PropertyId == "P-INT")).Integer);
+                Assert.Empty(db.GetItems<PropertyValueGroup>(g => g.PropertyValueGroupId == "tmp-G"));
+            }
+        }
+
+        [Fact]
         public void DeletedItemsAndTrialsTakeTheirDependentRowsAlong()
         {
             _app.Synchronize(Download.Create());
