@@ -101,6 +101,40 @@ namespace ObservationApi.Tests.Jobs
         }
 
         [Fact]
+        public void ANewOwnerIsSavedOnceWhenTheSheetIsSavedAgainAfterALocationValueError()
+        {
+            Screen.Click("btnAddSheet");
+            Screen.Click("+ Add");
+            Screen.Type("etxtLocationOwnerName", "Farm Y");
+            Screen.Menu("Add");
+            Screen.Click("btnNext");
+            Screen.Click("+ Add");
+            Screen.Type("etxtLocationName", "Plot Y");
+            Screen.Menu("Add");
+            Screen.Click("btnNext");
+            Screen.Row("rvProperties", 0);
+            Screen.Type("propertyDecimal", "-1");
+            _app.Device.Back();
+            Screen.Click("btnNext");
+            Screen.Type("etxtSheetName", "R2");
+            Screen.Click("btnNext");
+            Screen.Menu("Save");
+            Assert.Equal("Unable to save sheet", Android.App.Dialog.TopDialog?.TitleText);
+            Screen.Button("OK");
+
+            // The owner was stored by the first Save; the second stores the location and the sheet.
+            Screen.Click("btnPrevious");
+            Screen.Click("btnPrevious");
+            Screen.Row("rvProperties", 0);
+            Screen.Type("propertyDecimal", "3");
+            _app.Device.Back();
+            Screen.Click("btnNext");
+            Screen.Click("btnNext");
+            Screen.Menu("Save");
+            Assert.Equal("R2", Screen.Text("toolbar"));
+        }
+
+        [Fact]
         public void LocationPropertiesAreSavedOnlyWithoutValueErrors()
         {
             Screen.Click("Edit");
