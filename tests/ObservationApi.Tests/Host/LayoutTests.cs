@@ -42,7 +42,7 @@ namespace ObservationApi.Tests.Host
 
             // Classes the UI project leaves out of its build for now (Compile Remove): their lookups wait, and so
             // do the layouts that name them.
-            var ui = Path.Combine(src.FullName, "002_NORVEVIAObservationApiClientUIDr");
+            var ui = Path.Combine(src.FullName, "NORVEVIA.ObservationApi.Client.UI.Droid");
             var left = Regex.Matches(File.ReadAllText(Directory.GetFiles(ui, "*.csproj").Single()), @"Compile Remove=""([^""]+)""").Select(m => Path.GetFileNameWithoutExtension(m.Groups[1].Value)).ToHashSet();
             AppResources.Register(typeof(Resource).Assembly);
             XmlInflater.Install();
