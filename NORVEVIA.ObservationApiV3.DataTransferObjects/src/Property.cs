@@ -18,7 +18,7 @@ namespace NORVEVIA.ObservationApiV3.DataTransferObjects
 
         public Property()
         {
-            IsSingleValueProperty = false;
+            IsSingleValueProperty = IsSingleValuePropertyDefaultValue;
         }
 
         [JsonProperty(PropertyName = "prpId"), Required]

@@ -17,8 +17,8 @@ namespace NORVEVIA.ObservationApiV3.DataTransferObjects
 
         public PropertySetProperty()
         {
-            IsReadOnly = false;
-            PhotosAvailable = true;
+            IsReadOnly = IsReadOnlyDefaultValue;
+            PhotosAvailable = PhotosAvailableDefaultValue;
         }
 
         [JsonProperty(PropertyName = "prpId"), Required]
