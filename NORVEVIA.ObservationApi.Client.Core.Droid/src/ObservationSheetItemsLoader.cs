@@ -219,8 +219,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
                 temp.VisibleOverviewPropertyIds  = _sheetRefinementSettings.VisibleOverviewPropertyIds;
                 temp.FilterOptions               = _sheetRefinementSettings.FilterOptions;
                 temp.ItemRefinement              = _sheetRefinementSettings.ItemRefinement;
-                var result = !Equals(_sheetRefinementSettings, temp);
-                return result;
+                return !Equals(_sheetRefinementSettings, temp);
             }
         }
 
@@ -246,8 +245,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
                     temp.VisibleOverviewPropertyIds = _sheetRefinementSettings.VisibleOverviewPropertyIds;
                 }
 
-                var result = !Equals(_sheetRefinementSettings, temp);
-                return result;
+                return !Equals(_sheetRefinementSettings, temp);
             }
         }
 
@@ -262,8 +260,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
                 temp.VisibleItemPropertyIds = _sheetRefinementSettings.VisibleItemPropertyIds;
                 temp.VisibleSubitemPropertyIds = _sheetRefinementSettings.VisibleSubitemPropertyIds;
                 temp.VisibleOverviewPropertyIds = _sheetRefinementSettings.VisibleOverviewPropertyIds;
-                var result = !Equals(_sheetRefinementSettings, temp);
-                return result;
+                return !Equals(_sheetRefinementSettings, temp);
             }
         }
 
@@ -272,8 +269,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
             get
             {
                 // A stored item selection also counts as an active filter.
-                var result = FilteredItems.Any() || IsFilterRefinementActive;
-                return result;
+                return FilteredItems.Any() || IsFilterRefinementActive;
             }
         }
 
@@ -2123,8 +2119,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 
         private bool IsItemSelected(string itemId)
         {
-            var result = _filteredItems.Any(i => i.ItemId == itemId);
-            return result;
+            return _filteredItems.Any(i => i.ItemId == itemId);
         }
 
         public bool IsItemInFilteredItems(string itemId)

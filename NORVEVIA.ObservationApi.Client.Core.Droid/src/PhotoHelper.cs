@@ -104,9 +104,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 
         private static IObservationApiSettings GetSettings()
         {
-            var context = ObservationApiContextManager.Instance.GetDefaultContext();
-
-            return context.Settings;
+            return ObservationApiContextManager.Instance.GetDefaultContext().Settings;
         }
     }
 }

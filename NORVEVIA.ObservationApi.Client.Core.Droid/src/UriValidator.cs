@@ -11,8 +11,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
         /// </summary>
         public static void Validate(string uriString)
         {
-            var validator = new UriValidator();
-            validator.ValidateUri(uriString);
+            new UriValidator().ValidateUri(uriString);
         }
 
         private void ValidateUri(string uriString)

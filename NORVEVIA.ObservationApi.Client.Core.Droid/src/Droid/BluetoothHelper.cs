@@ -80,8 +80,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Droid
 
             // Searches only bonded devices, comparing the address by exact string. Returns null
             // when nothing matches.
-            var device = btAdapter.BondedDevices.FirstOrDefault(d => d.Address == macAdress);
-            return device;
+            return btAdapter.BondedDevices.FirstOrDefault(d => d.Address == macAdress);
         }
     }
 }

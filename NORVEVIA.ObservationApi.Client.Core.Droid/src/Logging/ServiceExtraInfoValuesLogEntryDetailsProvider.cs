@@ -58,9 +58,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Logging
 
         public string GetLogEntryDetailsAsJsonString()
         {
-            var info = GetLogEntryDetailsAsDictionary();
-            string jsonString = JsonConvert.SerializeObject(info);
-            return jsonString;
+            return JsonConvert.SerializeObject(GetLogEntryDetailsAsDictionary());
         }
 
         /// <summary>

@@ -81,8 +81,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Oidc
                 return null;
             }
 
-            var userTokens = JsonConverter.Deserialize<UserTokens>(usertokensJson);
-            return userTokens;
+            return JsonConverter.Deserialize<UserTokens>(usertokensJson);
         }
 
         public static bool RemoveUserTokens(string userId)

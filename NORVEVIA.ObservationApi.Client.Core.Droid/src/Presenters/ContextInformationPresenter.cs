@@ -469,7 +469,7 @@ public class ContextInformationPresenter : ObservationPresenterBase, IContextInf
 
     protected override void ShowBluetoothErrorMessage(string message, string actionText, Action buttonAction)
     {
-        ((IHasBluetoothDeviceSelectorOptionView)ContextInformationView)?.ShowBluetoothErrorMessage(message, actionText, buttonAction);
+        ContextInformationView?.ShowBluetoothErrorMessage(message, actionText, buttonAction);
     }
 
     protected override void OnBluetoothDeviceDisconnectedImpl()

@@ -282,8 +282,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         private void UpdatePinDotsForBiometrics()
         {
             // Shows all dots filled so a biometric sign-in looks like a full PIN.
-            int enteredCodeLength = PasscodeLength;
-            _view.UpdatePinDots(enteredCodeLength);
+            _view.UpdatePinDots(PasscodeLength);
         }
     }
 }

@@ -792,8 +792,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         {
             using (DbContext dbContext = ObservationApiContext.DbContextFactory.Create())
             {
-                var sheetItem = dbContext.GetSheetItemForSheetWithItem(sheetId, itemId);
-                return sheetItem;
+                return dbContext.GetSheetItemForSheetWithItem(sheetId, itemId);
             }
         }
     }

@@ -128,8 +128,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
         protected SheetDisplayHelper CreateSheetDisplayHelper()
         {
-            SheetDisplayHelper sheetDisplayHelper = ObservationApiContext.CreateSheetDisplayHelper();
-            return sheetDisplayHelper;
+            return ObservationApiContext.CreateSheetDisplayHelper();
         }
 
         public virtual string GetSheetDisplayName(Sheet sheet)
@@ -577,8 +576,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
                 throw new ArgumentNullException(nameof(sheet));
             }
 
-            bool result = sheet.ExpirationDateTime.IsExpired();
-            return result;
+            return sheet.ExpirationDateTime.IsExpired();
         }
 
         public bool IsSheetOutdated(Sheet sheet)

@@ -13,9 +13,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
 
         public User FromDto(Dto.User userDto)
         {
-            var user = AutoMapper.Mapper.Map<Dto.User, User>(userDto);
-            
-            return user;
+            return AutoMapper.Mapper.Map<Dto.User, User>(userDto);
         }
 
         public ServiceInformation FromDto(Dto.ServiceInformation serviceInformationDto)
