@@ -1197,11 +1197,11 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
             {
                 using (var ctx = DbContextFactory.Create())
                 {
-                    var locations = ctx.GetLocationOwnersToUpload(userId);
+                    var locationOwners = ctx.GetLocationOwnersToUpload(userId);
                     // As with locations, each owner needs a TrialLocationOwner row to supply its
                     // trial id.
                     locationOwnerTrialIdMap 
-                        = locations.ToDictionary(
+                        = locationOwners.ToDictionary(
                             x => x.LocationOwnerId, 
                             x => ctx.Find<TrialLocationOwner>
                             (
@@ -1210,7 +1210,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                         );
 
 
-                    return locations;
+                    return locationOwners;
                 }
 
             }

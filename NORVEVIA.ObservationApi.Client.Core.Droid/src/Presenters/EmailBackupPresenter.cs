@@ -33,10 +33,10 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
                 throw new ApplicationException("Backup is only allowed while being signed in.");
             }
 
-            (bool zipped, bool succeeded, string backupFilePath) = context.CreateDatabaseBackupZip(password);
-            // The mail is composed when either flag is set, so a zipped result is sent even if
-            // succeeded is false.
-            if (zipped || succeeded)
+            (bool success, bool appDatabaseIncluded, string backupFilePath) = context.CreateDatabaseBackupZip(password);
+            // The mail is composed when either flag is set, so a zip holding only the log database
+            // is sent too.
+            if (success || appDatabaseIncluded)
             {
                 _view.ComposeMail(backupFilePath);
             }

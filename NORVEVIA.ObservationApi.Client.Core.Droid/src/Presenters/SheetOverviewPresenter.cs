@@ -197,8 +197,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
         private PropertyValueGroup GetPropertyValueGroup(string propertyValueGroupId)
         {
-            var psgs = _propertyValueGroups;
-            return psgs == null ? null : psgs.FirstOrDefault(pvg => pvg.PropertyValueGroupId == propertyValueGroupId);
+            var propertyValueGroups = _propertyValueGroups;
+            return propertyValueGroups == null ? null : propertyValueGroups.FirstOrDefault(pvg => pvg.PropertyValueGroupId == propertyValueGroupId);
         }
 
         /// <summary>
