@@ -1134,7 +1134,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
                 // Single-value properties always use this fixed group id instead of the sheet's
                 // group. Their value is then shared across all sheets' groups rather than stored
                 // per sheet.
-                return "d7b5e0f6-c858-414b-bf24-cb24029f45b1";
+                return DbContext.SingleValuePropertyContainerId;
             }
 
             return sheetPropertyValueGroupId;

@@ -46,7 +46,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
             }
             // Single-value properties are stored under a fixed group id; the others use the
             // sheet's group.
-            var propertyValueGroupId = sheetProperty.IsSingleValueProperty ? "d7b5e0f6-c858-414b-bf24-cb24029f45b1" : sheetItemsLoader.Sheet.PropertyValueGroupId;
+            var propertyValueGroupId = sheetProperty.IsSingleValueProperty ? Database.DbContext.SingleValuePropertyContainerId : sheetItemsLoader.Sheet.PropertyValueGroupId;
 
             List<ItemPropertyValue> itemPropertyValues;
             using(var db = context.DbContextFactory.Create())

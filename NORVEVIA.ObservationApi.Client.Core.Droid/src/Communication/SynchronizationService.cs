@@ -1363,7 +1363,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                 var pvg = ipp.PropertyValueGroupId;
                 // The fixed group id is sent as null. The download path stores that same id
                 // wherever the server sent no group, so this keeps the two directions symmetric.
-                if (pvg == "d7b5e0f6-c858-414b-bf24-cb24029f45b1")
+                if (pvg == DbContext.SingleValuePropertyContainerId)
                 {
                     pvg = null;
                 }
@@ -1503,7 +1503,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                     var propertyValueGroupId = propertyValue.PropertyValueGroupId;
                     // The same fixed group id as in the photo request is sent as null, so the
                     // server sees "no group" for values stored under it locally.
-                    if (propertyValueGroupId == "d7b5e0f6-c858-414b-bf24-cb24029f45b1")
+                    if (propertyValueGroupId == DbContext.SingleValuePropertyContainerId)
                     {
                         propertyValueGroupId = null;
                     }
@@ -2776,7 +2776,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                                 // same fixed group id that the upload path maps back to null.
                                 // Local rows then always carry a group id, and the upload requests
                                 // turn it back into null.
-                                x.PropertyValueGroupId = x.PropertyValueGroupId ?? "d7b5e0f6-c858-414b-bf24-cb24029f45b1";
+                                x.PropertyValueGroupId = x.PropertyValueGroupId ?? DbContext.SingleValuePropertyContainerId;
                             }
                         }
 

@@ -233,7 +233,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Refinement
             // Single-value properties are read from one fixed value group, and all others from the
             // sheet's own group.
             var propertyValueGroupId = property.IsSingleValueProperty ?
-                "d7b5e0f6-c858-414b-bf24-cb24029f45b1" :
+                DbContext.SingleValuePropertyContainerId :
                 _sheetItemLoader.Sheet.PropertyValueGroupId;
 
             List<ItemPropertyValue> itemPropertyValues;
