@@ -71,7 +71,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                 {
                     Log.Debug(m => m("CreateRestClient - setting API-key"));
 
-                    _httpClient.DefaultRequestHeaders.Add("X-Api-Key", _apiKey);
+                    _httpClient.DefaultRequestHeaders.Add(CreateRestClientConstants.HttpHeaderApiKey, _apiKey);
                 }
 
                 _httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));

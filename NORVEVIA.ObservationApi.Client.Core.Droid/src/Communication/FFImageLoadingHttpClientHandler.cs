@@ -53,7 +53,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 
             // This header is added here because the client built by
             // FFImageLoaderConfigurationHelper sets no default headers.
-            request.Headers.Add("X-Api-Key", context.Settings.ApiKey);
+            request.Headers.Add(CreateRestClientConstants.HttpHeaderApiKey, context.Settings.ApiKey);
 
             return await base.SendAsync(request, cancellationToken);
         }

@@ -73,7 +73,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 			if (_apiKey != null)
 			{
 				Log.Debug(m => m("CreateRestClient - setting API-key"));
-				_httpClient.DefaultRequestHeaders.Add("X-Api-Key", _apiKey);
+				_httpClient.DefaultRequestHeaders.Add(CreateRestClientConstants.HttpHeaderApiKey, _apiKey);
 			}
 
 			// Set Accept header

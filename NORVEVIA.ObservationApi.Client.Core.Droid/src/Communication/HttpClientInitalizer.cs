@@ -33,18 +33,18 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
             // Removing first keeps the method repeatable on a reused client; otherwise Add would
             // append a second value to each header.
             RemovePreviousDefaultHeaderValues(httpClient);
-            httpClient.DefaultRequestHeaders.Add("X-Session-Id", _sessionId);
+            httpClient.DefaultRequestHeaders.Add(CreateRestClientConstants.HttpHeaderSessionId, _sessionId);
             if (_partIndex.HasValue)
-                httpClient.DefaultRequestHeaders.Add("X-Part-Index", string.Format("{0}", _partIndex));
+                httpClient.DefaultRequestHeaders.Add(CreateRestClientConstants.HttpHeaderPartIndex, string.Format("{0}", _partIndex));
             if (_totalPartCount.HasValue)
-                httpClient.DefaultRequestHeaders.Add("X-Total-Part-Count", string.Format("{0}", _totalPartCount));
+                httpClient.DefaultRequestHeaders.Add(CreateRestClientConstants.HttpHeaderTotalPartCount, string.Format("{0}", _totalPartCount));
         }
 
         private void RemovePreviousDefaultHeaderValues(HttpClient httpClient)
         {
-            httpClient.DefaultRequestHeaders.Remove("X-Session-Id");
-            httpClient.DefaultRequestHeaders.Remove("X-Part-Index");
-            httpClient.DefaultRequestHeaders.Remove("X-Total-Part-Count");
+            httpClient.DefaultRequestHeaders.Remove(CreateRestClientConstants.HttpHeaderSessionId);
+            httpClient.DefaultRequestHeaders.Remove(CreateRestClientConstants.HttpHeaderPartIndex);
+            httpClient.DefaultRequestHeaders.Remove(CreateRestClientConstants.HttpHeaderTotalPartCount);
 
         }
     }

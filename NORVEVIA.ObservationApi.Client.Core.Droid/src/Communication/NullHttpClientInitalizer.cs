@@ -18,9 +18,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 
 		public void Initialize(HttpClient httpClient)
 		{
-			httpClient.DefaultRequestHeaders.Remove("X-Session-Id");
-			httpClient.DefaultRequestHeaders.Remove("X-Part-Index");
-			httpClient.DefaultRequestHeaders.Remove("X-Total-Part-Count");
+			httpClient.DefaultRequestHeaders.Remove(CreateRestClientConstants.HttpHeaderSessionId);
+			httpClient.DefaultRequestHeaders.Remove(CreateRestClientConstants.HttpHeaderPartIndex);
+			httpClient.DefaultRequestHeaders.Remove(CreateRestClientConstants.HttpHeaderTotalPartCount);
 		}
 	}
 }
