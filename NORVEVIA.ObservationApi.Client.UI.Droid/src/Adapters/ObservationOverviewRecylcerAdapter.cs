@@ -134,7 +134,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             }
             valueTextView.SetTextSize(Android.Util.ComplexUnitType.Sp, 16);
             // Text shrinks from 16 sp down to 10 sp in steps of 2 sp to fit the cell.
-            TextViewCompat.SetAutoSizeTextTypeUniformWithConfiguration(valueTextView, 10, 16, 2, 2);
+            TextViewCompat.SetAutoSizeTextTypeUniformWithConfiguration(valueTextView, 10, 16, 2, (int)Android.Util.ComplexUnitType.Sp);
 
             valueTextView.LayoutParameters = valueTextViewLayoutParams;
 

@@ -61,7 +61,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.MutableValueContain
             
             // On API 21 and above the frame's margins are cleared when it sits in a
             // RelativeLayout.
-            if ((int) Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var fragmentParams = _propertyFragmentFrameLayout.LayoutParameters as RelativeLayout.LayoutParams;
                 if (fragmentParams != null)

@@ -77,7 +77,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             var titleTextView = view.FindViewById<TextView>(Resource.Id.txtTitle);
             // The title's margins are cleared only on API 21 and above; older versions keep the
             // layout's margins.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var layoutParams = titleTextView.LayoutParameters as LinearLayout.LayoutParams;
                 if (layoutParams != null)

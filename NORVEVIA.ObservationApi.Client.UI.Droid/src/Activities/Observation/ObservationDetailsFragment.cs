@@ -61,7 +61,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         {
             Intent intent = new Intent("local_intent_UpdatePropertyValue");
             intent.PutExtra("local_intent_extra_PropertyType",
-                ActiveViewPager == _subitemViewPager ? 2 : 1);
+                ActiveViewPager == _subitemViewPager ? PropertyFragmentPropertyType.SubitemProperty : PropertyFragmentPropertyType.ItemProperty);
             LocalBroadcastManager.GetInstance(Context).SendBroadcast(intent);
         }
 
@@ -69,7 +69,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         {
             Intent intent = new Intent("local_intent_OnCurrentItemChanged");
             intent.PutExtra("local_intent_extra_PropertyType",
-                ActiveViewPager == _subitemViewPager ? 2 : 1);
+                ActiveViewPager == _subitemViewPager ? PropertyFragmentPropertyType.SubitemProperty : PropertyFragmentPropertyType.ItemProperty);
             // The first property id is sent only when auto-focus is on and the drawer is closed.
             // First() throws if the refined list for the visible pager is empty.
             if (Activity is ObservationActivity observationActivity && Presenter.AutoFocusOnFirstProperty &&
@@ -220,7 +220,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
                 itemProperties,
                 _lastFragmentsPerPage,
                 this,
-                1);
+                PropertyFragmentPropertyType.ItemProperty);
             _itemViewPager.Adapter = _adapter;
 
             _subitemAdapter = new PropertyViewPagerAdapter(
@@ -228,7 +228,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
                 subitemProperties,
                 _lastFragmentsPerPage,
                 this,
-                2);
+                PropertyFragmentPropertyType.SubitemProperty);
             _subitemViewPager.Adapter = _subitemAdapter;
         }
 

@@ -202,9 +202,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
         {
             // Type 3 never has photos. Type 1 uses the item setting and any other type uses the
             // subitem setting. In both cases a missing setting counts as enabled.
-            if (PropertyType==3)
+            if (PropertyType==PropertyFragmentPropertyType.DefaultProperty)
             { return false; }
-            else if (PropertyType==1)
+            else if (PropertyType==PropertyFragmentPropertyType.ItemProperty)
             { //top
                 return (property.PhotosAvailableItems.HasValue == false
                             ? true
@@ -241,7 +241,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
                     // && binds tighter than ||, so this reads as (selected item set && type 1 &&
                     // top item) || (type 2 && not top item). The value is saved only when the
                     // fragment's type matches the kind of item now selected.
-                    if (Presenter.SelectedListViewSheetItem != null && PropertyType == 1 && isTopItem || PropertyType == 2 && !isTopItem)
+                    if (Presenter.SelectedListViewSheetItem != null && PropertyType == PropertyFragmentPropertyType.ItemProperty && isTopItem || PropertyType == PropertyFragmentPropertyType.SubitemProperty && !isTopItem)
                     {
                         UpdatePropertyValue();
                     }
@@ -403,7 +403,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
         private bool IsReadOnly(SheetPropertyView property) {
             // Type 1 reads the item flag, and every other type, including 3 and the default -1,
             // reads the subitem flag. A missing flag means editable.
-            if (PropertyType == 1) {
+            if (PropertyType == PropertyFragmentPropertyType.ItemProperty) {
                 return property.IsReadOnlyItems ?? false;
             }
 

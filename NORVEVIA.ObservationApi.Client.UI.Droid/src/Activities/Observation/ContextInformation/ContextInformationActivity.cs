@@ -176,11 +176,11 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
         {
             base.OnCreateOptionsMenu(menu);
 
-            IMenuItem itemScanBarcodeForNavigation = menu.Add(0, 2462, 0, "Scan barcode");
+            IMenuItem itemScanBarcodeForNavigation = menu.Add(0, ObservationMenuBuilder.MenuItemIdCameraScan, 0, "Scan barcode");
             itemScanBarcodeForNavigation.SetIcon(Resource.Drawable.ic_barcode_scan);
             itemScanBarcodeForNavigation.SetShowAsAction(ShowAsAction.IfRoom);
 
-            IMenuItem itemOpenBluetoothDeviceSelection = menu.Add(0, 2460, 1, _presenter.OpenBluetoothDeviceSelectorMenuItemText);
+            IMenuItem itemOpenBluetoothDeviceSelection = menu.Add(0, ObservationMenuBuilder.MenuItemSelectDevice, 1, _presenter.OpenBluetoothDeviceSelectorMenuItemText);
             itemOpenBluetoothDeviceSelection.SetShowAsAction(ShowAsAction.Never);
 
             // The connect item appears only when the presenter asks for it and a Bluetooth device
@@ -190,7 +190,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
                 BluetoothDevice device = BluetoothHelper.FindBluetoothDevice(_presenter.SelectedBluetoothScannerMacAddress);
                 if (device != null)
                 {
-                    IMenuItem itemConnect = menu.Add(0, 2461, 2, _presenter.GetConnectLastDeviceMenuItemText(device.Name));
+                    IMenuItem itemConnect = menu.Add(0, ObservationMenuBuilder.MenuItemConnectLastDevice, 2, _presenter.GetConnectLastDeviceMenuItemText(device.Name));
                     itemConnect.SetShowAsAction(ShowAsAction.Never);
                 }
 	        }
@@ -203,19 +203,19 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
 	        switch (item.ItemId)
 	        {
                 // Android's home/up button id; treated like the back button.
-                case 16908332:
+                case Android.Resource.Id.Home:
                     OnBackPressed();
                     return true;
 
-                case 2462:
+                case ObservationMenuBuilder.MenuItemIdCameraScan:
                     // The scan is started off the UI thread and awaited there; the match is
                     // marshalled back with RunOnUiThread.
                     Task.Run(() => ScanForNavigation());
                     return true;
-                case 2460:
+                case ObservationMenuBuilder.MenuItemSelectDevice:
                     _presenter.OnSelectBluetoothDeviceClicked(this);
                     return true;
-                case 2461:
+                case ObservationMenuBuilder.MenuItemConnectLastDevice:
                     _presenter.OnConnectBluetoothDeviceClicked(this);
                     return true;
             }
@@ -257,7 +257,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
             }
             // Result of taking a camera photo; the picture is processed in the background and the
             // presenter is told afterwards on the post-execute callback.
-            if (requestCode == 43981)
+            if (requestCode == AndroidPictureUtility.DispatchTakePictureIntentActionCode)
             {
                 RunInBackground<bool>(null, () =>
                 {
@@ -272,7 +272,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
             }
             // Result of picking an existing picture; same background handling as a taken photo,
             // and data carries the chosen image.
-            if (requestCode == 44476)
+            if (requestCode == AndroidPictureUtility.DispatchChoosePictureIntentActionCode)
             {
                 RunInBackground<bool>(null, () =>
                 {

@@ -630,7 +630,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
         {
             // Picture result handling runs off the UI thread; OnAfterPictureTaken runs afterwards
             // as the post-execute step.
-            if (requestCode == 43981)
+            if (requestCode == AndroidPictureUtility.DispatchTakePictureIntentActionCode)
             {
                 this.RunInBackground(
                     null,
@@ -644,7 +644,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
                         ObservationPresenterBase.OnAfterPictureTaken();
                     });
             }
-            else if (requestCode == 44476)
+            else if (requestCode == AndroidPictureUtility.DispatchChoosePictureIntentActionCode)
             {
                 this.RunInBackground(
                     null,
