@@ -38,7 +38,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.LocationOwners
 
         #region Fields
 
-        private RecyclerViewNoAnimations _rvLocationowners;
+        private RecyclerViewNoAnimations _rvLocations;
 
         private SelectableRecyclerViewAdapter _adapter;
         private LocationOwnerUpdateReceiver _receiver;
@@ -91,7 +91,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.LocationOwners
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var view = inflater.Inflate(Resource.Layout.LocationOwnersFragmentView, container, false);
-            _rvLocationowners = view.FindViewById<RecyclerViewNoAnimations>(Resource.Id.rvLocationOwners);
+            _rvLocations = view.FindViewById<RecyclerViewNoAnimations>(Resource.Id.rvLocationOwners);
             var title = view.FindViewById<AppCompatTextView>(Resource.Id.txtTitle);
 
             var context = ObservationApiContextManager.Instance.GetDefaultContext();
@@ -174,7 +174,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.LocationOwners
             // The adapter is rebuilt so the selected id and the add-entry permission are read
             // again; any search text on the old adapter is dropped.
             _adapter = new SelectableRecyclerViewAdapter(Context, this, items, Presenter.SelectedLocationId, Presenter.AddLocationsAllowed, true);
-            _rvLocationowners.SetAdapter(_adapter);
+            _rvLocations.SetAdapter(_adapter);
             _adapter.NotifyDataSetChanged();
         }
 

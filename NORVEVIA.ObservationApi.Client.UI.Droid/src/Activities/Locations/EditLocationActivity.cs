@@ -94,9 +94,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Locations
             base.OnDestroy();
 
             // The loaders are freed only once the screen is really destroyed.
-            var proxy = ObservationApiContextManager.Instance.GetDefaultContext();
-            proxy.CleanupLocationsLoader();
-            proxy.CleanupLocationOwnersLoader();
+            var apiContext = ObservationApiContextManager.Instance.GetDefaultContext();
+            apiContext.CleanupLocationsLoader();
+            apiContext.CleanupLocationOwnersLoader();
         }
 
         public override bool OnCreateOptionsMenu(IMenu menu)

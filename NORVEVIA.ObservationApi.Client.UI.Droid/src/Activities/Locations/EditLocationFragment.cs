@@ -102,8 +102,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Locations
             _llLocationOwner = view.FindViewById<LinearLayout>(Resource.Id.llLocationOwner);
             _llDividerOwnerProperties = view.FindViewById<LinearLayout>(Resource.Id.llDividerOwnerProperties);
 
-            var llLocationOwner = view.FindViewById<TextView>(Resource.Id.txtLocationOwner);
-            llLocationOwner.Text = Presenter.LocationOwnerLabelText;
+            var txtLocationOwner = view.FindViewById<TextView>(Resource.Id.txtLocationOwner);
+            txtLocationOwner.Text = Presenter.LocationOwnerLabelText;
             _txtLocationOwnerName.Text = "";
 
             var transaction = ChildFragmentManager.BeginTransaction();

@@ -108,9 +108,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetWizard
             {
                 // MaxDate takes Unix milliseconds; the expiration date is converted through
                 // DateTimeOffset, which applies the local offset for an unspecified kind.
-                var spanNow = new DateTimeOffset(WizardActivity.Presenter.TrialExpirationDate.Value).ToUnixTimeMilliseconds();
+                var maxDateMillis = new DateTimeOffset(WizardActivity.Presenter.TrialExpirationDate.Value).ToUnixTimeMilliseconds();
 
-                datePickerDlg.DatePicker.MaxDate = spanNow;
+                datePickerDlg.DatePicker.MaxDate = maxDateMillis;
             }
 
             // Reset before every show so a cancel from an earlier dialog does not suppress this

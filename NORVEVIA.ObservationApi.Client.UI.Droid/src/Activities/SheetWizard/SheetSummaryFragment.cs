@@ -123,9 +123,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetWizard
             if (WizardActivity != null)
             {
                 // Group 0, order 1. The id is a local constant matched in OnOptionsItemSelected.
-                IMenuItem addMenuItem = menu.Add(0, MenuItemIdSave, 1, "Save");
-                addMenuItem.SetIcon(ContextCompat.GetDrawable(Context, Resource.Drawable.ic_save));
-                MenuItemCompat.SetShowAsAction(addMenuItem, MenuItemCompat.ShowAsActionAlways);
+                IMenuItem saveMenuItem = menu.Add(0, MenuItemIdSave, 1, "Save");
+                saveMenuItem.SetIcon(ContextCompat.GetDrawable(Context, Resource.Drawable.ic_save));
+                MenuItemCompat.SetShowAsAction(saveMenuItem, MenuItemCompat.ShowAsActionAlways);
             }
 
             base.OnCreateOptionsMenu(menu, inflater);

@@ -230,13 +230,13 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters.Sheets
                 if (_adapter._originalSheetGroups != null && _adapter._originalSheetGroups.Any())
                 {
                     var query = constraint.ToString() ?? "";
-                    var upperCaseQuery = query.Trim();
+                    var trimmedQuery = query.Trim();
 
                     // Split on single spaces, so repeated inner spaces produce empty terms; an
                     // empty term matches every name.
-                    var searchTexts = upperCaseQuery.Split(' ');
+                    var searchTexts = trimmedQuery.Split(' ');
 
-                    filteredResults.AddRange(_adapter._originalSheetGroups.Where(sheet => searchTexts.All(searchText => MatchFunc(sheet, searchText))));
+                    filteredResults.AddRange(_adapter._originalSheetGroups.Where(sheetGroup => searchTexts.All(searchText => MatchFunc(sheetGroup, searchText))));
                 }
 
                 // Groups are wrapped as Java objects because FilterResults can only carry Java
@@ -248,11 +248,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters.Sheets
                 return results;
             }
 
-            private bool MatchFunc(SheetGroup sheet, string text)
+            private bool MatchFunc(SheetGroup sheetGroup, string text)
             {
-                var presenter = _adapter.SheetsFragment.Presenter;
-
-                return sheet.GroupName.ToLower().Contains(text.ToLower());
+                return sheetGroup.GroupName.ToLower().Contains(text.ToLower());
             }
 
             protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)

@@ -322,8 +322,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
             // even if this is the first scan.
             MobileBarcodeScanner.Initialize(Application);
 
-            var scannerView = new MobileBarcodeScanner();
-            ZXing.Result result = await scannerView.Scan();
+            var scanner = new MobileBarcodeScanner();
+            ZXing.Result result = await scanner.Scan();
 
             // A null result means the scan was cancelled or nothing was read; nothing happens
             // then.

@@ -496,8 +496,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
 
         public void OpenRefineDialog()
         {
-            var openItemInfoIntent = RefineSortActivity.CreateIntent(this);
-            StartActivityForResult(openItemInfoIntent, RequestCodeRefine);
+            var refineSortIntent = RefineSortActivity.CreateIntent(this);
+            StartActivityForResult(refineSortIntent, RequestCodeRefine);
         }
 
         public void SetSearchHint(string hintText)

@@ -159,7 +159,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
             var selectedCodeTableValueId = adapter.GetCodeTableValueAtPosition(e.Position).CodeTableValueId;
 
             // Stays empty when the value is cleared, and is passed to validation as the new text.
-            var invalidWarning = "";
+            var newCodeTableValueId = "";
 
             if (HasCurrentValue)
             {
@@ -176,33 +176,33 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
                     adapter.SetSelectedIndexForCodeTableValueId(selectedCodeTableValueId);
                     // Reads the id again at the same position, so it equals
                     // selectedCodeTableValueId.
-                    invalidWarning = adapter.GetCodeTableValueAtPosition(e.Position).CodeTableValueId;
+                    newCodeTableValueId = adapter.GetCodeTableValueAtPosition(e.Position).CodeTableValueId;
                 }
             }
             else
             {
                 MutableValueContainer.UpdateCurrentValue(new ValueContainer { CodeTableValueId = selectedCodeTableValueId });
                 adapter.SetSelectedIndexForCodeTableValueId(selectedCodeTableValueId);
-                invalidWarning = adapter.GetCodeTableValueAtPosition(e.Position).CodeTableValueId;
+                newCodeTableValueId = adapter.GetCodeTableValueAtPosition(e.Position).CodeTableValueId;
             }
 
-            var mainView = MainView.FindViewById<TextView>(Resource.Id.propertyNotificationText);
+            var notificationTextView = MainView.FindViewById<TextView>(Resource.Id.propertyNotificationText);
             var mainList = MainView.FindViewById<ListView>(Resource.Id.itemList);
 
             // Validation runs after the container is updated, so it checks the value just stored;
             // both branches show invalidMessage, which serves as an error in red or a hint in
             // normal colour.
-            if (!ValueContainerViewHelper.ValueContainerChanged(GetObservationApiContext(), MutableValueContainer, Property, invalidWarning, out var invalidMessage))
+            if (!ValueContainerViewHelper.ValueContainerChanged(GetObservationApiContext(), MutableValueContainer, Property, newCodeTableValueId, out var invalidMessage))
             {
                 mainList.SetBackgroundDrawable(AndroidX.Core.Content.ContextCompat.GetDrawable(Context, Resource.Drawable.obsapi_edittext_error));
-                mainView.SetTextColor(new global::Android.Graphics.Color(AndroidX.Core.Content.ContextCompat.GetColor(Context, Resource.Color.red)));
-                mainView.Text = invalidMessage;
+                notificationTextView.SetTextColor(new global::Android.Graphics.Color(AndroidX.Core.Content.ContextCompat.GetColor(Context, Resource.Color.red)));
+                notificationTextView.Text = invalidMessage;
             }
             else
             {
                 mainList.SetBackgroundDrawable(null);
-                mainView.SetTextColor(new global::Android.Graphics.Color(AndroidX.Core.Content.ContextCompat.GetColor(Context, Resource.Color.lightblack)));
-                mainView.Text = invalidMessage;
+                notificationTextView.SetTextColor(new global::Android.Graphics.Color(AndroidX.Core.Content.ContextCompat.GetColor(Context, Resource.Color.lightblack)));
+                notificationTextView.Text = invalidMessage;
             }
 
             ExecuteOnValueContainerUpdated();

@@ -47,7 +47,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
         /// Tells the sheet item loader whether a dialog is open; any failure, including getting the
         /// context, is swallowed so opening or closing the picker never throws.
         /// </summary>
-        private void IsDialogOpened(bool isDialogOpened)
+        private void SetDialogOpened(bool isDialogOpened)
         {
             try
             {
@@ -66,7 +66,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
 
         private void _dateTimeValueView_Click(object sender, EventArgs e)
         {
-            IsDialogOpened(true);
+            SetDialogOpened(true);
             ExecuteHideKeyboardAction();
 
             if (_currentDateTime == null)
@@ -92,7 +92,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
         private void DateDialogCancelled(object sender, DialogClickEventArgs dialogClickEventArgs)
         {
             _dateDialogCancelled = true;
-            IsDialogOpened(false);
+            SetDialogOpened(false);
         }
 
         private void DateSetCallback(object sender, DatePickerDialog.DateSetEventArgs dateSetEventArgs)
@@ -101,7 +101,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
             // value.
             if (!_dateDialogCancelled)
             {
-                IsDialogOpened(false);
+                SetDialogOpened(false);
                 _currentDateTime = dateSetEventArgs.Date;
                 MutableValueContainer.UpdateCurrentValue(new ValueContainer { Datetime = _currentDateTime.Value });
                 UpdateTextbox(_currentDateTime.Value);

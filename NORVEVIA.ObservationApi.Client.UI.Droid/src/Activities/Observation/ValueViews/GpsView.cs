@@ -49,9 +49,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
 
 			_context = context;
 
-			if (this.Property.Constraints is GpsConstraints gpsLink && gpsLink.Accuracy.HasValue)
+			if (this.Property.Constraints is GpsConstraints gpsConstraints && gpsConstraints.Accuracy.HasValue)
 			{
-				_desiredAccuracy = gpsLink.Accuracy.Value;
+				_desiredAccuracy = gpsConstraints.Accuracy.Value;
 			}
 			else
 			{

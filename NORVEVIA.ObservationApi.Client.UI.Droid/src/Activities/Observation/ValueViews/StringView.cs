@@ -100,7 +100,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
                 throw new ApplicationException("MainView cannot be null");
             }
 
-            string doubleToUseErrorMessage;
+            string invalidMessage;
             var notificationTextView = MainView.FindViewById<TextView>(Resource.Id.propertyNotificationText);
             if (editText == null)
             {
@@ -116,19 +116,19 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
 
             if (!ValueContainerViewHelper.ValueContainerChanged(GetObservationApiContext(), MutableValueContainer, Property, 
                 editText.Text,
-                out doubleToUseErrorMessage))
+                out invalidMessage))
             {
                 // The returned message is shown whether or not the check passed, only the colour
                 // and background differ.
                 editText.SetBackgroundDrawable(Resources.GetDrawable(Resource.Drawable.obsapi_edittext_error));
                 notificationTextView.SetTextColor(Resources.GetColor(Resource.Color.red));
-                notificationTextView.Text = doubleToUseErrorMessage;
+                notificationTextView.Text = invalidMessage;
             }
             else
             {
                 editText.SetBackgroundDrawable(_defaultBackground);
                 notificationTextView.SetTextColor(Resources.GetColor(Resource.Color.lightblack));
-                notificationTextView.Text = doubleToUseErrorMessage;
+                notificationTextView.Text = invalidMessage;
             }
         }
 
