@@ -175,7 +175,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
 
         public override float GetPageWidth(int position)
         {
-            return (float)(1f / this._fragmentsPerPage);
+            return 1f / this._fragmentsPerPage;
         }
 
         /// <summary>

@@ -99,7 +99,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.MutableValueContain
             base.OnStart();
             var width = (int) DpConverter.DpToPixels(320);
 
-            Dialog.Window.SetLayout(width, (int) ViewGroup.LayoutParams.MatchParent);
+            Dialog.Window.SetLayout(width, ViewGroup.LayoutParams.MatchParent);
             // Touching outside cancels, which goes through OnCancel and saves the value.
             Dialog.SetCancelable(true);
             Dialog.SetCanceledOnTouchOutside(true);

@@ -466,7 +466,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
 
         public void OnBluetoothDeviceSelectorDialogDeviceSelected()
         {
-            (ObservationPresenter as IBluetoothPresenter).ConnectBluetoothScanner();
+            ObservationPresenter.ConnectBluetoothScanner();
         }
 
         /// <summary>
@@ -524,7 +524,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
 
         private void OnBluetoothDeviceConnectedEvent(ObservationBluetoothDevice observationBluetoothDevice)
         {
-            (ObservationPresenter as IBluetoothPresenter).OnBluetoothDeviceConnected(observationBluetoothDevice);
+            ObservationPresenter.OnBluetoothDeviceConnected(observationBluetoothDevice);
         }
 
         private void OnBluetoothDeviceConnectFailed(ObservationBluetoothDevice device, string message)
@@ -533,7 +533,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
             // touched. The menu is invalidated so the connect and reconnect items reflect the new
             // state.
             RunOnUiThread(() => {
-                (ObservationPresenter as IBluetoothPresenter).OnBluetoothDeviceConnectFailed(device);
+                ObservationPresenter.OnBluetoothDeviceConnectFailed(device);
                 InvalidateOptionsMenu();
             });
         }
@@ -541,7 +541,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
         private void OnBluetoothDeviceDisconnected(ObservationBluetoothDevice device, string reason)
         {
             RunOnUiThread(() => {
-                (ObservationPresenter as IBluetoothPresenter).OnBluetoothDeviceDisconnected(device, reason);
+                ObservationPresenter.OnBluetoothDeviceDisconnected(device, reason);
                 InvalidateOptionsMenu();
             });
         }
@@ -549,14 +549,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
         private void OnBluetoothDeviceValueScanned(ObservationBluetoothDevice device, string scannedValue)
         {
             RunOnUiThread(() => {
-                (ObservationPresenter as IBluetoothPresenter).OnBluetoothDeviceValueReceived(scannedValue);
+                ObservationPresenter.OnBluetoothDeviceValueReceived(scannedValue);
             });
         }
 
         private void OnIntentBarcodeReceived(string barcode)
         {
             RunOnUiThread(() => {
-                (ObservationPresenterBase as IBluetoothPresenter).OnBarcodeReceivedFromIntent(barcode);
+                ObservationPresenterBase.OnBarcodeReceivedFromIntent(barcode);
             });
         }
 
@@ -568,7 +568,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
             }
             else
             {
-                BluetoothDeviceSelectorDialogFragment.GetInstance((ObservationPresenter as IBluetoothPresenter).GetConnectedBluetoothDevice()).Show(SupportFragmentManager, TagBluetoothDeviceSelectorDialog);
+                BluetoothDeviceSelectorDialogFragment.GetInstance(ObservationPresenter.GetConnectedBluetoothDevice()).Show(SupportFragmentManager, TagBluetoothDeviceSelectorDialog);
             }
         }
 
@@ -784,7 +784,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
                 if (data != null && data.Action == "ActionDeletePhoto")
                 {
                     var photoId = data.GetStringExtra("ExtrasPhotoId");
-                    (ObservationPresenter as IObservationPresenterBase).DeletePhoto(null, PictureUtility, photoId);
+                    ObservationPresenter.DeletePhoto(null, PictureUtility, photoId);
                 }
             }
             else
@@ -1062,17 +1062,17 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
             }
             else if (item.ItemId == Resource.Id.menuDeviceSelectorConnect)
             {
-                (ObservationPresenter as IBluetoothPresenter).OnSelectBluetoothDeviceClicked(this);
+                ObservationPresenter.OnSelectBluetoothDeviceClicked(this);
                 return true;
             }
             else if (item.ItemId == Resource.Id.menuDeviceSelectorReconnect)
             {
-                (ObservationPresenter as IBluetoothPresenter).ConnectBluetoothScanner();
+                ObservationPresenter.ConnectBluetoothScanner();
                 return true;
             }
             else if (item.ItemId == Resource.Id.menuEditSheet)
             {
-                ((IObservationPresenterBase)ObservationPresenter).OnEditSheetClicked();
+                ObservationPresenter.OnEditSheetClicked();
                 return true;
             }
             else if (_drawerToggle != null && _drawerToggle.OnOptionsItemSelected(item))
@@ -1247,9 +1247,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
             {
                 // Both the intent action and the extra key for the barcode come from the
                 // presenter, so the scanner integration is configured there.
-                _barcodeIntentReceiver = new BarcodeIntentReceiver((ObservationPresenter as IBluetoothPresenter).BarcodeScanIntentExtraBarcode);
+                _barcodeIntentReceiver = new BarcodeIntentReceiver(ObservationPresenter.BarcodeScanIntentExtraBarcode);
                 _barcodeIntentReceiver.OnBarcodeReceived += OnIntentBarcodeReceived;
-                RegisterReceiver(_barcodeIntentReceiver, new IntentFilter((ObservationPresenter as IBluetoothPresenter).BarcodeScanIntentAction));
+                RegisterReceiver(_barcodeIntentReceiver, new IntentFilter(ObservationPresenter.BarcodeScanIntentAction));
             }
 
             if (_bluetoothDeviceReceiver == null)
@@ -1449,7 +1449,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation {
 
         public void ConnectCurrentDevice()
         {
-            (ObservationPresenter as IBluetoothPresenter).AutoConnectLastBluetoothScannerIfNeeded();
+            ObservationPresenter.AutoConnectLastBluetoothScannerIfNeeded();
         }
 
         public void NavigateToPreviousObservationItem()

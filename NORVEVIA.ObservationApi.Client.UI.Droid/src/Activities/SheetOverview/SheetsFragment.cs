@@ -785,7 +785,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
                 Presenter.ChangeSheetSynchronizationState(sheetId, state);
             }
             
-            ((ISynchronizePresenter) Presenter).Synchronize(this);
+            Presenter.Synchronize(this);
         }
         
         public bool OnCreateActionMode(ActionMode mode, IMenu menu)

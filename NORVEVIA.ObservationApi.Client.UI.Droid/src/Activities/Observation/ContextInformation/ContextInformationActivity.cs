@@ -112,14 +112,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
 
         internal override ObservationOverviewItem GetObservationOverviewItemValues(IEnumerable<SheetPropertyView> properties, ObservationOverviewItem item)
         {
-            return ((IContextInformationPresenter)ContextInformationPresenter).GetContextInformationItemValues(properties, item);
+            return ContextInformationPresenter.GetContextInformationItemValues(properties, item);
         }
 
         public override IObservationPresenterBase ObservationPresenterBase => _presenter;
 
         public IObservationPresenter ObservationPresenter => null;
 
-        protected override int MinPropertyViewWidth => ((IContextInformationPresenter)ContextInformationPresenter)?.MinimumPropertyViewWidth ?? 0;
+        protected override int MinPropertyViewWidth => ContextInformationPresenter?.MinimumPropertyViewWidth ?? 0;
 
         /// <summary>
         /// -1 means no item is selected in the grid list; the current item is shown as the pinned
@@ -129,7 +129,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Context
 
         protected override string[] PropertyIds => ContextInformationPresenter.PropertyIds;
 
-        public override string CurrentlyPinnedItemId => ((IObservationPresenterBase)ContextInformationPresenter).CurrentItemId;
+        public override string CurrentlyPinnedItemId => ContextInformationPresenter.CurrentItemId;
         public override int ValueViewLayout => Resource.Layout.ContextInformationItemValueView;
         public override bool SmallerRows => true;
 

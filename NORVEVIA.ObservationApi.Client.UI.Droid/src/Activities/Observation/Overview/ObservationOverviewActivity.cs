@@ -1212,11 +1212,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
 
         private void OnIntentBarcodeReceived(string barcode)
         {
-            // The presenter must also implement IBluetoothPresenter; otherwise the cast throws
-            // when a broadcast barcode arrives.
             RunOnUiThread(() =>
             {
-                ((IBluetoothPresenter)ObservationPresenterBase).OnBarcodeReceivedFromIntent(barcode);
+                ObservationPresenterBase.OnBarcodeReceivedFromIntent(barcode);
             });
         }
 

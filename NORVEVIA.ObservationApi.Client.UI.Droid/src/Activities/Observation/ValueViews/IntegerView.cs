@@ -135,17 +135,15 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.ValueVi
 
         private void ValidateNewValue()
         {
-            var mainView = _editTextView;
-
-            if (!ValueContainerViewHelper.ValueContainerChanged(GetObservationApiContext(), MutableValueContainer, Property, mainView.Text, out var invalidMessage))
+            if (!ValueContainerViewHelper.ValueContainerChanged(GetObservationApiContext(), MutableValueContainer, Property, _editTextView.Text, out var invalidMessage))
             {
-                mainView.SetBackgroundDrawable(Resources.GetDrawable(Resource.Drawable.obsapi_edittext_error));
+                _editTextView.SetBackgroundDrawable(Resources.GetDrawable(Resource.Drawable.obsapi_edittext_error));
                 _notificationTextView.SetTextColor(Resources.GetColor(Resource.Color.red));
                 _notificationTextView.Text = invalidMessage;
             }
             else
             {
-                mainView.SetBackgroundDrawable(_defaultBackground);
+                _editTextView.SetBackgroundDrawable(_defaultBackground);
                 _notificationTextView.SetTextColor(Resources.GetColor(Resource.Color.lightblack));
                 _notificationTextView.Text = invalidMessage;
             }
