@@ -7,7 +7,7 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Job 23, its test screen: the paired scanner connected there, its lines listed, and
+    /// The Bluetooth scanner's test screen: the paired scanner connected there, its lines listed, and
     /// disconnected with the same button.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]

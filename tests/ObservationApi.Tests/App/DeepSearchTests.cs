@@ -8,7 +8,7 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Job 22: the deep search of the sheets screen finds an item of any trial of the seeded user (Plot 103 is
+    /// The deep search of the sheets screen finds an item of any trial of the seeded user (Plot 103 is
     /// in "Wheat 2024" and "Barley 2024"), lists the sheets holding it and opens one on it.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]

@@ -13,7 +13,7 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 25 and 26 as a user signed in: the event log screen, and e-mailing a database backup or
+    /// As a user signed in: the event log screen, and e-mailing a database backup or
     /// the event log to the phone's mail app.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]

@@ -11,7 +11,7 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 11, 12, 16 and 17 on the seeded sheet "Field A, June" of "Wheat 2024": the grid overview, the context
+    /// On the seeded sheet "Field A, June" of "Wheat 2024": the grid overview, the context
     /// information, the item-info footer with its settings and the extra item info, used as a user does.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]

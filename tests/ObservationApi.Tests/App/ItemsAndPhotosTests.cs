@@ -7,7 +7,7 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 9 (add, edit and delete items and subitems) and 10 (take and manage property photos), on the
+    /// Adding, editing and deleting items and subitems, and taking and managing property photos, on the
     /// observation screen of anna's sheet "Field B, final count" of trial "Wheat 2024".
     /// </summary>
     [Collection(DefaultContextCollection.Name)]

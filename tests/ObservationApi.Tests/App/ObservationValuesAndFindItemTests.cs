@@ -8,7 +8,7 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 7 and 8 on the seeded sheet "Field B, final count" of "Wheat 2024": values of every property type entered
+    /// On the seeded sheet "Field B, final count" of "Wheat 2024": values of every property type entered
     /// for Plot 101 and synchronised to the server, and an item found by the search box and by a barcode
     /// scanned with the camera or the phone's built-in scanner.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 13-15: sorting and filtering a sheet's items, choosing the items of the working filter,
+    /// Sorting and filtering a sheet's items, choosing the items of the working filter,
     /// and choosing the visible properties, from a sheet's observation screen of the seeded user.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]

@@ -5,7 +5,7 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 23 and 28 on the device: a paired Bluetooth barcode scanner connected from the
+    /// On the device: a paired Bluetooth barcode scanner connected from the
     /// observation screen, and the trial's terms on the screens.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]

@@ -7,7 +7,7 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Job 24: the settings screen, opened from the trials screen. What the user sets there is kept
+    /// The settings screen, opened from the trials screen. What the user sets there is kept
     /// over a restart, except photo compression that was off only until the next session.
     /// </summary>
     [Collection(DefaultContextCollection.Name)]

@@ -8,8 +8,9 @@ using Xunit;
 namespace ObservationApi.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 18 to 21 and the selective synchronisation of job 6, from the sheets of "Wheat 2024" as anna sees
-    /// them after her first synchronisation: Field A (North Farm) and Field B (South Farm).
+    /// The sheet wizard, sheet details, locations and their owners, and the selective synchronisation, from the
+    /// sheets of "Wheat 2024" as anna sees them after her first synchronisation: Field A (North Farm) and Field B
+    /// (South Farm).
     /// </summary>
     [Collection(DefaultContextCollection.Name)]
     public sealed class SheetWizardAndLocationsTests : IDisposable

@@ -15,7 +15,7 @@ using Xunit;
 namespace ObservationApi.Tests.Sync
 {
     /// <summary>
-    /// Job 2, single sign-on: an app link with authority, client id and secret, LoginPresenter's
+    /// Single sign-on: an app link with authority, client id and secret, LoginPresenter's
     /// OIDC sign-in against the stand-in identity server (the test plays the browser), then
     /// downloads with the Bearer token, refreshed by Core when the API refuses it.
     /// </summary>
