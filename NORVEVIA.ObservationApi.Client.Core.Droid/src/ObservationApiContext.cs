@@ -671,7 +671,6 @@ namespace NORVEVIA.ObservationApi.Client.Core
 				
 			var outZipPath = Path.Combine(backupDirectory, $"DatabaseBackup-{DateTime.UtcNow:yyyyMMddTHHmmss}.zip");
 
-			bool logDatabaseIncluded = false;
 			bool appDatabaseIncluded = false;
 			string dbCopyPath = null;
 			try
@@ -708,7 +707,6 @@ namespace NORVEVIA.ObservationApi.Client.Core
 					DbLoggerBuffer.Instance.Flush();
 
 					filesToZip.Add(LogDatabasePath);
-					logDatabaseIncluded = true;
 				}
 
 				if (!filesToZip.Any())

@@ -99,7 +99,6 @@ namespace NORVEVIA.ObservationApi.Client.Core
             // extra storage.
             File.Delete(originalPath);
             File.Move(resizedPath, originalPath);
-            File.Delete(resizedPath);
         }
 
         private static IObservationApiSettings GetSettings()

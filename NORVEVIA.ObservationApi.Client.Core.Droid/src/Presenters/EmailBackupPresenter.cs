@@ -33,10 +33,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
                 throw new ApplicationException("Backup is only allowed while being signed in.");
             }
 
-            (bool success, bool appDatabaseIncluded, string backupFilePath) = context.CreateDatabaseBackupZip(password);
-            // The mail is composed when either flag is set, so a zip holding only the log database
-            // is sent too.
-            if (success || appDatabaseIncluded)
+            (bool success, _, string backupFilePath) = context.CreateDatabaseBackupZip(password);
+            // A zip holding only the log database is sent too.
+            if (success)
             {
                 _view.ComposeMail(backupFilePath);
             }

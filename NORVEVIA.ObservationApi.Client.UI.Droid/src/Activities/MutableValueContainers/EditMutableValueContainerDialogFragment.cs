@@ -126,7 +126,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.MutableValueContain
             new Handler().PostDelayed(()=>{
                 if (Activity == null || !IsAdded) return;
                 var requestsFocusInDialogView = EditMutableValueContainerFragment?.RequestsFocusInDialogView;
-                if (requestsFocusInDialogView != null && Activity != null)
+                if (requestsFocusInDialogView != null)
                 {
                     requestsFocusInDialogView.RequestFocus();
                     var imm = (InputMethodManager)Activity.GetSystemService(Android.Content.Context.InputMethodService);
